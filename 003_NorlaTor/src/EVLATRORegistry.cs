@@ -2417,11 +2417,11 @@ namespace NorlaTor
                         RegistryKey rkSubKey = rkVolKey.OpenSubKey(subkeys[i]);
                         if (rkSubKey != null)
                         {
-                            // The cast expects a multi-string value. Any exception during the scan
-                            // ends it, and the current bFoundIt is returned.
-                            string[] snapshots = (string[])rkSubKey.GetValue(EVLATRORegistry.m_valName_RMAutoMountSnapshot);
+                            // The ';'-joined list written by RecoveryMgr_UpdateAutoMountedSnapshotList.
+                            // Any exception during the scan ends it, and the current bFoundIt is returned.
+                            List<string> snapshots = EVLATROUtils.StringToList(rkSubKey.GetValue(EVLATRORegistry.m_valName_RMAutoMountSnapshot) as string, ';');
                             // Exact, case-sensitive comparison of each stored name.
-                            var index = Array.FindIndex(snapshots, s => s.Equals(strSnapshotName));
+                            var index = snapshots.FindIndex(s => s.Equals(strSnapshotName));
                             if (index != -1)
                             {
                                 bFoundIt = true;
@@ -2808,8 +2808,9 @@ namespace NorlaTor
                     {
                         foreach (string strSubkey in subkeys)
                         {
-                            // Exact, case-sensitive match against the stored subkey name.
-                            if (strSubkey == strVolName)
+                            // Key names ignore case, as the registry does (Mono's registry
+                            // returns them lower-cased).
+                            if (String.Equals(strSubkey, strVolName, StringComparison.OrdinalIgnoreCase))
                             {
                                 // DeleteSubKey throws when the volume key has child keys. The
                                 // exception skips the re-read, so subkeys still lists the volume
