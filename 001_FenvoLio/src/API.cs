@@ -1867,7 +1867,7 @@ namespace FenvoLio
                     Common.LogMessage("API.MountSnapshot - error - unable to construct the snapshot mount point");
                     ri.code = ReturnInfo.Code.DestinationPathInvalid;
                     // The message shows the bad path, or "-" when the path is empty.
-                    ri.message = Common.GetResourceString("DestinationPathInvalid") + (String.IsNullOrEmpty(strSnapMountPoint) ? "-" : strSnapMountPoint);
+                    ri.message = Common.GetResourceString("ReturnCode_DestinationPathInvalid") + (String.IsNullOrEmpty(strSnapMountPoint) ? "-" : strSnapMountPoint);
                     return ri;
                 }
 
@@ -4964,6 +4964,22 @@ namespace FenvoLio
             {
                 get { return m_strTransport; }
                 set { m_strTransport = value; OnPropertyChanged("Transport"); }
+            }
+
+            /// <summary>
+            /// User the group's credentials are cached for ("domain\user" or "user"); empty if none.
+            /// </summary>
+            public string DesignatedUserName
+            {
+                get { string strUser = "", strPassword = ""; API.FetchCredentialsReg(m_strMGName, ref strUser, ref strPassword); return strUser; }
+            }
+
+            /// <summary>
+            /// Domain part of DesignatedUserName; empty for a user without a domain.
+            /// </summary>
+            public string DesignatedUserDomain
+            {
+                get { string strUser = DesignatedUserName; return strUser.Contains("\\") ? strUser.Substring(0, strUser.IndexOf('\\')) : String.Empty; }
             }
 
             /// <summary>

@@ -8,6 +8,21 @@ namespace FenvoLio
     using System.IO;
     using System.Text.RegularExpressions;
 
+	/// <summary>
+	/// Transport a snapshot is reached by; None is only a start value before one is selected.
+	/// </summary>
+	public enum Transport { iSCSI, FC, None }
+
+	/// <summary>
+	/// Whether a listed installer is still on the upgrade source or already in the download folder.
+	/// </summary>
+	public enum OLUInstallerDownloadStatus { OnWeb, ReadyToInstall }
+
+	/// <summary>
+	/// Event IDs the auto-mount service writes besides its own Program.EventID (1..13).
+	/// </summary>
+	public enum EventLogEvents { AutoMountSuicide = 14, AutoMountPolicyLoad = 15, AutomountPolicyMountFailure = 16 }
+
 	public class ReturnInfo
 	{
         public enum Code
@@ -32,6 +47,10 @@ namespace FenvoLio
             GaucheCredentialsFailed = 17,           // Invalid Credentials used for Gauche
             AccessDenied = 18,                      // Access Denied, instant restore
             FailedToFindAuthGroupsForMG = 19,       // Failed to find Authentication Groups for MG
+            FileLockError = 20,                     // A lock was held; the auto-mount service does not report it.
+            MountFailed_GroupSnapSetSizeTooLarge = 21, // The snapshot set is too large to mount.
+            EXCEPTION_RAMMANAGER_NOT_INITIALISED = 22, // Older storage systems; callers reset it.
+            SOME_DEVICES_NOT_ACCESSIBLE = 23,       // A search reached only some of the snapshots.
         } 
 
         public ReturnInfo()
@@ -137,6 +156,10 @@ namespace FenvoLio
 
     public class RecoveryManagerOLUSupport
     {
+        /* text a manifest Description holds for this product, and the prefix of its installer file names */
+        public const string m_strManifestProductDescription = "IXVEVO StoreVirtual Recovery Manager";
+        public const string m_strInstallerFilePrefix = "HP_Recovery_Manager_Installer";
+
         public static bool PullFileToTheDownloadDirectory( NorlaTor.EVLATRORegistry.RecoveryManagerOLUSourceType eUpdateSource, /* IXVEVO Support, User, Network */
                                                            string strDownloadDir,                                         /* destination directory where the content will be saved */                                        
                                                            string strFileName,                                            /* name of the file to get */                                  
@@ -182,7 +205,7 @@ namespace FenvoLio
             try
             {
                 // Get file from IXVEVO Website
-                if (eUpdateSource == NorlaTor.EVLATRORegistry.RecoveryManagerOLUSourceType.HPSupportSite)
+                if (eUpdateSource == NorlaTor.EVLATRORegistry.RecoveryManagerOLUSourceType.eHPStoreVirtualOnline)
                 {
                     string strUserName;
                     string strPassword;
@@ -205,7 +228,7 @@ namespace FenvoLio
                 }
                 
                 // Get File from User FTP site
-                else if (eUpdateSource == NorlaTor.EVLATRORegistry.RecoveryManagerOLUSourceType.UserSupportSite)
+                else if (eUpdateSource == NorlaTor.EVLATRORegistry.RecoveryManagerOLUSourceType.eOtherFTP)
                 {
                     string strUserName;
                     string strPassword;
@@ -228,7 +251,7 @@ namespace FenvoLio
                 }
 
                 // Get File from Network shared path
-                else if (eUpdateSource == NorlaTor.EVLATRORegistry.RecoveryManagerOLUSourceType.NetworkSharedPath)
+                else if (eUpdateSource == NorlaTor.EVLATRORegistry.RecoveryManagerOLUSourceType.eNetworkShare)
                 {
                     try
                     {
@@ -296,7 +319,7 @@ namespace FenvoLio
             }
 
             string strCurrentVersion = "";
-            NorlaTor.EVLATRORegistry.RecoveryManager_GetInstalledVersion(ref strCurrentVersion);
+            NorlaTor.EVLATRORegistry.RecoveryManager_GetInstalledVersion(out strCurrentVersion);
             System.Version pVerCurrent = new System.Version(strCurrentVersion);
             string strDownloadDir = RegistrySettings.GetOLUDownloadDirectory();
 
@@ -310,7 +333,7 @@ namespace FenvoLio
                 foreach (XmlNode node in nodes)
                 {
                     /* check the node */
-                    if (node.InnerText.Contains("IXVEVO StoreVirtual Recovery Manager"))
+                    if (node.InnerText.Contains(m_strManifestProductDescription))
                     {
                         string strVersion = string.Empty;
                         string strFilename = string.Empty;
@@ -411,7 +434,7 @@ namespace FenvoLio
             {
                 /* get file info */
                 string strFilename = Path.GetFileNameWithoutExtension(strFile);
-                if (strFilename.StartsWith("HP_Recovery_Manager_Installer"))
+                if (strFilename.StartsWith(m_strInstallerFilePrefix))
                 {
                     /* version info */
                     string strVersion = strFilename.Substring(strFilename.LastIndexOf("_") + 1, strFilename.Length - (strFilename.LastIndexOf("_") + 1));
@@ -449,7 +472,7 @@ namespace FenvoLio
     {
 
         // browse the ftp directories
-        static Regex m_UnixListingRegex = new Regex(@"^(?<dir>[-dl])(?<ownper>[-r][-w][-x])(?<groupper>[-r][-w][-x])(?<allper>[-r][-w][-x])\s+(?<owner>\S+)\s+(?<group>\S+)\s+\d+\s+(?<size>\d+)\s+(?<month>\w+)\s+(?<day>\d+)\s+(?<yearorhour>\d+):?(?<min>\d+)?\s+(?<name>\S+)", RegexOptions.IgnoreCase);
+        static Regex m_UnixListingRegex = new Regex(@"^(?<dir>[-dl])(?<ownper>[-r][-w][-x])(?<groupper>[-r][-w][-x])(?<allper>[-r][-w][-x])\s+\d+\s+(?<owner>\S+)\s+(?<group>\S+)\s+(?<size>\d+)\s+(?<month>\w+)\s+(?<day>\d+)\s+(?<yearorhour>\d+):?(?<min>\d+)?\s+(?<name>\S+)", RegexOptions.IgnoreCase);
         static Regex m_DosListingRegex = new Regex(@"^(?<month>\d{1,2})-(?<day>\d{1,2})-(?<year>\d{1,2})\s+(?<hour>\d{1,2}):(?<minutes>\d{1,2})(?<ampm>am|pm)\s+(?<dir>[<]dir[>])?\s+(?<size>\d+)?\s+(?<name>.*)$", RegexOptions.IgnoreCase);  // example - 06-09-09  04:31PM
 
         /// <summary>

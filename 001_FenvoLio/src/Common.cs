@@ -216,10 +216,10 @@ namespace FenvoLio
                 }
 
                 // type? 
-                if (type != FenvoLio.API.AppManagedType.Both)
+                if (type != FenvoLio.API.AppManagedType.All)
                 {
                     // Managed keeps only application-managed snapshots, PIT keeps only the others,
-                    // and Both skips this test.
+                    // and All skips this test.
                     if ((type == FenvoLio.API.AppManagedType.Managed &&
                         (si.m_bIsAppManaged == false)) ||
                             ((type == FenvoLio.API.AppManagedType.PIT) &&
@@ -541,11 +541,11 @@ namespace FenvoLio
                     {   // build Gauche name based upon the application name
                         string targetAppName = "";
                         string appName = NorlaTor.EVLATRORegistry.TranslateSupportLogsAppToBaseFileName(appType);
-                        NorlaTor.EVLATRORegistry.CreateLogFilePath(appType, ref targetAppName);
+                        NorlaTor.EVLATRORegistry.CreateLogFilePath(appType, out targetAppName);
 
                         // 'cause the recovery manager is the base of BelreVel
                         // we don't need to log those calls.
-                        if (appType != NorlaTor.EVLATRORegistry.SupportLogsApp.RecoveryManager)
+                        if (appType != NorlaTor.EVLATRORegistry.SupportLogsApp.RecoveryManagerUI)
                         {
                             // Appends "-Gauche" to every occurrence of the application's base file
                             // name in the log path, so the Gauche log sits beside the main log

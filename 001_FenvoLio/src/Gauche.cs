@@ -254,9 +254,9 @@ namespace FenvoLio
                 string strCommand = "<gauche version='1.0'><command method='getlocalvolumes' searchdepth='1'></command></gauche>";
                 doc.LoadXml(strCommand);
                 ri = Gauche.InvokeCommand(doc, out outDoc);
-                if (ri.code == ReturnInfo.Code.Ok)
+                if (ri.code == ReturnInfo.Code.Success)
                 {
-                    Gauche.ParseResponseBlockForResultCode(outDoc);
+                    ri = Gauche.ParseResponseBlockForResultCode(outDoc);
                 }
             }
             catch (Exception ex)
@@ -289,7 +289,7 @@ namespace FenvoLio
                 // No login element is appended, so no cluster credentials travel with this
                 // command.
                 ri = Gauche.InvokeCommand(doc, out outDoc);
-                if (ri.code == ReturnInfo.Code.Ok)
+                if (ri.code == ReturnInfo.Code.Success)
                 {
                     // The transport-level result is replaced by the command's own result, so the
                     // caller sees NothingFound, GaucheError and so on directly.
@@ -322,7 +322,7 @@ namespace FenvoLio
                 XmlDocument outDoc;
                 doc.LoadXml(strCommand);
                 ri = Gauche.InvokeCommand(doc, out outDoc);
-                if (ri.code == ReturnInfo.Code.Ok)
+                if (ri.code == ReturnInfo.Code.Success)
                 {
                     ri = Gauche.ParseResponseBlockForResultCode(outDoc);
                 }
@@ -350,7 +350,7 @@ namespace FenvoLio
             XmlDocument outDoc = null;
             // A failed listing is returned at once, so outDoc is never walked in that case.
             ri = Gauche.GetLocalVolumes(ref outDoc);
-            if (ri.code != ReturnInfo.Code.Ok)
+            if (ri.code != ReturnInfo.Code.Success)
             {
                 return ri;
             }
@@ -471,7 +471,7 @@ namespace FenvoLio
                 Gauche.AppendLoginNode(ref doc, ref command, ips, strUserName, strPassword);
 
                 ri = Gauche.InvokeCommand(doc, out outDoc);
-                if (ri.code == ReturnInfo.Code.Ok)
+                if (ri.code == ReturnInfo.Code.Success)
                 {
                     ri = Gauche.ParseResponseBlockForResultCode(outDoc);
                 }
@@ -506,7 +506,7 @@ namespace FenvoLio
                 Gauche.AppendLoginNode(ref doc, ref command, ips, strUserName, strPassword);
 
                 ri = Gauche.InvokeCommand(doc, out outDoc);
-                if (ri.code == ReturnInfo.Code.Ok)
+                if (ri.code == ReturnInfo.Code.Success)
                 {
                     ri = Gauche.ParseResponseBlockForResultCode(outDoc);
                 }
@@ -537,7 +537,7 @@ namespace FenvoLio
                 XmlDocument outDoc;
                 doc.LoadXml(strCommand);
                 ri = Gauche.InvokeCommand(doc, out outDoc);
-                if (ri.code == ReturnInfo.Code.Ok)
+                if (ri.code == ReturnInfo.Code.Success)
                 {
                     ri = Gauche.ParseResponseBlockForResultCode(outDoc);
                 }
@@ -581,7 +581,7 @@ namespace FenvoLio
                 Gauche.AppendLoginNode(ref doc, ref command, strIPAddrList, strUserName, strPassword);
 
                 ri = Gauche.InvokeCommand(doc, out outDoc);
-                if (ri.code == ReturnInfo.Code.Ok)
+                if (ri.code == ReturnInfo.Code.Success)
                 {
                     ri = Gauche.ParseResponseBlockForResultCode(outDoc);
                 }
@@ -646,9 +646,9 @@ namespace FenvoLio
                 Gauche.AppendLoginNode(ref doc, ref command, strIPAddrList, strUserName, strPassword);
 
                 ri = Gauche.InvokeCommand(doc, out outDoc);
-                if (ri.code == ReturnInfo.Code.Ok)
+                if (ri.code == ReturnInfo.Code.Success)
                 {
-                    Gauche.ParseResponseBlockForResultCode(outDoc);
+                    ri = Gauche.ParseResponseBlockForResultCode(outDoc);
                 }
             }
             catch (XmlException ex)
@@ -768,9 +768,9 @@ namespace FenvoLio
                 Gauche.AppendLoginNode(ref doc, ref command, ips, strUserName, strPassword);
 
                 ri = Gauche.InvokeCommand(doc, out outDoc);
-                if (ri.code == ReturnInfo.Code.Ok)
+                if (ri.code == ReturnInfo.Code.Success)
                 {
-                    Gauche.ParseResponseBlockForResultCode(outDoc);
+                    ri = Gauche.ParseResponseBlockForResultCode(outDoc);
                 }
             }
             catch (XmlException ex)
@@ -807,7 +807,7 @@ namespace FenvoLio
                 Gauche.AppendLoginNode(ref doc, ref command, ips, strUserName, strPassword);
 
                 ri = Gauche.InvokeCommand(doc, out outDoc);
-                if (ri.code == ReturnInfo.Code.Ok)
+                if (ri.code == ReturnInfo.Code.Success)
                 {
                     ri = Gauche.ParseResponseBlockForResultCode(outDoc);
                 }
@@ -865,7 +865,7 @@ namespace FenvoLio
                 Gauche.AppendLoginNode(ref doc, ref command, ips, strUserName, strPassword);
 
                 ri = Gauche.InvokeCommand(doc, out outDoc);
-                if (ri.code == ReturnInfo.Code.Ok)
+                if (ri.code == ReturnInfo.Code.Success)
                 {
                     ri = Gauche.ParseResponseBlockForResultCode(outDoc);
                 }
@@ -898,10 +898,10 @@ namespace FenvoLio
 
                 ri = Gauche.InvokeCommand(doc, out outDoc);
 
-                if (ri.code == ReturnInfo.Code.Ok)
+                if (ri.code == ReturnInfo.Code.Success)
                 {
                     ri = ParseResponseBlockForResultCode(outDoc);
-                    if (ri.code == ReturnInfo.Code.Ok)
+                    if (ri.code == ReturnInfo.Code.Success)
                     {
                         // parse iqn
                         XmlNodeList nodeList_iscsi = outDoc.DocumentElement.GetElementsByTagName("info");
@@ -1018,10 +1018,10 @@ namespace FenvoLio
                 XmlDocument outDoc;
                 ri = Gauche.InvokeCommand(doc, out outDoc);
 
-                if (ri.code == ReturnInfo.Code.Ok)
+                if (ri.code == ReturnInfo.Code.Success)
                 {
                     ri = Gauche.ParseResponseBlockForResultCode(outDoc);
-                    if (ri.code == ReturnInfo.Code.Ok)
+                    if (ri.code == ReturnInfo.Code.Success)
                     {
                         // GetElementsByTagName finds server elements at any depth in the response.
                         XmlNodeList list = outDoc.DocumentElement.GetElementsByTagName("server");
@@ -1136,7 +1136,7 @@ namespace FenvoLio
                 Gauche.AppendLoginNode(ref doc, ref command, ips, strUserName, strPassword);
 
                 ri = Gauche.InvokeCommand(doc, out outDoc);
-                if (ri.code == ReturnInfo.Code.Ok)
+                if (ri.code == ReturnInfo.Code.Success)
                 {
                     ri = Gauche.ParseResponseBlockForResultCode(outDoc);
                 }
@@ -1171,10 +1171,10 @@ namespace FenvoLio
                 Gauche.AppendLoginNode(ref doc, ref command, ips, strUserName, strPassword);
 
                 ri = Gauche.InvokeCommand(doc, out outDoc);
-                if (ri.code == ReturnInfo.Code.Ok)
+                if (ri.code == ReturnInfo.Code.Success)
                 {
                     ri = Gauche.ParseResponseBlockForResultCode(outDoc);
-                    if (ri.code == ReturnInfo.Code.Ok)
+                    if (ri.code == ReturnInfo.Code.Success)
                     {
                         XmlNodeList nodes = outDoc.DocumentElement.GetElementsByTagName("adminGroup");
                         if (nodes.Count > 0)
@@ -1214,7 +1214,7 @@ namespace FenvoLio
                 Gauche.AppendLoginNode(ref doc, ref command, ips, strUserName, strPassword);
 
                 ri = Gauche.InvokeCommand(doc, out outDoc);
-                if (ri.code == ReturnInfo.Code.Ok)
+                if (ri.code == ReturnInfo.Code.Success)
                 {
                     ri = Gauche.ParseResponseBlockForResultCode(outDoc);
                 }
@@ -1269,7 +1269,7 @@ namespace FenvoLio
             // listing that does not hold exactly one group look the same to the caller.
             XmlDocument outDoc = null;
             ReturnInfo ri = Gauche.GetGroupInfo(ref outDoc, ips, strUserName, strPassword, 1);
-            if (ri.code != ReturnInfo.Code.Ok)
+            if (ri.code != ReturnInfo.Code.Success)
             {
                 return null;
             }
@@ -1291,7 +1291,7 @@ namespace FenvoLio
                 doc.LoadXml(strCommand);
 
                 ri = Gauche.InvokeCommand(doc, out outDoc);
-                if (ri.code == ReturnInfo.Code.Ok)
+                if (ri.code == ReturnInfo.Code.Success)
                 {
                     ri = Gauche.ParseResponseBlockForResultCode(outDoc);
                 }
@@ -1323,7 +1323,7 @@ namespace FenvoLio
             {
                 XmlDocument outDoc = null;
                 ReturnInfo ri = Gauche.DiscoverUDP(ref outDoc, mask, subnet, waitSec);
-                if (ri.code == ReturnInfo.Code.Ok)
+                if (ri.code == ReturnInfo.Code.Success)
                 {
                     XmlNodeList nsmList = outDoc.DocumentElement.GetElementsByTagName("nsm");
                     foreach (XmlNode nsm in nsmList)
@@ -1385,10 +1385,10 @@ namespace FenvoLio
                 Gauche.AppendLoginNode(ref doc, ref command, ips, strUserName, strPassword);
 
                 ri = Gauche.InvokeCommand(doc, out outDoc);
-                if (ri.code == ReturnInfo.Code.Ok)
+                if (ri.code == ReturnInfo.Code.Success)
                 {
                     ri = Gauche.ParseResponseBlockForResultCode(outDoc);
-                    if (ri.code == ReturnInfo.Code.Ok)
+                    if (ri.code == ReturnInfo.Code.Success)
                     {
                         XmlNodeList nodes = outDoc.DocumentElement.GetElementsByTagName("server");
                         if (nodes.Count == 1)
@@ -1430,7 +1430,7 @@ namespace FenvoLio
                 doc.LoadXml(strCommand);
 
                 ri = Gauche.InvokeCommand(doc, out outDoc);
-                if (ri.code == ReturnInfo.Code.Ok)
+                if (ri.code == ReturnInfo.Code.Success)
                 {
                     ri = Gauche.ParseResponseBlockForResultCode(outDoc);
                 }
@@ -1481,7 +1481,7 @@ namespace FenvoLio
                     string strController = "";
 
                     //first - find out what server controls this volume...
-                    if (Gauche.GetVolumeControllingServer(ref doc, ips, strUserName, strPassword, currentVolume, ref strController).code == ReturnInfo.Code.Ok)
+                    if (Gauche.GetVolumeControllingServer(ref doc, ips, strUserName, strPassword, currentVolume, ref strController).code == ReturnInfo.Code.Success)
                     {
                         //then get the volume info for that server IF we haven't done so already
                         //    this call is fairly intensive (it also gets the volumes associated)
@@ -1493,7 +1493,7 @@ namespace FenvoLio
                         if (!serverVolInfoStructCache.TryGetValue(strController, out doc2))
                         {
                             //try to get it
-                            if (Gauche.GetServerVolumeInfo(ref doc2, strController).code == ReturnInfo.Code.Ok)
+                            if (Gauche.GetServerVolumeInfo(ref doc2, strController).code == ReturnInfo.Code.Success)
                             {
                                 serverVolInfoStructCache.Add(strController, doc2);
 

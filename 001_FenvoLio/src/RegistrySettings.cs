@@ -321,7 +321,7 @@ namespace FenvoLio
 
 		public static bool GetHideHiddenFilesAndFolders()
 		{
-			return (NorlaTor.EVLATRORegistry.RecoveryMgr_GetHideSystemFilesAndFolders());
+			return (NorlaTor.EVLATRORegistry.RecoveryMgr_GetHideHiddenFilesAndFolders());
 		}
 
 		public static bool SetAllowRemoteSnapshotMounts(bool bshow)
