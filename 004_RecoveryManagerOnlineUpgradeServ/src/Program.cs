@@ -13,7 +13,7 @@ namespace RecoveryManagerOnlineUpgradeService
         /// <summary>
         /// Event Source to be added to the event viewer
         /// </summary>
-        internal const string m_strEventSource = "HP StoreVirtual Recovery Manager Online Upgrade";
+        internal const string m_strEventSource = NorlaTor.EVLATRORegistry.m_strEventSource_RecoveryManager_OLUService;
         /// <summary>
         /// The main entry point for the application.
         /// </summary>

@@ -139,7 +139,7 @@ namespace RecoveryManagerOnlineUpgradeService
         private void CheckForSupportLogActivation()
         {
             bool bLogFileIsCurrentlyOpen = Common.IsDebugLogFileOpen();
-            bool bCheckRegistryForOpenLogFile = EVLATRORegistry.IsSupportLogsEnabled(EVLATRORegistry.SupportLogsApp.OnlineUpgradeService);
+            bool bCheckRegistryForOpenLogFile = EVLATRORegistry.IsSupportLogsEnabled(EVLATRORegistry.SupportLogsApp.RecoveryManagerOLU);
             if (bCheckRegistryForOpenLogFile == bLogFileIsCurrentlyOpen)
             {
                 // we are ok... in sync
@@ -148,7 +148,7 @@ namespace RecoveryManagerOnlineUpgradeService
             {
                 if (bCheckRegistryForOpenLogFile == true)
                 {
-                    Common.OpenDebugLogFile(EVLATRORegistry.SupportLogsApp.OnlineUpgradeService);
+                    Common.OpenDebugLogFile(EVLATRORegistry.SupportLogsApp.RecoveryManagerOLU);
                 }
                 else
                 {
@@ -262,7 +262,7 @@ namespace RecoveryManagerOnlineUpgradeService
                     {
                         DateTime dtNow = DateTime.Today;
 
-                        EVLATRORegistry.RecoveryManager_GetInstalledVersion(ref m_strRecoveryManagerVersion);
+                        EVLATRORegistry.RecoveryManager_GetInstalledVersion(out m_strRecoveryManagerVersion);
                         try
                         {
                             pCurrentRecoveryManagerVersion = new System.Version(m_strRecoveryManagerVersion);
@@ -333,7 +333,7 @@ namespace RecoveryManagerOnlineUpgradeService
                             {
                                 Common.LogMessage("ServiceWorkerMethod - checking for updates...");
 
-                                if (m_eOnlineUpgradeState == EVLATRORegistry.RecoveryManagerOLUTypes.AutomaticCheckForUpgradesDisabled)
+                                if (m_eOnlineUpgradeState == EVLATRORegistry.RecoveryManagerOLUTypes.eDoNotAutoCheckForUpdates)
                                 {
                                     Common.LogMessage("ServiceWorkerMethod - auto check for updates disabled - nothing to do...:)");
                                 }
@@ -341,7 +341,7 @@ namespace RecoveryManagerOnlineUpgradeService
                                 {
                                     DownloadUpgradeXml();
 
-                                    if (m_eOnlineUpgradeState == EVLATRORegistry.RecoveryManagerOLUTypes.AutomaticDownloadUpdates)
+                                    if (m_eOnlineUpgradeState == EVLATRORegistry.RecoveryManagerOLUTypes.eAutoCheckWithAutoDownload)
                                     {
                                         Common.LogMessage("ServiceWorkerMethod - downloading any new installers...");
 
@@ -381,7 +381,7 @@ namespace RecoveryManagerOnlineUpgradeService
                     m_iLoopWaitTime_ms = 30000;
                 }
 
-                if (m_eOnlineUpgradeState == EVLATRORegistry.RecoveryManagerOLUTypes.AutomaticCheckForUpgradesDisabled)
+                if (m_eOnlineUpgradeState == EVLATRORegistry.RecoveryManagerOLUTypes.eDoNotAutoCheckForUpdates)
                 {
                     // skip all the other checks
                     return true;
@@ -459,15 +459,15 @@ namespace RecoveryManagerOnlineUpgradeService
 
 
                 // if using hp upgrade ftp site or a user specific one read it
-                if (m_eUpgradeSource != EVLATRORegistry.RecoveryManagerOLUSourceType.NetworkShare)
+                if (m_eUpgradeSource != EVLATRORegistry.RecoveryManagerOLUSourceType.eNetworkShare)
                 {
                     string strFTPString = "";
                     switch (m_eUpgradeSource)
                     {
-                        case EVLATRORegistry.RecoveryManagerOLUSourceType.HP:
+                        case EVLATRORegistry.RecoveryManagerOLUSourceType.eHPStoreVirtualOnline:
                             strFTPString = RegistrySettings.GetOLUSource_HPUpgradeFTPSiteDetails();
                             break;
-                        case EVLATRORegistry.RecoveryManagerOLUSourceType.UserDefined:
+                        case EVLATRORegistry.RecoveryManagerOLUSourceType.eOtherFTP:
                             strFTPString = RegistrySettings.GetOLUSource_UserFTPSiteDetails();
                             break;
                     }
@@ -478,7 +478,7 @@ namespace RecoveryManagerOnlineUpgradeService
                         return false;
                     }
 
-                    if (Common.GetFtpDetails(strFTPString, ref m_strFTPUserName, ref m_strFTPPassword, ref m_strFTPUrl) == false)
+                    if (Common.GetFtpDetails(strFTPString, out m_strFTPUserName, out m_strFTPPassword, out m_strFTPUrl) == false)
                     {
                         Common.LogError("ReadValuesFromRegistry - invalid FTP info Site: " + strFTPString + " UserName: " + m_strFTPUserName + " Password: " + (String.IsNullOrEmpty(m_strFTPPassword) ? "" : "********") + " Site: " + m_strFTPUrl);
                         System.Diagnostics.EventLog.WriteEntry(Program.m_strEventSource, 
@@ -500,7 +500,7 @@ namespace RecoveryManagerOnlineUpgradeService
                 } // if ftp
 
                 // network share check
-                if (m_eUpgradeSource == EVLATRORegistry.RecoveryManagerOLUSourceType.NetworkShare)
+                if (m_eUpgradeSource == EVLATRORegistry.RecoveryManagerOLUSourceType.eNetworkShare)
                 {
                     m_strNetworkShareSourceDirectory = RegistrySettings.GetOLUSource_NetworkSharedPath();
                     if (String.IsNullOrEmpty(m_strNetworkShareSourceDirectory))
@@ -531,7 +531,7 @@ namespace RecoveryManagerOnlineUpgradeService
             string strXmlFileName = Path.Combine(m_strDownloadDirectory, m_strFileName_UpgradeXml);
             string strError = "";
             List<FenvoLio.FileDetailOnlineUpgrade> pAvailableVersions = null;
-            if (RecoveryManagerOLUSupport.GetAvailableInstallerVersionsFromUpgradesXmlFile(strXmlFileName, ref pAvailableVersions, ref strError) == false)
+            if (RecoveryManagerOLUSupport.GetAvailableInstallerVersionsFromUpgradesXmlFile(strXmlFileName, out pAvailableVersions, out strError) == false)
             {
                 Common.LogMessage("GetAvailableVersions - failed to process the upgrade xml file" + Environment.NewLine + "Error: " + strError);
                 
@@ -545,7 +545,7 @@ namespace RecoveryManagerOnlineUpgradeService
             bool bSuccess = true;
 
             string strDownloadError = "";
-            bool bResult = RecoveryManagerOLUSupport.PullFileToTheDownloadDirectory(m_eUpgradeSource, m_strDownloadDirectory, m_strFileName_UpgradeXml, bSuccess, ref strDownloadError);
+            bool bResult = RecoveryManagerOLUSupport.PullFileToTheDownloadDirectory(m_eUpgradeSource, m_strDownloadDirectory, m_strFileName_UpgradeXml, bSuccess, out strDownloadError);
             if (bResult == false)
             {
                 Common.LogMessage("DownloadUpgradeXml - failed to download the upgrade xml file" + Environment.NewLine + "Error: " + strDownloadError);
@@ -602,7 +602,7 @@ namespace RecoveryManagerOnlineUpgradeService
                 {
                     bool bSuccess = false;
                     string strDownloadError = "";
-                    bool bResult = RecoveryManagerOLUSupport.PullFileToTheDownloadDirectory(m_eUpgradeSource, m_strDownloadDirectory, pFileDetail.Filename, bSuccess, ref strDownloadError);                    
+                    bool bResult = RecoveryManagerOLUSupport.PullFileToTheDownloadDirectory(m_eUpgradeSource, m_strDownloadDirectory, pFileDetail.Filename, bSuccess, out strDownloadError);                    
                     if (bResult == false)
                     {
                         Common.LogMessage("DoWorkDownloadFile - failed to download the installer file" + Environment.NewLine + "Error: " + strDownloadError);
