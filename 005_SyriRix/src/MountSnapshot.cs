@@ -43,7 +43,7 @@ namespace SyriRix
                 // Credentials are read from the registry by management group name; without them no
                 // later call can authenticate, so the run stops here with a
                 // CredentialsAreNotFetched error event.
-                ReturnInfo result = API.FetchCredentialsReg(pPolicy.ManagementGroupName, out strManagementGroupCredUserName, out strManagementGroupCredPassword);
+                ReturnInfo result = API.FetchCredentialsReg(pPolicy.ManagementGroupName, ref strManagementGroupCredUserName, ref strManagementGroupCredPassword);
                 if (result.code != ReturnInfo.Code.Success)
                 {  
                     Common.LogMessage("ServiceMountSnapshot::Run - failed to get credentials for management group: " + pPolicy.ManagementGroupName);
@@ -60,7 +60,7 @@ namespace SyriRix
                 {
                     // didn't find the registry setting for the ip address list
                     // so try to discover the management groups IP address list
-                    if (API.DiscoverGroupIP(pPolicy.ManagementGroupName, out strGroupIpAddrList).code != ReturnInfo.Code.Success)
+                    if (API.DiscoverGroupIP(pPolicy.ManagementGroupName, ref strGroupIpAddrList).code != ReturnInfo.Code.Success)
                     {
                         Common.LogMessage("ServiceMountSnapshot::Run - failed to get ip address list for management group: " + pPolicy.ManagementGroupName);
                         EventLog.WriteEntry(Program.m_strEventSource, String.Format(result.ToString()+" "+result.message), EventLogEntryType.Error, (int)Program.EventID.FailedToDiscoverGroupIP);
@@ -79,17 +79,17 @@ namespace SyriRix
                                                             strManagementGroupCredPassword,
                                                             String.Empty,
                                                             String.Empty,
-                                                            AppManagedType.AllMicrosoft,
+                                                            AppManagedType.All,
                                                             DateTime.MinValue,
                                                             DateTime.MaxValue,
-                                                            out allSnapList,
+                                                            ref allSnapList,
                                                             null,
                                                             0, 100);
                 Common.LogMessage("ServiceMountSnapshot::Run - MG: " + pPolicy.ManagementGroupName + " Number of snapshots found: " + allSnapList.Count);
 
                 /// filter out snapshots that are mounted
                 List<SnapshotInfo> mountedSnapList = new List<SnapshotInfo>();
-                // Keeps only snapshots reporting MountedServer, so mountedSnapList is everything
+                // Keeps only snapshots reporting LocalMount, so mountedSnapList is everything
                 // currently mounted, whoever mounted it.
                 foreach (SnapshotInfo si in allSnapList)
                 {
@@ -97,7 +97,7 @@ namespace SyriRix
 
                     switch (si.MountStatus)
                     {
-                        case ServerMountStatus.MountedServer:
+                        case ServerMountStatus.LocalMount:
                         {
                             mountedSnapList.Add(si);
                             break;
@@ -229,8 +229,8 @@ namespace SyriRix
                     Common.LogMessage("ServiceMountSnapshot::Run - processing snapshot: " + si.SnapshotName 
                         + " Mount Status: "+SnapshotInfo.MountStatusToString(ms));
 
-                    // None, UnmountedPermanently, UnmountedServer and Unknown lead to a mount
-                    // attempt and MountedServer is adopted without mounting. Any other status is
+                    // None and Unknown lead to a mount attempt and LocalMount is adopted without
+                    // mounting. Any other status is
                     // skipped, and because it is not added to newlyMountedSnapshots it is not
                     // recorded in the registry.
                     switch (ms)
@@ -238,8 +238,6 @@ namespace SyriRix
                         /// never been mounted, nor actively mounted
                         /// if it hasn't been mounted ever, then try to mount it
                         case ServerMountStatus.None:
-                        case ServerMountStatus.UnmountedPermanently:
-                        case ServerMountStatus.UnmountedServer:
                         case ServerMountStatus.Unknown:
                         {
                             /// in addition to adding the snapshot for mounting
@@ -307,7 +305,7 @@ namespace SyriRix
                         /// try anytime the policy is activated, thus we consider that
                         /// these snapshots don't id to be a part of our group and we claim
                         /// them as our own
-                        case ServerMountStatus.MountedServer:
+                        case ServerMountStatus.LocalMount:
                         {
                             Common.LogMessage("ServiceMountSnapshot::Run - snapshot: " + si.SnapshotName + " already mounted, claiming it as auto mount");
                             // Already mounted members of the set are adopted as owned even if this
@@ -429,13 +427,13 @@ namespace SyriRix
             /// determine if this machine is part of a microsoft cluster (do not support snapshot automount on these roles)
             ReturnInfo result = new ReturnInfo();
             // This check runs before any network call. On a cluster host every attempt fails at
-            // once with UnsupportedPlatform_MustNotBeMSCluster, which is not the pause code, so
+            // once with MsClusterServiceIsRunning, which is not the pause code, so
             // Run goes on to the next snapshot.
             if(NorlaTor.EVLATROUtils.IsComputerInMicrosoftServerCluster())
             {
                 Common.LogMessage("ServiceMount - attempting mount on a Windows Cluster Server");
 
-                result.code = ReturnInfo.Code.UnsupportedPlatform_MustNotBeMSCluster;
+                result.code = ReturnInfo.Code.MsClusterServiceIsRunning;
 
                 /// generate an alert for the user indicating that the operation failed
                 EventLog.WriteEntry(Program.m_strEventSource,
@@ -461,7 +459,7 @@ namespace SyriRix
             Transport trt = Transport.None;
 
             // Selection fills both the authgroup and the transport used by the mount. If none is
-            // found for this host, the method returns MountFailed_NoAuthGroupForHost without
+            // found for this host, the method returns FailedToFindAuthGroupsForMG without
             // attempting a mount.
             if (!API.SelectAuthGroupForSnapshotMount(pSI, out ag, out trt))
             {
@@ -473,7 +471,7 @@ namespace SyriRix
                                                   pSI.SnapshotName, (result.ToString() + " " + result.message)), 
                                                   EventLogEntryType.Error, (int)Program.EventID.MountSnapshotFailed);
 
-                return new ReturnInfo(ReturnInfo.Code.MountFailed_NoAuthGroupForHost, "Failed to find local authgroup in the management group for mounting snapshot");
+                return new ReturnInfo(ReturnInfo.Code.FailedToFindAuthGroupsForMG, "Failed to find local authgroup in the management group for mounting snapshot");
             }
 
             Common.LogMessage("ServiceMount - selected transport: "+trt.ToString()+" selected AuthGroup: "+ag.AuthGroupName);

@@ -115,5 +115,13 @@ namespace SyriRix
 
             return String.Empty;
         }
+
+        /// <summary>
+        /// Returns the user part of a "domain\user" name; a name without a domain comes back as is.
+        /// </summary>
+        public static string GetUserName(string pUserName)
+        {
+            return pUserName.Substring(pUserName.LastIndexOf('\\') + 1);
+        }
     }
 }

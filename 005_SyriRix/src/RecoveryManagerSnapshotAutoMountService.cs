@@ -135,14 +135,14 @@ namespace SyriRix
             bool bLogFileActive = Common.IsDebugLogFileOpen();
 
             // Does registry want it open?
-            bool bRegistryEnabled = NorlaTor.EVLATRORegistry.IsSupportLogsEnabled(NorlaTor.EVLATRORegistry.SupportLogsApp.StorageAutoMount);
+            bool bRegistryEnabled = NorlaTor.EVLATRORegistry.IsSupportLogsEnabled(NorlaTor.EVLATRORegistry.SupportLogsApp.RecoveryManagerAutoMount);
             // log file not in desired state?  fix
             if (bLogFileActive != bRegistryEnabled)
             {
                 if (bRegistryEnabled)
                 {
                     // Open the debug log file
-                    Common.OpenDebugLogFile(NorlaTor.EVLATRORegistry.SupportLogsApp.StorageAutoMount);
+                    Common.OpenDebugLogFile(NorlaTor.EVLATRORegistry.SupportLogsApp.RecoveryManagerAutoMount);
                 }
                 else
                 {
@@ -310,7 +310,7 @@ namespace SyriRix
                     }
 
                     // Failed?
-                    if (retWork.code != ReturnInfo.Code.Ok)
+                    if (retWork.code != ReturnInfo.Code.Success)
                     {
                         // Log issues - unless it was our fault...
                         if (retWork.code != ReturnInfo.Code.FileLockError)
@@ -383,7 +383,7 @@ namespace SyriRix
                         ReturnInfo _retGAMP = API.GetAutoMountPolicy(ref sRecoveryManagerMountPoint, ref listNewPolicies);
                         // A failed re-read is ignored and the wait simply continues to the next
                         // slice.
-                        if (_retGAMP.code == ReturnInfo.Code.Ok)
+                        if (_retGAMP.code == ReturnInfo.Code.Success)
                         {
                             // Sort the policies
                             listNewPolicies.Sort(CompareAutoMountPolicy);
