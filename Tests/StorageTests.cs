@@ -44,9 +44,10 @@ namespace Tests
         }
 
         // The group's snapshots with their mount state, after caching the admin's credentials and
-        // loading the group's auth groups, as the GUI does.
+        // loading this host's initiators and the group's auth groups, as the GUI does.
         static List<API.SnapshotInfo> Snapshots(string strGroup)
         {
+            API.LoadLocalInitiatorCache();
             Assert.Equal(Code.Success, API.CacheCredentialsReg("127.0.0.2", "admin", "secret").code);
             Assert.Equal(Code.Success, API.RefreshAuthGroupCache(strGroup, "", "", "").code);
             List<API.SnapshotInfo> list = null;
