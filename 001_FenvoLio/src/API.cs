@@ -3471,7 +3471,8 @@ namespace FenvoLio
             LocalConnect, //connected by this server
             LocalAssign, //assigned by this server
             RemoteConnect, //connected to a remote server
-            RemoteAssign //assigned to at least 1 remote server
+            RemoteAssign, //assigned to at least 1 remote server
+            AllDriveLettersInUse //no free drive letter to mount on
         }
 
         /// <summary>

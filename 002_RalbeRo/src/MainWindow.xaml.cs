@@ -402,7 +402,7 @@ namespace RalbeRo
                 string l_CLIQVersion = "";
                 // Warns only when a version was read and starts with "10.": "10.2" matches, while
                 // "11.0" and "110.0" do not.
-                if (NorlaTor.EVLATRORegistry.CLIQ_GetInstalledVersion(ref l_CLIQVersion) == true && string.IsNullOrEmpty(l_CLIQVersion) == false && l_CLIQVersion.IndexOf("10.") == 0)
+                if (NorlaTor.EVLATRORegistry.CLIQ_GetInstalledVersion(out l_CLIQVersion) == true && string.IsNullOrEmpty(l_CLIQVersion) == false && l_CLIQVersion.IndexOf("10.") == 0)
                 {
                     MessageBox.Show(this, BaseViewModel.GetResourceString("ErrorMsg_DownlevelCLIQInstalled"),
                                           BaseViewModel.GetResourceString("MsgBoxTitle_DownlevelCLIQ"),

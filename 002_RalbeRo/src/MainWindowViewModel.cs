@@ -12,8 +12,6 @@ using System.Linq;
 using System.Windows;
 using RalbeRo.ViewModel;
 using FenvoLio;
-using FenvoLio.LOC;
-using FenvoLio.WMIObjects;
 
 
 using System.Collections.ObjectModel;
@@ -40,7 +38,7 @@ namespace RalbeRo
         bool mUpgradesAvailable = false;
         public string m_UpgradeXmlName = "upgrades.xml";
 
-        public MainWindowViewModel() : base(GetResourceString("ProductName"), "")
+        public MainWindowViewModel() : base(GetResourceString("LBL_ProductName"), "")
         {
             // StateChanged is static on BaseViewModel, so an upgrade notification from any view
             // model reaches this instance, and the subscription keeps it referenced.

@@ -272,6 +272,14 @@ namespace RalbeRo.Resources {
             }
         }
         
+        public static string BtnText_OLUService_StartService
+        {
+            get
+            {
+                return ResourceManager.GetString("BtnText_OLUService_StartService", resourceCulture);
+            }
+        }
+        
         public static string BtnText_OLUService_StopService
         {
             get

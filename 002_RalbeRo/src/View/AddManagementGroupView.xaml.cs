@@ -21,7 +21,6 @@ using RalbeRo.Model;
 
 using NorlaTor;
 
-using CSharpLogger;
 
 namespace RalbeRo.View {
     /// <summary>
@@ -110,7 +109,7 @@ namespace RalbeRo.View {
 
             AddManagementGroupViewModel.ManageCredentialsOption option = xAddManagementGroupViewModel.SelectedOption;
             switch (option) {
-                case AddManagementGroupViewModel.ManageCredentialsOption.discoverByIp:
+                case AddManagementGroupViewModel.ManageCredentialsOption.discoverByIP:
                     if (string.IsNullOrEmpty(this.xIpAddressTextBox.Text) || !EVLATROUtils.IsIPAddress(this.xIpAddressTextBox.Text)) {
                         BaseViewModel.ShowError(BaseViewModel.GetResourceString("MsgBoxTitle_InvalidIPAddress"), BaseViewModel.GetResourceString("ErrorMsg_PleaseEnterValidIPAddress"));
                         this.xIpAddressTextBox.Focus();
@@ -253,7 +252,7 @@ namespace RalbeRo.View {
             // now in the view model's Credentials is selected. That raises the combo's
             // SelectionChanged handler, which makes the item the view model's Credentials and
             // refills the boxes from it.
-            if (option == AddManagementGroupViewModel.ManageCredentialsOption.discoverByIp) {
+            if (option == AddManagementGroupViewModel.ManageCredentialsOption.discoverByIP) {
                 
                 foreach (Credentials c in xCachedManagementGroupCombo.Items)  {
                    if (c.ManagementGroup.Equals(xAddManagementGroupViewModel.Credentials.ManagementGroup)) {
@@ -344,7 +343,7 @@ namespace RalbeRo.View {
                     xCachedManagementGroupCombo.IsEnabled = true;
                     break;
                 
-                case AddManagementGroupViewModel.ManageCredentialsOption.discoverByIp:
+                case AddManagementGroupViewModel.ManageCredentialsOption.discoverByIP:
                     xDiscoverButton.IsEnabled = false;
                     xTestButton.IsEnabled = true;
                     xIpAddressTextBox.IsEnabled = true;

@@ -17,7 +17,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using RalbeRo.ViewModel;
 using System.Windows.Threading;
-using FenvoLio.API;
+using static FenvoLio.API;
 using FenvoLio;
 
 namespace RalbeRo.View

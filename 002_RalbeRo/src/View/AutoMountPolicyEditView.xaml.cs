@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using RalbeRo.ViewModel;
-using FenvoLio.API;
+using static FenvoLio.API;
 
 namespace RalbeRo.View
 {

@@ -13,8 +13,7 @@ using System.Windows.Controls;
 using System.Collections.Generic;
 using FenvoLio;
 using RalbeRo.ViewModel;
-using RalbeRo.DataFormatters;
-using FenvoLio.API;
+using static FenvoLio.API;
 using NorlaTor;
 using System.ComponentModel;
 
@@ -22,6 +21,11 @@ namespace RalbeRo.View
 {
 	public partial class AutoMountPolicyView : UserControl
 	{
+		/// <summary>
+		/// Matches OnBtnClick_UpdateDisplayedPolicies so it can be queued on the Dispatcher.
+		/// </summary>
+		private delegate void BtnClickDelegate(object sender, RoutedEventArgs e);
+
 		#region Constructors
 		public AutoMountPolicyView()
 			: base()

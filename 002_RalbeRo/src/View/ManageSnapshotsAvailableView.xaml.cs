@@ -20,10 +20,9 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using FenvoLio;
-using FenvoLio.API;
+using static FenvoLio.API;
 using RalbeRo.Model;
 using RalbeRo.ViewModel;
-using Microsoft.Windows.Controls;
 
 namespace RalbeRo.View
 {

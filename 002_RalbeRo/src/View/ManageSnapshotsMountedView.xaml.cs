@@ -18,7 +18,7 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using RalbeRo.ViewModel;
-using FenvoLio.API;
+using static FenvoLio.API;
 using FenvoLio;
 using Microsoft.Windows.Controls;
 

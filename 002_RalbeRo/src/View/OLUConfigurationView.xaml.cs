@@ -44,9 +44,9 @@ namespace RalbeRo.View
         {
             int w = 0, h = 0;
             int t = 0, l = 0;
-            // Reads the stored position for this screen from the registry through ref parameters
+            // Reads the stored position for this screen from the registry through out parameters
             // in the order top, left, width, height; Rect takes left as X and top as Y.
-            EVLATRORegistry.RecoveryMgr_GetLastWindowPos_OLUConfig(ref t, ref l, ref w, ref h);
+            EVLATRORegistry.RecoveryMgr_GetLastWindowPos_OLUConfig(out t, out l, out w, out h);
             Rect lastPosition = new Rect(l, t, w, h);
 
             string pwd = xOnlineUpgradeViewModel.FTPPassword;
@@ -154,7 +154,7 @@ namespace RalbeRo.View
         {
             // Source-specific checks come first; any failure returns before the download directory
             // is checked or anything is saved.
-            if (xOnlineUpgradeViewModel.UpdateSource == EVLATRORegistry.RecoveryManagerOLUSourceType.FTPSource)
+            if (xOnlineUpgradeViewModel.UpdateSource == EVLATRORegistry.RecoveryManagerOLUSourceType.eOtherFTP)
             {
                 if (ValidateFTP())
                 {
@@ -174,7 +174,7 @@ namespace RalbeRo.View
                     return false;
                 }
             }
-            else if (xOnlineUpgradeViewModel.UpdateSource == EVLATRORegistry.RecoveryManagerOLUSourceType.NetworkSource)
+            else if (xOnlineUpgradeViewModel.UpdateSource == EVLATRORegistry.RecoveryManagerOLUSourceType.eNetworkShare)
             {
                 if (String.IsNullOrEmpty(xOnlineUpgradeViewModel.NetworkSharedUpgradesDirectoryPath))
                 {
@@ -188,7 +188,7 @@ namespace RalbeRo.View
                     BaseViewModel.ShowWarning(BaseViewModel.GetResourceString("MsgBoxTitle_OnlineUpgrade"), BaseViewModel.GetResourceString("WarningMsg_NetworkShareSource_NotInDomain"));
                 }
             }
-            else if (xOnlineUpgradeViewModel.UpdateSource == EVLATRORegistry.RecoveryManagerOLUSourceType.OnlineSource)
+            else if (xOnlineUpgradeViewModel.UpdateSource == EVLATRORegistry.RecoveryManagerOLUSourceType.eHPStoreVirtualOnline)
             {
                 // nothing to validate for the online source
             }

@@ -42,7 +42,7 @@ namespace RalbeRo.View
 		{
 			Int32 iTop=0, iLeft=0, iWidth=0, iHeight=0;
 
-			EVLATRORegistry.RecoveryMgr_GetLastWindowPos_OLU(ref iTop, ref iLeft, ref iWidth, ref iHeight);
+			EVLATRORegistry.RecoveryMgr_GetLastWindowPos_OLU(out iTop, out iLeft, out iWidth, out iHeight);
 
 			Rect LastWndPos = new Rect((Double)iTop, (Double)iLeft, (Double)iWidth, (Double)iHeight);
 		}
@@ -68,8 +68,8 @@ namespace RalbeRo.View
 			{
 				EVLATRORegistry.RecoveryManagerOLUTypes eOLUState = RegistrySettings.GetOLUState();
         		// The reload is queued only when the dialog closed with OK and the stored upgrade
-        		// state is not RMOLU_NONE; otherwise the table is left as it is.
-        		if (eOLUState != EVLATRORegistry.RecoveryManagerOLUTypes.RMOLU_NONE)
+        		// state is not "do not check automatically"; otherwise the table is left as it is.
+        		if (eOLUState != EVLATRORegistry.RecoveryManagerOLUTypes.eDoNotAutoCheckForUpdates)
 				{
 					BtnClickDelegate theDelegate = new BtnClickDelegate(OnBtnClick_UpdateTable);
 					Dispatcher.BeginInvoke(theDelegate, System.Windows.Threading.DispatcherPriority.Normal, null, null);
@@ -158,7 +158,7 @@ namespace RalbeRo.View
 				m_wndBtn_Download.Content = BaseViewModel.GetResourceString("BtnText_Download");
 				m_wndBtn_Download.IsEnabled = true;
 			}
-			else if(theSelected.Status == OLUInstallerDownloadStatus.InstallerStatus_NotDownloaded)
+			else if(theSelected.Status == OLUInstallerDownloadStatus.OnWeb)
 			{
 				m_wndBtn_Download.Content = BaseViewModel.GetResourceString("BtnText_Download");
 				m_wndBtn_Download.IsEnabled = true;

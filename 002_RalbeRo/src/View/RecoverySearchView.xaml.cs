@@ -37,7 +37,7 @@ namespace RalbeRo.View
 
         public override string Title()
         {
-            return BaseViewModel.GetResourceString("FindFilesOrFolders");
+            return BaseViewModel.GetResourceString("WindowTitle_RecoveryWizardFindFilesOrFolders");
         }
 
         //***************************************************************

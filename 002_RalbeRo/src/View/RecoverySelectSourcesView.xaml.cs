@@ -9,7 +9,7 @@
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Input;
-using FenvoLio.API;
+using static FenvoLio.API;
 using RalbeRo.ViewModel;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -29,7 +29,7 @@ namespace RalbeRo.View
 
         public override string Title()
         {
-            return BaseViewModel.GetResourceString("SelectFilesOrFolders");
+            return BaseViewModel.GetResourceString("WindowTitle_RecoveryWizardSelectFilesOrFolders");
         }
 
         //***************************************************************
@@ -41,7 +41,7 @@ namespace RalbeRo.View
             // model has put there.
             if (xSelectedListView.Items.Count < 1)
             {
-                BaseViewModel.ShowError(BaseViewModel.GetResourceString("SelectFilesOrFolders"),
+                BaseViewModel.ShowError(BaseViewModel.GetResourceString("WindowTitle_RecoveryWizardSelectFilesOrFolders"),
                                         BaseViewModel.GetResourceString("ErrorMsg_NoItemsSelected"));
                 return false;
             }

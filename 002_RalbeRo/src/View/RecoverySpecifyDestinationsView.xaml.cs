@@ -12,7 +12,7 @@ using System.Windows.Input;
 using System.Collections.Generic;
 
 using RalbeRo.ViewModel;
-using FenvoLio.API;
+using static FenvoLio.API;
 using FenvoLio;
 
 namespace RalbeRo.View

@@ -10,9 +10,8 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls;
 using FenvoLio;
-using RalbeRo.DataFormatters;
 using RalbeRo.ViewModel;
-using FenvoLio.API;
+using static FenvoLio.API;
 using System.Text.RegularExpressions;
 
 
@@ -108,7 +107,7 @@ namespace RalbeRo.View
 		{
 			Int32 iTop=0, iLeft=0, iWidth=0, iHeight=0;
 
-			NorlaTor.EVLATRORegistry.RecoveryMgr_GetLastWindowPos_Preferences(ref iTop, ref iLeft, ref iWidth, ref iHeight);
+			NorlaTor.EVLATRORegistry.RecoveryMgr_GetLastWindowPos_Preferences(out iTop, out iLeft, out iWidth, out iHeight);
 
 			Rect LastWndPos = new Rect((Double)iLeft, (Double)iTop, (Double)iWidth, (Double)iHeight);
 		}

@@ -15,7 +15,6 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using RalbeRo.ViewModel;
 using System.Windows.Forms;
-using Microsoft.Windows.Controls;
 using NorlaTor;
 
 namespace RalbeRo.View

@@ -239,7 +239,7 @@ namespace RalbeRo.ViewModel
             {
                 FilterEnabled = true;
                 FilterDisabled = false;
-                summary = GetResourceString("Volume") + ": " + VolumeFilter;
+                summary = GetResourceString("ColHeader_Volume") + ": " + VolumeFilter;
             }
             return summary;
         }
@@ -387,7 +387,7 @@ namespace RalbeRo.ViewModel
                 List<AutoMountPolicy> amList = new List<AutoMountPolicy>();
                 // All policies are fetched so that volumes already covered by a policy can be left
                 // out of the results.
-                result = API.GetAllAutoMountPolicies(out amList);
+                result = API.GetAllAutoMountPolicies(ref amList);
                 if (result.code == ReturnInfo.Code.EXCEPTION_RAMMANAGER_NOT_INITIALISED)
                 {
                     result.Reset();
@@ -519,7 +519,7 @@ namespace RalbeRo.ViewModel
                 // for earlier volumes are not undone.
                 if (!API.SetAutoMountPolicy(item.ManagementGroupName, item.VolumeName, System.Convert.ToInt16(RetentionCount), false, null, item.m_bIsRemoteVolume))
                 {
-                    ShowError(GetResourceString("MsgBoxTitle_AddPolicy"), GetResourceString("Volume"), item.VolumeName, "");
+                    ShowError(GetResourceString("MsgBoxTitle_AddPolicy"), GetResourceString("ColHeader_Volume"), item.VolumeName, "");
                     return false;
                 }
             }
@@ -550,7 +550,7 @@ namespace RalbeRo.ViewModel
                 item.RetentionCount = Convert.ToInt16(RetentionCount);
                 if (!API.SetAutoMountPolicy(item.ManagementGroupName, item.VolumeName, item.RetentionCount, item.Paused, null, item.m_bIsRemoteVolume))
                 {
-                    ShowError(GetResourceString("MsgBoxTitle_EditPolicy"), GetResourceString("AutoMountPolicies"),
+                    ShowError(GetResourceString("MsgBoxTitle_EditPolicy"), GetResourceString("MsgBoxTitle_AutoMountPolicies"),
                         item.ManagementGroupName + " - " + item.VolumeName, "");
                     return false;
                 }

@@ -270,7 +270,7 @@ namespace RalbeRo.ViewModel
                     90);
                 // A not-found code means the filter matched nothing. Resetting the result turns
                 // this into success, so the grid simply shows no rows and no error box appears.
-                if (result.code == FenvoLio.ReturnInfo.Code.ERROR_INFO_NOT_FOUND)
+                if (result.code == FenvoLio.ReturnInfo.Code.NothingFound)
                 {
                     FenvoLio.Common.LogMessage("ManageSnapshotsAvailableViewModel:: LoadItemsDoWorkThread - nothing found");
                     result.Reset();
@@ -500,7 +500,7 @@ namespace RalbeRo.ViewModel
                 this.FilterDisabled = false;
                 filter = (this.FilterDateStart == Global.sSelectAllFilter ? String.Empty : GetResourceString("DateStart") +": " + this.FilterDateStart + " & ");
                 filter += (this.FilterDateEnd == Global.sSelectAllFilter ? String.Empty : GetResourceString("DateEnd") + ": " + this.FilterDateEnd + " & ");
-                filter += (this.Filter.VolumeName == Global.sSelectAllFilter ? String.Empty : GetResourceString("Volume") + ": " + this.Filter.VolumeName + " & ");
+                filter += (this.Filter.VolumeName == Global.sSelectAllFilter ? String.Empty : GetResourceString("ColHeader_Volume") + ": " + this.Filter.VolumeName + " & ");
                 filter += (this.Filter.SnapshotName == Global.sSelectAllFilter ? String.Empty : GetResourceString("Snapshot") + ": " + this.Filter.SnapshotName);
                 // Trims both space and '&' characters from each end of the joined text. This
                 // removes the leftover separator whichever filters were skipped.
@@ -619,7 +619,7 @@ namespace RalbeRo.ViewModel
                     {
                         if (m_pWorkerThread_SnapshotMountList.FindIndex(ss => ss.SnapshotName == snapshot) == -1)
                         {
-                            if (m_SnapshotCollection.Count(ss => ss.SnapshotName == snapshot && ss.MountStatus != FenvoLio.API.ServerMountStatus.MOUNTED) > 0)
+                            if (m_SnapshotCollection.Count(ss => ss.SnapshotName == snapshot && ss.MountStatus != FenvoLio.API.ServerMountStatus.LocalMount) > 0)
                             {
                                 m_pWorkerThread_SnapshotMountList.Add(m_SnapshotCollection.First(ss => ss.SnapshotName == snapshot));
                             }
@@ -706,7 +706,7 @@ namespace RalbeRo.ViewModel
 							{
                 // Asked on the UI thread because it is a modal question. Answering Yes sets the
                 // coordinator to make the user close the progress dialog.
-                MessageBoxResult result = ShowQuestion(GetResourceString("MountSnapshot"), GetResourceString("ErrorMsg_MountOperationHadErrors"));
+                MessageBoxResult result = ShowQuestion(GetResourceString("MountSnapshots"), GetResourceString("ErrorMsg_MountOperationHadErrors"));
 								if (result == MessageBoxResult.Yes)
 								{
 									pStatusCoordinator.SetForceUserToCloseDialog(true);
@@ -750,10 +750,10 @@ namespace RalbeRo.ViewModel
             FenvoLio.ReturnInfo mountedSnapshotListResult = FenvoLio.API.GetMountedSnapshotInfoFromCache(FenvoLio.API.AppManagedType.All,
                 RalbeRo.Model.Global.sSelectAllFilterDateStart,
                 RalbeRo.Model.Global.sSelectAllFilterDateEnd,
-                ref mountedSnapshotList);
+                out mountedSnapshotList);
             // No mounted snapshots is a normal case, so not-found is turned into success with an
             // empty list.
-            if (mountedSnapshotListResult.code == FenvoLio.ReturnInfo.Code.ERROR_INFO_NOT_FOUND)
+            if (mountedSnapshotListResult.code == FenvoLio.ReturnInfo.Code.NothingFound)
             {
                 mountedSnapshotListResult.Reset();
             }
@@ -878,9 +878,9 @@ namespace RalbeRo.ViewModel
                 pStatusCoordinator.AddStatus(snapshotBeingMounted);
                 
                 FenvoLio.AuthGroup authGroupOwningSnapshot = null;
-                FenvoLio.Transport transport = FenvoLio.Transport.SAN;
+                FenvoLio.Transport transport = FenvoLio.Transport.None;
                 // which authgroup owns this snapshot
-                if (!FenvoLio.API.SelectAuthGroupForSnapshotMount(info, ref authGroupOwningSnapshot, ref transport))
+                if (!FenvoLio.API.SelectAuthGroupForSnapshotMount(info, out authGroupOwningSnapshot, out transport))
                 {
                     FenvoLio.Common.LogMessage("Failed to mount snapshot: " + info.SnapshotName + " because an authgroup for this local host could not be found");
                     // user will need to click on server tab to refresh authgroup cache
@@ -893,7 +893,7 @@ namespace RalbeRo.ViewModel
                 FenvoLio.ReturnInfo result = FenvoLio.API.MountSnapshot(credentialsToUse.ManagementGroup, credentialsToUse.IpAddress, credentialsToUse.UserName, credentialsToUse.Password,
                                                                                                    mountLocation, info, authGroupOwningSnapshot, transport, ref outMountPath);
                 // As with the lookups above, a not-found code is treated as success.
-                if (result.code == FenvoLio.ReturnInfo.Code.ERROR_INFO_NOT_FOUND)
+                if (result.code == FenvoLio.ReturnInfo.Code.NothingFound)
                 {
                     result.Reset();
                 }
@@ -901,9 +901,11 @@ namespace RalbeRo.ViewModel
                 if (result.Success())
                 {
                     iSuccessCount++;
-                    // Updates the SnapshotInfo object itself, so any list holding the same object
-                    // sees it as mounted right away.
-                    info.MountStatus = FenvoLio.API.ServerMountStatus.MOUNTED;
+                    // Updates the SnapshotInfo object itself (its mount path, from which the
+                    // status is worked out), so any list holding the same object sees it as
+                    // mounted right away.
+                    info.MountPath = outMountPath;
+                    info.UpdateMountStatus();
 
                     // indicate to UI thread that a mount event has happened (even though we havent received the event yet), and update the MountedSnapshot screen
                     OnStateChanged(this, sStateChangedMounted);
@@ -914,7 +916,7 @@ namespace RalbeRo.ViewModel
                     pStatusCoordinator.AddStatus(String.Format("{0} {1}:\n{2}", GetResourceString("Snapshot"), info.SnapshotName, result.message));
                     // This code is given the same server-not-defined message as a failed authgroup
                     // lookup, and it also stops the remaining mounts.
-                    if (result.code == FenvoLio.ReturnInfo.Code.ERROR_HP_OBJECT_NOT_FOUND)
+                    if (result.code == FenvoLio.ReturnInfo.Code.FailedToFindAuthGroupsForMG)
                     {
                         // user will need to click on server tab to refresh authgroup cache
                         ShowError(GetResourceString("MsgBoxTitle_MountError"), GetResourceString("ErrorMsg_ServerNotDefinedInMG"));

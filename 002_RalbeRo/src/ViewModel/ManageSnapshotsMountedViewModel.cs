@@ -142,10 +142,10 @@ namespace RalbeRo.ViewModel
             List<SnapshotInfo> list = new List<SnapshotInfo>();
             // Asks the cache for app-managed snapshots with the select-all start and end dates, so
             // no date limit applies here; date filtering is left to ApplyFilter.
-            ReturnInfo result = API.GetMountedSnapshotInfoFromCache(API.AppManagedType.AMT_APP_MANAGED, Global.sSelectAllFilterDateStart, Global.sSelectAllFilterDateEnd, ref list);
-            // A NoResult code is reset rather than reported, matching the unmount loop, which also
-            // counts NoResult as neither success nor error.
-            if (result.code == ReturnInfo.Code.NoResult) result.Reset();
+            ReturnInfo result = API.GetMountedSnapshotInfoFromCache(API.AppManagedType.Managed, Global.sSelectAllFilterDateStart, Global.sSelectAllFilterDateEnd, out list);
+            // A NothingFound code is reset rather than reported, matching the unmount loop, which also
+            // counts NothingFound as neither success nor error.
+            if (result.code == ReturnInfo.Code.NothingFound) result.Reset();
 
             // Collection changes and the error box must run on the UI thread; Invoke waits, so the
             // list is complete before RefreshFilters reads it. On failure the list stays empty,
@@ -321,10 +321,10 @@ namespace RalbeRo.ViewModel
             } else {
                 FilterEnabled = true;
                 FilterDisabled = false;
-                result = (Filter.ManagementGroupName == Global.sSelectAllFilter) ? String.Empty : GetResourceString("ManagementGroup") + ": " + Filter.ManagementGroupName + " & ";
+                result = (Filter.ManagementGroupName == Global.sSelectAllFilter) ? String.Empty : GetResourceString("ColHeader_ManagementGroup") + ": " + Filter.ManagementGroupName + " & ";
                 result += (FilterDateStart == Global.sSelectAllFilter) ? String.Empty : GetResourceString("DateStart") + ": " + FilterDateStart + " & ";
                 result += (FilterDateEnd == Global.sSelectAllFilter) ? String.Empty : GetResourceString("DateEnd") + ": " + FilterDateEnd + " & ";
-                result += (Filter.VolumeName == Global.sSelectAllFilter) ? String.Empty : GetResourceString("Volume") + ": " + Filter.VolumeName + " & ";
+                result += (Filter.VolumeName == Global.sSelectAllFilter) ? String.Empty : GetResourceString("ColHeader_Volume") + ": " + Filter.VolumeName + " & ";
                 result += (Filter.SnapshotName == Global.sSelectAllFilter) ? String.Empty : GetResourceString("Snapshot") + ": " + Filter.SnapshotName;
                 // Trimming spaces and ampersands from both ends removes the separator left after
                 // the last active part. For example, with management group G and volume V1 set and
@@ -609,10 +609,10 @@ namespace RalbeRo.ViewModel
                 if (pRI.Success()) {
                     iSuccessCount++;
                     successfullyUnmountedList.Add(pSI);
-                } else if (pRI.code == ReturnInfo.Code.NoResult) {
+                } else if (pRI.code == ReturnInfo.Code.NothingFound) {
                     //ignore no result
                 } else {
-                    // Any code other than success or NoResult counts as an error and leads to the
+                    // Any code other than success or NothingFound counts as an error and leads to the
                     // question box in the caller.
                     iErrorCount++;
                 }

@@ -293,11 +293,11 @@ namespace RalbeRo.ViewModel
         {
             get
             {
-                return m_eAutomaticUpdateState == RecoveryManagerOLUTypes.AutomatedUpdateCheckDisabled;
+                return m_eAutomaticUpdateState == RecoveryManagerOLUTypes.eDoNotAutoCheckForUpdates;
             }
             set
             {
-                m_eAutomaticUpdateState = RecoveryManagerOLUTypes.AutomatedUpdateCheckDisabled;
+                m_eAutomaticUpdateState = RecoveryManagerOLUTypes.eDoNotAutoCheckForUpdates;
                 this.OnPropertyChanged("AutomaticDownloadStatus");
             }
         }
@@ -306,11 +306,11 @@ namespace RalbeRo.ViewModel
         {
             get
             {
-                return m_eAutomaticUpdateState == RecoveryManagerOLUTypes.AutomatedUpdateCheckEnabled;
+                return m_eAutomaticUpdateState == RecoveryManagerOLUTypes.eAutoCheckWithManualDownload;
             }
             set
             {
-                m_eAutomaticUpdateState = RecoveryManagerOLUTypes.AutomatedUpdateCheckEnabled;
+                m_eAutomaticUpdateState = RecoveryManagerOLUTypes.eAutoCheckWithManualDownload;
                 this.OnPropertyChanged("AutomaticDownloadStatus");
             }
         }
@@ -319,11 +319,11 @@ namespace RalbeRo.ViewModel
         {
             get
             {
-                return m_eAutomaticUpdateState == RecoveryManagerOLUTypes.AutomatedUpdateCheckAndDownloadEnabled;
+                return m_eAutomaticUpdateState == RecoveryManagerOLUTypes.eAutoCheckWithAutoDownload;
             }
             set
             {
-                m_eAutomaticUpdateState = RecoveryManagerOLUTypes.AutomatedUpdateCheckAndDownloadEnabled;
+                m_eAutomaticUpdateState = RecoveryManagerOLUTypes.eAutoCheckWithAutoDownload;
                 this.OnPropertyChanged("AutomaticDownloadStatus");
             }
         }
@@ -350,14 +350,14 @@ namespace RalbeRo.ViewModel
         {
             get
             {
-                return this.m_eUpdateSource == RecoveryManagerOLUSourceType.FROM_HP;
+                return this.m_eUpdateSource == RecoveryManagerOLUSourceType.eHPStoreVirtualOnline;
             }
         }
         public bool AutoUpdateSourceIs_FTP
         {
             get
             {
-                return this.m_eUpdateSource == RecoveryManagerOLUSourceType.FROM_USER_SPECIFIED_FTP;
+                return this.m_eUpdateSource == RecoveryManagerOLUSourceType.eOtherFTP;
             }
         }
 
@@ -365,7 +365,7 @@ namespace RalbeRo.ViewModel
         {
             get
             {
-                return this.m_eUpdateSource == RecoveryManagerOLUSourceType.FROM_NETWORK_SHARE;
+                return this.m_eUpdateSource == RecoveryManagerOLUSourceType.eNetworkShare;
             }
         }
 
@@ -449,9 +449,9 @@ namespace RalbeRo.ViewModel
         /// </summary>
         private ObservableCollectionNotify<KeyValuePair<RecoveryManagerOLUSourceType, string>> mUpgradeComboOptions = new ObservableCollectionNotify<KeyValuePair<RecoveryManagerOLUSourceType, string>>()
         {
-            new KeyValuePair<RecoveryManagerOLUSourceType,string>(RecoveryManagerOLUSourceType.FROM_HP,BaseViewModel.GetResourceString("LBL_FTPDetailView_HPSolteDexOnlineUpgrades")),
-            new KeyValuePair<RecoveryManagerOLUSourceType,string>(RecoveryManagerOLUSourceType.FROM_USER_SPECIFIED_FTP,BaseViewModel.GetResourceString("LBL_FTPDetailView_InternalFTPUpgrades")),
-            new KeyValuePair<RecoveryManagerOLUSourceType,string>(RecoveryManagerOLUSourceType.FROM_NETWORK_SHARE,BaseViewModel.GetResourceString("LBL_FTPDetailView_NetworkSharedUpgrades")),
+            new KeyValuePair<RecoveryManagerOLUSourceType,string>(RecoveryManagerOLUSourceType.eHPStoreVirtualOnline,BaseViewModel.GetResourceString("LBL_FTPDetailView_HPSolteDexOnlineUpgrades")),
+            new KeyValuePair<RecoveryManagerOLUSourceType,string>(RecoveryManagerOLUSourceType.eOtherFTP,BaseViewModel.GetResourceString("LBL_FTPDetailView_InternalFTPUpgrades")),
+            new KeyValuePair<RecoveryManagerOLUSourceType,string>(RecoveryManagerOLUSourceType.eNetworkShare,BaseViewModel.GetResourceString("LBL_FTPDetailView_NetworkSharedUpgrades")),
         };
 
         private RelayCommand mStartStopServiceCommand;
@@ -511,7 +511,7 @@ namespace RalbeRo.ViewModel
 
                 switch (m_eUpdateSource)
                 {
-                    case RecoveryManagerOLUSourceType.FROM_USER_SPECIFIED_FTP:
+                    case RecoveryManagerOLUSourceType.eOtherFTP:
                         // Adds the scheme if it is missing and updates the field itself, so the
                         // path keeps the prefix afterwards.
                         if (m_strFTPPath.StartsWith("ftp://") == false)
@@ -521,7 +521,7 @@ namespace RalbeRo.ViewModel
                         Url = "ftp://" + m_strFTPUsername + ":" + m_strFTPPassword + "@" + m_strFTPPath.Substring("ftp://".Length, m_strFTPPath.Length - "ftp://".Length);
                         RegistrySettings.SetOLUSource_UserFTPSiteDetails(Url);
                         break;
-                    case RecoveryManagerOLUSourceType.FROM_NETWORK_SHARE:
+                    case RecoveryManagerOLUSourceType.eNetworkShare:
                         if (m_strNetworkSharedUpgradesDirectoryPath.EndsWith("\\") == false)
                         {
                             m_strNetworkSharedUpgradesDirectoryPath = m_strNetworkSharedUpgradesDirectoryPath + "\\";
@@ -556,7 +556,7 @@ namespace RalbeRo.ViewModel
             m_eUpdateSource = RegistrySettings.GetOLUSource();
             // The stored FTP details are turned by Common.GetFtpDetails into user name, password
             // and path, which are written straight into the static fields through ref.
-            Common.GetFtpDetails(RegistrySettings.GetOLUSource_UserFTPSiteDetails(), ref m_strFTPUsername, ref m_strFTPPassword, ref m_strFTPPath);
+            Common.GetFtpDetails(RegistrySettings.GetOLUSource_UserFTPSiteDetails(), out m_strFTPUsername, out m_strFTPPassword, out m_strFTPPath);
             //Check for Update Interval
             string strDateAndTimeDetails = RegistrySettings.GetOLU_CheckForUpdateInterval();
             if (!string.IsNullOrEmpty(strDateAndTimeDetails))

@@ -10,7 +10,6 @@
  */
 using System.Diagnostics;
 using System.Linq;
-using CSLogger;
 using FenvoLio;
 using FileSearch = FenvoLio.API.FileSearch;
 using SnapshotInfo = FenvoLio.API.SnapshotInfo;
@@ -147,7 +146,7 @@ namespace RalbeRo.ViewModel
 				// Reloading the cache here keeps the Count checks in Next and Back accurate after
 				// a mount or unmount; the flag makes the dropdown lists refresh later.
 				mMountedSnapshotsDirtyFlag = true;
-                API.GetMountedSnapshotInfoFromCache(AppManagedType.All,Global.sSelectAllFilterDateStart,Global.sSelectAllFilterDateEnd,ref mSnapshotCollection);
+                API.GetMountedSnapshotInfoFromCache(AppManagedType.All,Global.sSelectAllFilterDateStart,Global.sSelectAllFilterDateEnd,out mSnapshotCollection);
 			} 
 			else if (e.PropertyName == sUserPreferencesChanged)
 			{
@@ -433,10 +432,10 @@ namespace RalbeRo.ViewModel
                   						: GetResourceString("DateEnd") + ": " + Filter.DateEndString + " & ";
 				typeSummary += Filter.ManagementGroupName == Global.sSelectAllFilter 
                   						? string.Empty 
-                  						: GetResourceString("ManagementGroup") + ": " + Filter.ManagementGroupName + " & ";
+                  						: GetResourceString("ColHeader_ManagementGroup") + ": " + Filter.ManagementGroupName + " & ";
 				typeSummary += Filter.VolumeName == Global.sSelectAllFilter
                   						? string.Empty
-					                      	: GetResourceString("Volume") + ": " + Filter.VolumeName + " & ";
+					                      	: GetResourceString("ColHeader_Volume") + ": " + Filter.VolumeName + " & ";
 				typeSummary += Filter.SnapshotName == Global.sSelectAllFilter
                   						? string.Empty
 					                      	: GetResourceString("Snapshot") + ": " + Filter.SnapshotName + " & ";
@@ -804,7 +803,7 @@ namespace RalbeRo.ViewModel
 			try
 			{
 				// The filter values are passed in, and the result list is filled by reference.
-				result = API.SearchFile(mFilter.ManagementGroupName,mFilter.File,mFilter.VolumeName,mFilter.SnapshotName,mFilter.DateStart,mFilter.DateEnd,true,ref mCoordinator,ref list);
+				result = API.SearchFile(mFilter.ManagementGroupName,mFilter.File,mFilter.VolumeName,mFilter.SnapshotName,mFilter.DateStart,mFilter.DateEnd,true,ref mCoordinator,ref list,0,90);
 				
 				// Partial results from reachable devices are treated as success and shown instead
 				// of reported as an error.
@@ -963,7 +962,7 @@ namespace RalbeRo.ViewModel
 					// Check if source and destination are the same
 					if (fileToCheck.SourcePath == fileToCheck.DestinationPath)
 					{
-                        result.code = ReturnInfo.Code.GENERAL_ERROR;
+                        result.code = ReturnInfo.Code.Failed;
 						result.message = GetResourceString("ErrorMsg_FileCopySameSourceDestPath");
 					}
 					else if (!fileToCheck.IsFolder)
@@ -1069,7 +1068,7 @@ namespace RalbeRo.ViewModel
             List<SnapshotInfo> aList = new List<SnapshotInfo>();
             // The snapshot list is read into its own local copy here, so the wizard's shared
             // mSnapshotCollection is left as it is.
-            API.GetMountedSnapshotInfoFromCache(AppManagedType.All,Global.sSelectAllFilterDateStart,Global.sSelectAllFilterDateEnd,ref aList);
+            API.GetMountedSnapshotInfoFromCache(AppManagedType.All,Global.sSelectAllFilterDateStart,Global.sSelectAllFilterDateEnd,out aList);
 
 		    string errorStr = "";
 			//make sure the files are not being restored to a mounted dir
@@ -1256,7 +1255,7 @@ namespace RalbeRo.ViewModel
             API.GetMountedSnapshotInfoFromCache(AppManagedType.All,
 				                                   Global.sSelectAllFilterDateStart,
 				                                   Global.sSelectAllFilterDateEnd,
-				                                   ref mSnapshotCollection			
+				                                   out mSnapshotCollection			
                 );
             Mouse.OverrideCursor = null;
 			
@@ -1279,7 +1278,7 @@ namespace RalbeRo.ViewModel
 			API.GetMountedSnapshotInfoFromCache(AppManagedType.All,
 				                                   Global.sSelectAllFilterDateStart,
 				                                   Global.sSelectAllFilterDateEnd,
-				                                   ref mSnapshotCollection);
+				                                   out mSnapshotCollection);
 			
 			// Grouping by the value itself with orderby gives each name once, in sorted order.
 			var uniqueSnapshotNameGroups = from item in mSnapshotCollection
@@ -1414,7 +1413,7 @@ namespace RalbeRo.ViewModel
 						catch (Exception create_dest_path_error)
 						{
                             Common.LogError(create_dest_path_error);
-                            result.code = ReturnInfo.Code.UNEXPECTED_ERROR;
+                            result.code = ReturnInfo.Code.Exception;
 							result.message = GetResourceString("ErrorMsg_UnexpectedError") + "\n" + create_dest_path_error.Message;
 							return result;
 						}
@@ -1426,7 +1425,7 @@ namespace RalbeRo.ViewModel
 				catch (Exception error)
 				{
 					Common.LogError(error);
-                    result.code = ReturnInfo.Code.UNEXPECTED_ERROR;
+                    result.code = ReturnInfo.Code.Exception;
 					result.message = GetResourceString("ErrorMsg_UnexpectedError") + "\n" + error.Message;
 					return result;
 				}
@@ -1455,7 +1454,7 @@ namespace RalbeRo.ViewModel
 
 					Common.LogMessage("\r\n\r\nBeginning copy folder:\r\n" + sourceDir + "\r\nto:\r\n" + destDir);
 					int copyResult = Common.CopyDirectory(sourceDir,destDir);
-					// A nonzero result becomes a GENERAL_ERROR, and the logged text, including the
+					// A nonzero result becomes a Failed code, and the logged text, including the
 					// code, becomes the item's Summary.
 					if (copyResult != 0)
 					{
@@ -1465,7 +1464,7 @@ namespace RalbeRo.ViewModel
 							logString += " (Access Denied)";
 						}
                         Common.LogError(logString);
-                        result.code = ReturnInfo.Code.GENERAL_ERROR;
+                        result.code = ReturnInfo.Code.Failed;
 						result.message = logString;
 						return result;
 					}
@@ -1473,7 +1472,7 @@ namespace RalbeRo.ViewModel
 				catch(Exception error)
 				{
                     Common.LogError(error);
-                    result.code = ReturnInfo.Code.UNEXPECTED_ERROR;
+                    result.code = ReturnInfo.Code.Exception;
 					result.message = GetResourceString("ErrorMsg_UnexpectedError") + "\n" + error.Message;
 				}
 			}

@@ -3,7 +3,7 @@
  * folder and size limit into bindable properties. The screen edits them, and PushToModel writes
  * them back to the logger settings and opens or closes the debug log file. Nothing edited takes
  * effect until PushToModel runs. DeleteOldSupportLogs does not use the edited values: it reads the
- * stored folder itself and removes the files of three log kinds.
+ * stored folder itself and removes the files whose names start with the GUI's log base name.
  */
 using System;
 using NorlaTor;
@@ -111,11 +111,11 @@ namespace RalbeRo.ViewModel
         {
             string sLogDirectory = "";
             bool bResult;
-            bool bLoggingIsEnabled = NorlaTor.CSLogger.IsLoggingEnabled(NorlaTor.EVLATRORegistry.SupportLogsApp.RalbeRo);
-            bLoggingIsEnabled = NorlaTor.CSLogger.IsLoggingEnabled(NorlaTor.EVLATRORegistry.SupportLogsApp.RalbeRo);
+            bool bLoggingIsEnabled = NorlaTor.CSLogger.IsLoggingEnabled(NorlaTor.EVLATRORegistry.SupportLogsApp.RecoveryManagerUI);
+            bLoggingIsEnabled = NorlaTor.CSLogger.IsLoggingEnabled(NorlaTor.EVLATRORegistry.SupportLogsApp.RecoveryManagerUI);
             // If the folder lookup fails, an error box is shown but loading goes on with whatever
             // folder came back, which may then be replaced by the fallback below.
-            bResult = NorlaTor.CSLogger.GetLogDirectory(NorlaTor.EVLATRORegistry.SupportLogsApp.RalbeRo, ref sLogDirectory);
+            bResult = NorlaTor.CSLogger.GetLogDirectory(NorlaTor.EVLATRORegistry.SupportLogsApp.RecoveryManagerUI, out sLogDirectory);
             if (!bResult)
             {
                 ShowAndLogError();
@@ -134,23 +134,17 @@ namespace RalbeRo.ViewModel
 
         public bool PushToModel()
         {
-            // Both the main and the operation log kinds get the same folder, so after a save they
-            // always share it.
-            NorlaTor.CSLogger.UpdateLogDirectory(NorlaTor.EVLATRORegistry.SupportLogsApp.RalbeRo, SupportLogsDirectoryPath);
-            NorlaTor.CSLogger.UpdateLogDirectory(NorlaTor.EVLATRORegistry.SupportLogsApp.RalbeRo_Operation, SupportLogsDirectoryPath);
-            // Enabling marks both kinds enabled and opens the debug log file; disabling marks both
+            NorlaTor.CSLogger.UpdateLogDirectory(NorlaTor.EVLATRORegistry.SupportLogsApp.RecoveryManagerUI, SupportLogsDirectoryPath);
+            // Enabling marks the GUI's log enabled and opens the debug log file; disabling marks it
             // disabled and closes it, so LoggingIsActive follows the saved choice.
             if (EnableSupportLogs == true)
             {
-                NorlaTor.CSLogger.EnableLogging(NorlaTor.EVLATRORegistry.SupportLogsApp.RalbeRo);
-                NorlaTor.CSLogger.EnableLogging(NorlaTor.EVLATRORegistry.SupportLogsApp.RalbeRo_Operation);
+                NorlaTor.CSLogger.EnableLogging(NorlaTor.EVLATRORegistry.SupportLogsApp.RecoveryManagerUI);
                 // Enable logging
-                FenvoLio.Common.OpenDebugLogFile(NorlaTor.EVLATRORegistry.SupportLogsApp.RalbeRo);
+                FenvoLio.Common.OpenDebugLogFile(NorlaTor.EVLATRORegistry.SupportLogsApp.RecoveryManagerUI);
             } else
             {
-                NorlaTor.CSLogger.DisableLogging(NorlaTor.EVLATRORegistry.SupportLogsApp.RalbeRo);
-                // Disable logging
-                NorlaTor.CSLogger.DisableLogging(NorlaTor.EVLATRORegistry.SupportLogsApp.RalbeRo_Operation);
+                NorlaTor.CSLogger.DisableLogging(NorlaTor.EVLATRORegistry.SupportLogsApp.RecoveryManagerUI);
                 // Disable logging
                 FenvoLio.Common.CloseDebugLogFile();
             }
@@ -178,7 +172,7 @@ namespace RalbeRo.ViewModel
                 string sSupportLogsDirectory = "";
                 // Reads the stored folder rather than SupportLogsDirectoryPath, so unsaved edits
                 // on the screen do not change which folder is cleaned.
-                bool bResult = NorlaTor.EVLATRORegistry.GetSupportLogDirectory(NorlaTor.EVLATRORegistry.SupportLogsApp.RalbeRo, ref sSupportLogsDirectory);
+                bool bResult = NorlaTor.EVLATRORegistry.GetSupportLogDirectory(NorlaTor.EVLATRORegistry.SupportLogsApp.RecoveryManagerUI, out sSupportLogsDirectory);
                 if (bResult == false)
                 {
                     FenvoLio.Common.LogError("DeleteOldSupportLogs - Failed to retrieve the support log directory - no action taken");
@@ -187,26 +181,9 @@ namespace RalbeRo.ViewModel
 
                 // For a base name B the search pattern becomes B*.*, which matches files whose
                 // names start with B in the top folder only; subfolders are not searched.
-                string sBaseFileName = NorlaTor.EVLATRORegistry.TranslateSupportLogsAppToBaseFileName(NorlaTor.EVLATRORegistry.SupportLogsApp.RalbeRo);
+                string sBaseFileName = NorlaTor.EVLATRORegistry.TranslateSupportLogsAppToBaseFileName(NorlaTor.EVLATRORegistry.SupportLogsApp.RecoveryManagerUI);
                 sBaseFileName += "*.*";
                 string[] LogFileNames = System.IO.Directory.GetFiles(sSupportLogsDirectory, sBaseFileName);
-                foreach (string file in LogFileNames)
-                {
-                    FenvoLio.Common.DeleteFile(file);
-                }
-
-                // The undelete kind is cleaned here even though PushToModel never configures it.
-                sBaseFileName = NorlaTor.EVLATRORegistry.TranslateSupportLogsAppToBaseFileName(NorlaTor.EVLATRORegistry.SupportLogsApp.RalbeRo_Undelete);
-                sBaseFileName += "*.*";
-                LogFileNames = System.IO.Directory.GetFiles(sSupportLogsDirectory, sBaseFileName);
-                foreach (string file in LogFileNames)
-                {
-                    FenvoLio.Common.DeleteFile(file);
-                }
-
-                sBaseFileName = NorlaTor.EVLATRORegistry.TranslateSupportLogsAppToBaseFileName(NorlaTor.EVLATRORegistry.SupportLogsApp.RalbeRo_Operation);
-                sBaseFileName += "*.*";
-                LogFileNames = System.IO.Directory.GetFiles(sSupportLogsDirectory, sBaseFileName);
                 foreach (string file in LogFileNames)
                 {
                     FenvoLio.Common.DeleteFile(file);

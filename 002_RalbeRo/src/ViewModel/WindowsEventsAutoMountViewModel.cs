@@ -23,6 +23,11 @@ using NorlaTor;
 
 namespace RalbeRo.ViewModel
 {
+    /// <summary>
+    /// Page that a navigation button of the events screen moves to (see CustomPaging).
+    /// </summary>
+    public enum PagingMode { First, Next, Previous, Last }
+
     public class WindowsEventsAutoMountViewModel : BaseViewModel
     {
         #region Members
@@ -576,7 +581,7 @@ namespace RalbeRo.ViewModel
             // text matches neither string, nothing happens.
             if (ServiceButtonText.Equals(BaseViewModel.GetResourceString("BtnTxt_StopAutoMountService"), StringComparison.InvariantCultureIgnoreCase))
             {
-                MessageBoxResult result = BaseViewModel.ShowWarningYesNo(BaseViewModel.GetResourceString("WindowsEventsAutoMountService"), BaseViewModel.GetResourceString("WarningMsg_StopAutoMountService"));
+                MessageBoxResult result = BaseViewModel.ShowWarningYesNo(BaseViewModel.GetResourceString("WindowTitle_WindowsEventsAutoMountService"), BaseViewModel.GetResourceString("WarningMsg_StopAutoMountService"));
                 if (result == MessageBoxResult.Yes)
                 {
                     // Status and button text change only when the service call returns true;
