@@ -1073,7 +1073,8 @@ namespace NorlaTor
         public enum SupportLogsApp
         {
             AASM_VSS = 0, AASM_HostProvider = 1, AASM_VMwareIntegration = 2, AASM_VMwareGauche = 3, AASM_AuthConsole = 4,
-            CLIQ=5, RecoveryManagerUI=6, RecoveryManagerAutoMount=7, RecoveryManagerOLU=8, Zero2VSA=9
+            CLIQ=5, RecoveryManagerUI=6, RecoveryManagerAutoMount=7, RecoveryManagerOLU=8, Zero2VSA=9,
+            RalbeRo_Operation=10, RalbeRo_Undelete=11
         } 
 
         // Translates a SupportLogsApp type to the appropriate registry key root
@@ -1101,12 +1102,14 @@ namespace NorlaTor
                         strReturnVal = m_strStoreVirtualBaseKey_CLIQ;
                         break;
                     }
-                // The three Recovery Manager members likewise share
+                // The Recovery Manager members likewise share
                 // m_strStoreVirtualBaseKey_RecoveryManager, so their settings are common even
                 // though their log file names differ.
                 case SupportLogsApp.RecoveryManagerUI:
                 case SupportLogsApp.RecoveryManagerAutoMount:
                 case SupportLogsApp.RecoveryManagerOLU:
+                case SupportLogsApp.RalbeRo_Operation:
+                case SupportLogsApp.RalbeRo_Undelete:
                     {
                         strReturnVal = m_strStoreVirtualBaseKey_RecoveryManager;
                         break;
@@ -1180,6 +1183,16 @@ namespace NorlaTor
                 case SupportLogsApp.RecoveryManagerOLU:
                     {
                         strReturnVal = "RecoveryManager-OLU";
+                        break;
+                    }
+                case SupportLogsApp.RalbeRo_Operation:
+                    {
+                        strReturnVal = "RecoveryManager-Operation";
+                        break;
+                    }
+                case SupportLogsApp.RalbeRo_Undelete:
+                    {
+                        strReturnVal = "RecoveryManager-Undelete";
                         break;
                     }
                 #endregion

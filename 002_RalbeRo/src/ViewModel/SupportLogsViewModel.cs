@@ -3,7 +3,7 @@
  * folder and size limit into bindable properties. The screen edits them, and PushToModel writes
  * them back to the logger settings and opens or closes the debug log file. Nothing edited takes
  * effect until PushToModel runs. DeleteOldSupportLogs does not use the edited values: it reads the
- * stored folder itself and removes the files whose names start with the GUI's log base name.
+ * stored folder itself and removes the files of three log kinds.
  */
 using System;
 using NorlaTor;
@@ -134,17 +134,23 @@ namespace RalbeRo.ViewModel
 
         public bool PushToModel()
         {
+            // Both the main and the operation log kinds get the same folder, so after a save they
+            // always share it.
             NorlaTor.CSLogger.UpdateLogDirectory(NorlaTor.EVLATRORegistry.SupportLogsApp.RecoveryManagerUI, SupportLogsDirectoryPath);
-            // Enabling marks the GUI's log enabled and opens the debug log file; disabling marks it
+            NorlaTor.CSLogger.UpdateLogDirectory(NorlaTor.EVLATRORegistry.SupportLogsApp.RalbeRo_Operation, SupportLogsDirectoryPath);
+            // Enabling marks both kinds enabled and opens the debug log file; disabling marks both
             // disabled and closes it, so LoggingIsActive follows the saved choice.
             if (EnableSupportLogs == true)
             {
                 NorlaTor.CSLogger.EnableLogging(NorlaTor.EVLATRORegistry.SupportLogsApp.RecoveryManagerUI);
+                NorlaTor.CSLogger.EnableLogging(NorlaTor.EVLATRORegistry.SupportLogsApp.RalbeRo_Operation);
                 // Enable logging
                 FenvoLio.Common.OpenDebugLogFile(NorlaTor.EVLATRORegistry.SupportLogsApp.RecoveryManagerUI);
             } else
             {
                 NorlaTor.CSLogger.DisableLogging(NorlaTor.EVLATRORegistry.SupportLogsApp.RecoveryManagerUI);
+                // Disable logging
+                NorlaTor.CSLogger.DisableLogging(NorlaTor.EVLATRORegistry.SupportLogsApp.RalbeRo_Operation);
                 // Disable logging
                 FenvoLio.Common.CloseDebugLogFile();
             }
@@ -184,6 +190,23 @@ namespace RalbeRo.ViewModel
                 string sBaseFileName = NorlaTor.EVLATRORegistry.TranslateSupportLogsAppToBaseFileName(NorlaTor.EVLATRORegistry.SupportLogsApp.RecoveryManagerUI);
                 sBaseFileName += "*.*";
                 string[] LogFileNames = System.IO.Directory.GetFiles(sSupportLogsDirectory, sBaseFileName);
+                foreach (string file in LogFileNames)
+                {
+                    FenvoLio.Common.DeleteFile(file);
+                }
+
+                // The undelete kind is cleaned here even though PushToModel never configures it.
+                sBaseFileName = NorlaTor.EVLATRORegistry.TranslateSupportLogsAppToBaseFileName(NorlaTor.EVLATRORegistry.SupportLogsApp.RalbeRo_Undelete);
+                sBaseFileName += "*.*";
+                LogFileNames = System.IO.Directory.GetFiles(sSupportLogsDirectory, sBaseFileName);
+                foreach (string file in LogFileNames)
+                {
+                    FenvoLio.Common.DeleteFile(file);
+                }
+
+                sBaseFileName = NorlaTor.EVLATRORegistry.TranslateSupportLogsAppToBaseFileName(NorlaTor.EVLATRORegistry.SupportLogsApp.RalbeRo_Operation);
+                sBaseFileName += "*.*";
+                LogFileNames = System.IO.Directory.GetFiles(sSupportLogsDirectory, sBaseFileName);
                 foreach (string file in LogFileNames)
                 {
                     FenvoLio.Common.DeleteFile(file);
