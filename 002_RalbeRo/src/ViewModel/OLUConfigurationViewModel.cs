@@ -287,7 +287,8 @@ namespace RalbeRo.ViewModel
 
         /// <summary>
         /// These three flags act as a radio group over one enum field. Each getter compares against
-        /// its mode, and any assignment, true or false, selects that mode.
+        /// its mode, and assigning true selects that mode; the false a radio button sends when
+        /// another one is checked is ignored.
         /// </summary>
         public bool AutoUpdateCheckDisabled
         {
@@ -297,7 +298,8 @@ namespace RalbeRo.ViewModel
             }
             set
             {
-                m_eAutomaticUpdateState = RecoveryManagerOLUTypes.eDoNotAutoCheckForUpdates;
+                if (value)
+                    m_eAutomaticUpdateState = RecoveryManagerOLUTypes.eDoNotAutoCheckForUpdates;
                 this.OnPropertyChanged("AutomaticDownloadStatus");
             }
         }
@@ -310,7 +312,8 @@ namespace RalbeRo.ViewModel
             }
             set
             {
-                m_eAutomaticUpdateState = RecoveryManagerOLUTypes.eAutoCheckWithManualDownload;
+                if (value)
+                    m_eAutomaticUpdateState = RecoveryManagerOLUTypes.eAutoCheckWithManualDownload;
                 this.OnPropertyChanged("AutomaticDownloadStatus");
             }
         }
@@ -323,7 +326,8 @@ namespace RalbeRo.ViewModel
             }
             set
             {
-                m_eAutomaticUpdateState = RecoveryManagerOLUTypes.eAutoCheckWithAutoDownload;
+                if (value)
+                    m_eAutomaticUpdateState = RecoveryManagerOLUTypes.eAutoCheckWithAutoDownload;
                 this.OnPropertyChanged("AutomaticDownloadStatus");
             }
         }
