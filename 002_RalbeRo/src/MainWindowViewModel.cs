@@ -154,7 +154,7 @@ namespace RalbeRo
                 {
                     strServerVersion = string.Empty;
                     strFileName = string.Empty;
-                    if (xn.InnerText.Contains("IXVEVO SolteDex Recovery Manager"))
+                    if (xn.InnerText.Contains(RecoveryManagerOLUSupport.m_strManifestProductDescription))
                     {
                         lastnode = xn.ParentNode;
                         foreach (XmlNode node in lastnode.ChildNodes)
