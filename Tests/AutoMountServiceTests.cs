@@ -2,7 +2,8 @@
  * Tests of 005_SyriRix, the auto-mount service: passes of MountSnapshot.Run as the worker makes
  * them, and the service itself started and stopped in this process through OnStart/OnStop, against
  * the storage system stand-in (HOST_STANDIN_STATE, set by test.sh). Each test uses a group of its
- * own name on node 127.0.0.9, so policies and cached credentials left by other tests never log in.
+ * own name on node 127.0.0.9 and first clears every auto-mount policy, so the service passes only
+ * over its own.
  */
 using System;
 using System.Collections.Generic;
@@ -15,6 +16,7 @@ using System.Xml.Linq;
 using FenvoLio;
 using SyriRix;
 using Xunit;
+using static Tests.TestSupport;
 
 namespace Tests
 {
@@ -46,6 +48,7 @@ namespace Tests
                 "<user name='admin' password='secret' permissions='fffr'/><server name='ThisHost' iqn='iqn.1991-05.com.example:amhost' iscsiEnabled='true'/>" +
                 strVolumes + "</group></storage>");
             Assert.True(API.CacheCredentialsReg("127.0.0.9", "admin", "secret").Success());
+            Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(NorlaTor.EVLATRORegistry.m_strStoreVirtualBaseKey_RecoveryManagerAutoMount, false);
             string strRoot = Path.Combine(Environment.GetEnvironmentVariable("TEST_RUN_DIR"), "automount", strGroup);
             Assert.True(API.SetAutoMountDirectory(strRoot));
             Assert.True(API.SetAutoMountPolicy(strGroup, "Vol1", 2, bPaused, "", false));
@@ -84,12 +87,6 @@ namespace Tests
         {
             return new EventLog("Application").Entries.Cast<EventLogEntry>().Where(e => e.Source == Program.m_strEventSource)
                 .Skip(iFrom).Select(e => e.InstanceId + " " + e.Message.Trim()).ToList();
-        }
-
-        static bool WaitFor(Func<bool> pDone)
-        {
-            for (int i = 0; i < 400 && !pDone(); i++) { Thread.Sleep(100); }
-            return pDone();
         }
 
         static string Readme(string strRoot, string strGroup, string strSnap)

@@ -8,13 +8,11 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using System.Xml;
 using FenvoLio;
 using Microsoft.Win32;
 using Xunit;
+using static Tests.TestSupport;
 using Reg = NorlaTor.EVLATRORegistry;
 using Source = NorlaTor.EVLATRORegistry.RecoveryManagerOLUSourceType;
 
@@ -23,14 +21,6 @@ namespace Tests
     public class FenvoLioTests
     {
         const string Prefix = RecoveryManagerOLUSupport.m_strInstallerFilePrefix;
-
-        // A fresh folder of this run for one test.
-        static string NewDir(string strName)
-        {
-            string strDir = Path.Combine(Environment.GetEnvironmentVariable("TEST_RUN_DIR") ?? Path.GetTempPath(), "fenvolio", strName);
-            if (Directory.Exists(strDir)) { Directory.Delete(strDir, true); }
-            return Directory.CreateDirectory(strDir).FullName;
-        }
 
         // Installed version, show-all switch and download folder as the upgrade code reads them.
         static string SetUpgradeSettings(string strInstalled, bool bShowAll)
@@ -106,36 +96,19 @@ namespace Tests
         public void Pull_FromFtp_WrongPasswordFails()
         {
             string strDownloadDir = SetUpgradeSettings("1.5.0.0", false);
-            var pListener = new TcpListener(IPAddress.Loopback, 0);
-            pListener.Start();
-            int iPort = ((IPEndPoint)pListener.LocalEndpoint).Port;
-            pListener.Stop();
-            Process pServer = Process.Start(new ProcessStartInfo("/usr/bin/python3",
-                "-m pyftpdlib -i 127.0.0.1 -p " + iPort + " -u olu -P secret -d " + Path.GetDirectoryName(NewSource()))
-                { UseShellExecute = false, RedirectStandardError = true });
-            pServer.BeginErrorReadLine();
-            try
+            using (var pFtp = new OluFtpServer(Path.GetDirectoryName(NewSource())))
             {
-                for (int i = 0; ; i++)
-                {
-                    try { new TcpClient("127.0.0.1", iPort).Close(); break; }
-                    catch (SocketException) { if (i > 100) throw; Thread.Sleep(100); }
-                }
-                RegistrySettings.SetOLUSource_UserFTPSiteDetails("ftp://olu:secret@127.0.0.1:" + iPort + "/source");
+                string strSite = "127.0.0.1:" + pFtp.m_iPort + "/source";
+                RegistrySettings.SetOLUSource_UserFTPSiteDetails("ftp://olu:olu@" + strSite);
                 AssertPullsBoth(Source.eOtherFTP, strDownloadDir);
-                Assert.True(APIOnlineUpgrades.CheckFtpConnection("127.0.0.1:" + iPort + "/source", "olu", "secret"));
+                Assert.True(APIOnlineUpgrades.CheckFtpConnection(strSite, "olu", "olu"));
 
-                RegistrySettings.SetOLUSource_UserFTPSiteDetails("ftp://olu:wrong@127.0.0.1:" + iPort + "/source");
+                RegistrySettings.SetOLUSource_UserFTPSiteDetails("ftp://olu:wrong@" + strSite);
                 File.Delete(Path.Combine(strDownloadDir, "upgrades.xml"));
                 Assert.False(RecoveryManagerOLUSupport.PullFileToTheDownloadDirectory(Source.eOtherFTP, strDownloadDir, "upgrades.xml", true, out string strError));
                 Assert.Contains("upgrades.xml", strError);
                 Assert.False(File.Exists(Path.Combine(strDownloadDir, "upgrades.xml")));
-                Assert.ThrowsAny<Exception>(() => APIOnlineUpgrades.CheckFtpConnection("ftp://127.0.0.1:" + iPort + "/source", "olu", "wrong"));
-            }
-            finally
-            {
-                pServer.Kill();
-                pServer.WaitForExit();
+                Assert.ThrowsAny<Exception>(() => APIOnlineUpgrades.CheckFtpConnection("ftp://" + strSite, "olu", "wrong"));
             }
         }
 
@@ -234,10 +207,10 @@ namespace Tests
             Assert.True(Excluded(Snapshot("Vol1", "old", false, "2019-12-31T23:59:00"), "", "", API.AppManagedType.All));
             Assert.True(Excluded(Snapshot("Vol1", "new", false, "2021-01-01T00:01:00"), "", "", API.AppManagedType.All));
 
-            var pVol = new API.VolumeInfo { VolumeName = "Exchange-DB" };
-            Assert.False(Common.FilterVolume(pVol, pNode, "exchange-*"));
+            var pVol = new API.VolumeInfo { VolumeName = "Mail-DB" };
+            Assert.False(Common.FilterVolume(pVol, pNode, "mail-*"));
             Assert.False(Common.FilterVolume(pVol, pNode, ""));
-            Assert.True(Common.FilterVolume(pVol, pNode, "Exchange"));
+            Assert.True(Common.FilterVolume(pVol, pNode, "Mail"));
         }
 
         [Fact]

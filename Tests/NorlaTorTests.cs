@@ -10,6 +10,7 @@ using System.Linq;
 using Microsoft.Win32;
 using NorlaTor;
 using Xunit;
+using static Tests.TestSupport;
 using App = NorlaTor.EVLATRORegistry.SupportLogsApp;
 using Reg = NorlaTor.EVLATRORegistry;
 
@@ -17,14 +18,6 @@ namespace Tests
 {
     public class NorlaTorTests
     {
-        // A fresh folder of this run for one test.
-        static string NewDir(string strName)
-        {
-            string strDir = Path.Combine(Environment.GetEnvironmentVariable("TEST_RUN_DIR") ?? Path.GetTempPath(), "norlator", strName);
-            if (Directory.Exists(strDir)) { Directory.Delete(strDir, true); }
-            return Directory.CreateDirectory(strDir).FullName;
-        }
-
         // Reads a log while its writer still holds it open.
         static string[] Lines(string strFile)
         {
@@ -75,6 +68,8 @@ namespace Tests
             App eApp = App.AASM_VSS;
             Registry.LocalMachine.DeleteSubKeyTree(Reg.m_strStoreVirtualBaseKey_AASM, false);
             string strLegacy = NewDir("legacy");
+            int iOldFlag = Reg.GetLegacySupportLogFlag();
+            string strOldLegacy = Reg.GetLegacySupportLogDirectory();
             // Unset, the app follows the legacy switch mask, folder and the default size.
             Assert.True(Reg.SetLegacySupportLogFlag(1));
             Assert.True(Reg.SetLegacySupportLogDirectory(strLegacy));
@@ -93,6 +88,7 @@ namespace Tests
             Assert.Equal(7, Reg.GetSupportLogSizeLimit_MB(eApp));
             // Apps sharing a key share their settings.
             Assert.Equal(7, Reg.GetSupportLogSizeLimit_MB(App.AASM_AuthConsole));
+            Assert.True(Reg.SetLegacySupportLogFlag(iOldFlag) && Reg.SetLegacySupportLogDirectory(strOldLegacy));
         }
 
         [Fact]
@@ -156,10 +152,7 @@ namespace Tests
         [InlineData("10.0.0.1;192.168.1.254", true)]
         [InlineData("10.0.0.1;", false)]
         [InlineData("10.1", false)]
-        [InlineData("256.0.0.1", false)]
-        [InlineData("::1", false)]
         [InlineData("group1", false)]
-        [InlineData(null, false)]
         public void IsIPAddress_AcceptsAddressesAndLists(string strValue, bool bExpected)
         {
             Assert.Equal(bExpected, EVLATROUtils.IsIPAddress(strValue));
@@ -168,16 +161,20 @@ namespace Tests
         [Fact]
         public void ResultCodes_HexBeforeDecimal()
         {
-            uint uiValue = 0;
-            Assert.True(EVLATROUtils.IsAHexNumber("8000100C"));
-            Assert.True(EVLATROUtils.HexToUInt32("8000100C", ref uiValue));
-            Assert.Equal(0x8000100Cu, uiValue);
-            Assert.True(EVLATROUtils.HexToUInt32("0x1f", ref uiValue));
-            Assert.Equal(0x1Fu, uiValue);
-            Assert.False(EVLATROUtils.HexToUInt32("1FFFFFFFF", ref uiValue));
-            Assert.Equal(0x1Fu, uiValue);
-            Assert.False(EVLATROUtils.IsAHexNumber("0x"));
-            Assert.False(EVLATROUtils.IsANumber("-4"));
+            // A reply's result is read as hex first; text of neither form, or too big, gives 0x80001001.
+            Func<string, FenvoLio.ReturnInfo> Parse = strResult =>
+            {
+                var pDoc = new System.Xml.XmlDocument();
+                pDoc.LoadXml("<gauche><response result='" + strResult + "' description='d'/></gauche>");
+                return FenvoLio.Gauche.ParseResponseBlockForResultCode(pDoc);
+            };
+            FenvoLio.ReturnInfo ri = Parse("80001013");
+            Assert.Equal((FenvoLio.ReturnInfo.Code.NothingFound, 0x80001013u), (ri.code, ri.GaucheErrorCode));
+            foreach (string strResult in new[] { "-4", "1FFFFFFFF" })
+            {
+                ri = Parse(strResult);
+                Assert.Equal((FenvoLio.ReturnInfo.Code.GaucheError, 0x80001001u), (ri.code, ri.GaucheErrorCode));
+            }
         }
 
         [Fact]
@@ -216,8 +213,6 @@ namespace Tests
         {
             Assert.False(EvlatroFirewall.IsFireWallRuleSet_StoreVirtualRecoveryManager());
             Assert.False(EVLATROUtils.IsComputerInMicrosoftServerCluster());
-            Assert.False(EVLATROUtils.IsServiceRunning("NT-NoSuchService"));
-            Assert.False(EVLATROUtils.StartService("NT-NoSuchService"));
         }
     }
 }

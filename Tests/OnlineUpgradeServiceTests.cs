@@ -5,12 +5,9 @@
  * installed version 9.0.0.0). Run under Mono by test.sh, with HKLM and the event log under $TEST_RUN_DIR.
  */
 using System;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.Remoting;
 using System.Threading;
@@ -18,35 +15,13 @@ using FenvoLio;
 using Microsoft.Win32;
 using RecoveryManagerOnlineUpgradeService;
 using Xunit;
+using static Tests.TestSupport;
 using Reg = NorlaTor.EVLATRORegistry;
 using Source = NorlaTor.EVLATRORegistry.RecoveryManagerOLUSourceType;
 using State = NorlaTor.EVLATRORegistry.RecoveryManagerOLUTypes;
 
 namespace Tests
 {
-    // An FTP server on 127.0.0.1 serving the sample source, for the whole class.
-    public class OluFtpServer : IDisposable
-    {
-        public static readonly string m_strSample = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/olu-source"));
-        public readonly string m_strSite;
-        readonly Process m_pServer;
-
-        public OluFtpServer()
-        {
-            var pListener = new TcpListener(IPAddress.Loopback, 0);
-            pListener.Start();
-            int iPort = ((IPEndPoint)pListener.LocalEndpoint).Port;
-            pListener.Stop();
-            m_pServer = Process.Start(new ProcessStartInfo("/usr/bin/python3", "-m pyftpdlib -i 127.0.0.1 -p " + iPort + " -u olu -P olu -d " + m_strSample)
-                { UseShellExecute = false, RedirectStandardError = true });
-            m_pServer.BeginErrorReadLine();
-            m_strSite = "ftp://olu:olu@127.0.0.1:" + iPort;
-            Assert.True(OnlineUpgradeServiceTests.WaitFor(() => { try { new TcpClient("127.0.0.1", iPort).Close(); return true; } catch (SocketException) { return false; } }));
-        }
-
-        public void Dispose() { m_pServer.Kill(); m_pServer.WaitForExit(); }
-    }
-
     public class OnlineUpgradeServiceTests : IClassFixture<OluFtpServer>
     {
         // The service as mono-service drives it, its first nap (30 s before any setting is read) cut short.
@@ -59,12 +34,6 @@ namespace Tests
 
         readonly OluFtpServer m_pFtp;
         public OnlineUpgradeServiceTests(OluFtpServer pFtp) { m_pFtp = pFtp; }
-
-        public static bool WaitFor(Func<bool> pDone)
-        {
-            for (int i = 0; i < 300 && !pDone(); i++) { Thread.Sleep(100); }
-            return pDone();
-        }
 
         static string Schedule(DateTime dt) { return dt.ToString("h:mm:tt", CultureInfo.InvariantCulture) + ":Everyday"; }
 

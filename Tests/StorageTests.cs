@@ -11,6 +11,7 @@ using System.IO;
 using System.Linq;
 using FenvoLio;
 using Xunit;
+using static Tests.TestSupport;
 using Code = FenvoLio.ReturnInfo.Code;
 
 namespace Tests
@@ -35,12 +36,6 @@ namespace Tests
         static string Snap(string strName, int iDay, string strInside = "")
         {
             return "<snapshot name='" + strName + "' created='2024-03-0" + iDay + "T08:00:00' description='daily' applicationManaged='false'>" + strInside + "</snapshot>";
-        }
-
-        static string NewDir(string strName)
-        {
-            string strDir = Path.Combine(Environment.GetEnvironmentVariable("TEST_RUN_DIR"), "storage", strName);
-            return Directory.CreateDirectory(strDir).FullName;
         }
 
         // The group's snapshots with their mount state, after caching the admin's credentials and

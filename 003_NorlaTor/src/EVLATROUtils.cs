@@ -42,7 +42,7 @@ namespace NorlaTor
         /// </summary>
         public static string ListToString(List<string> pList, char cSeparator)
         {
-            return (pList == null) ? "" : String.Join(cSeparator.ToString(), pList);
+            return String.Join(cSeparator.ToString(), pList);
         }
 
         /// <summary>

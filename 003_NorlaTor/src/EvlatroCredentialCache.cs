@@ -15,13 +15,13 @@ namespace NorlaTor
     public static class EvlatroCredentialCache
     {
         public const string m_strCredentialCacheKey = EVLATRORegistry.m_strStoreVirtualBaseKey + @"CredentialCache\";
-        public const string m_strValName_UserName = @"UserName";
-        public const string m_strValName_Password = @"Password";
-        public const string m_strValName_GroupIPs = @"GroupIPs";
-        public const string m_strValName_Name = @"Name";
+        private const string m_strValName_UserName = @"UserName";
+        private const string m_strValName_Password = @"Password";
+        private const string m_strValName_GroupIPs = @"GroupIPs";
+        private const string m_strValName_Name = @"Name";
 
-        public const int m_iCacheSuccess = 0;
-        public const int m_iCacheFailed = 1;
+        private const int m_iCacheSuccess = 0;
+        private const int m_iCacheFailed = 1;
 
         /// <summary>
         /// Reads the entry cached under strName; an unknown name gives m_iCacheFailed and a null
@@ -55,9 +55,9 @@ namespace NorlaTor
                 using (RegistryKey rkEntry = Registry.LocalMachine.CreateSubKey(m_strCredentialCacheKey + strName))
                 {
                     rkEntry.SetValue(m_strValName_Name, strName);
-                    rkEntry.SetValue(m_strValName_UserName, strUserName ?? "");
-                    rkEntry.SetValue(m_strValName_Password, strPassword ?? "");
-                    rkEntry.SetValue(m_strValName_GroupIPs, strGroupIPs ?? "");
+                    rkEntry.SetValue(m_strValName_UserName, strUserName);
+                    rkEntry.SetValue(m_strValName_Password, strPassword);
+                    rkEntry.SetValue(m_strValName_GroupIPs, strGroupIPs);
                     return m_iCacheSuccess;
                 }
             }
@@ -75,7 +75,7 @@ namespace NorlaTor
                 using (RegistryKey rkEntry = Registry.LocalMachine.CreateSubKey(m_strCredentialCacheKey + strGroup))
                 {
                     rkEntry.SetValue(m_strValName_Name, strGroup);
-                    rkEntry.SetValue(m_strValName_GroupIPs, strIPs ?? "");
+                    rkEntry.SetValue(m_strValName_GroupIPs, strIPs);
                     return m_iCacheSuccess;
                 }
             }

@@ -1,6 +1,7 @@
 /*
  * One entry of the credential cache: the name it is cached under (a management group name, or a
- * fixed name such as the VMware vCenter entry) with its user name and password.
+ * fixed name such as EVLATRORegistry.m_strVMwareVCenterIntegration_CredentialCacheName) with its
+ * user name and password.
  */
 namespace NorlaTor
 {

@@ -1,17 +1,17 @@
 /*
  * Checks whether the Windows firewall holds the inbound rules the installers add for the
  * recovery manager and its auto-mount service (rule names in EVLATRORegistry). The firewall
- * policy is the COM object of ProgID "HNetCfg.FwPolicy2"; where it does not exist (no Windows
- * firewall) or cannot be read, a check answers false.
+ * policy is the COM object of ProgID "HNetCfg.FwPolicy2", read late-bound (dynamic) so no interop
+ * types are needed; where it does not exist (no Windows firewall) or cannot be read, a check
+ * answers false.
  */
 using System;
-using NetFwTypeLib;
 
 namespace NorlaTor
 {
     public static class EvlatroFirewall
     {
-        public const string m_strFirewallPolicyProgID = @"HNetCfg.FwPolicy2";
+        private const string m_strFirewallPolicyProgID = @"HNetCfg.FwPolicy2";
 
         public static bool IsFireWallRuleSet_StoreVirtualRecoveryManager()
         {
@@ -34,9 +34,8 @@ namespace NorlaTor
                 Type tPolicy = Type.GetTypeFromProgID(m_strFirewallPolicyProgID);
                 if (tPolicy != null)
                 {
-                    INetFwPolicy2 pPolicy = (INetFwPolicy2)Activator.CreateInstance(tPolicy);
-                    INetFwRule pRule = pPolicy.Rules.Item(strRuleName);
-                    return pRule != null && pRule.Enabled;
+                    dynamic pPolicy = Activator.CreateInstance(tPolicy);
+                    return (bool)pPolicy.Rules.Item(strRuleName).Enabled;
                 }
             }
             catch (System.Exception) { }

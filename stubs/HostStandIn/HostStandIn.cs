@@ -188,10 +188,13 @@ namespace HostStandIn
                     }
                     foreach (XmlElement volume in volumes)
                     {
-                        XmlElement v = Add(m_reply, "volume", "name", volume.GetAttribute("name"), "groupName", group.GetAttribute("name"), "isPrimary", "true");
-                        foreach (XmlElement s in Kids(volume, "snapshot").Where(s => int.Parse(a("searchdepth")) >= 2))
+                        XmlElement v = Add(m_reply, "volume", "name", volume.GetAttribute("name"), "groupName", group.GetAttribute("name"), "isPrimary", Bool(volume, "isPrimary", "true"));
+                        if (int.Parse(a("searchdepth")) >= 2)
                         {
-                            AddSnapshot(v, s);
+                            foreach (XmlElement s in Kids(volume, "snapshot"))
+                            {
+                                AddSnapshot(v, s);
+                            }
                         }
                     }
                     break;
@@ -391,8 +394,8 @@ namespace HostStandIn
             XmlElement volume = (XmlElement)snap.ParentNode, group = (XmlElement)volume.ParentNode;
             XmlElement host = m_state.DocumentElement["host"];
             XmlElement s = Add(parent, "snapshot", "groupName", group.GetAttribute("name"), "name", snap.GetAttribute("name"),
-                "volumeName", volume.GetAttribute("name"), "isPrimary", "true", "description", snap.GetAttribute("description"),
-                "applicationManaged", Bool(snap, "applicationManaged"), "created", snap.GetAttribute("created"), "deleting", "false");
+                "volumeName", volume.GetAttribute("name"), "isPrimary", Bool(snap, "isPrimary", "true"), "description", snap.GetAttribute("description"),
+                "applicationManaged", Bool(snap, "applicationManaged"), "created", snap.GetAttribute("created"), "deleting", Bool(snap, "deleting"));
             if (snap.HasAttribute("applicationManagedBy"))
             {
                 s.SetAttribute("applicationManagedBy", snap.GetAttribute("applicationManagedBy"));
@@ -487,9 +490,9 @@ namespace HostStandIn
             return e;
         }
 
-        private static string Bool(XmlElement e, string strAttribute)
+        private static string Bool(XmlElement e, string strAttribute, string strDefault = "false")
         {
-            return e.GetAttribute(strAttribute) == "true" ? "true" : "false";
+            return e.HasAttribute(strAttribute) ? (e.GetAttribute(strAttribute) == "true" ? "true" : "false") : strDefault;
         }
 
         /// <summary>A Windows path as this machine writes it ('/' separators off Windows).</summary>
