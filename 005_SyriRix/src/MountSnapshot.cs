@@ -229,8 +229,8 @@ namespace SyriRix
                     Common.LogMessage("ServiceMountSnapshot::Run - processing snapshot: " + si.SnapshotName 
                         + " Mount Status: "+SnapshotInfo.MountStatusToString(ms));
 
-                    // None and Unknown lead to a mount attempt and LocalMount is adopted without
-                    // mounting. Any other status is
+                    // None, LocalAssign, LocalConnect and Unknown lead to a mount attempt and
+                    // LocalMount is adopted without mounting. Any other status is
                     // skipped, and because it is not added to newlyMountedSnapshots it is not
                     // recorded in the registry.
                     switch (ms)
@@ -238,6 +238,8 @@ namespace SyriRix
                         /// never been mounted, nor actively mounted
                         /// if it hasn't been mounted ever, then try to mount it
                         case ServerMountStatus.None:
+                        case ServerMountStatus.LocalAssign:
+                        case ServerMountStatus.LocalConnect:
                         case ServerMountStatus.Unknown:
                         {
                             /// in addition to adding the snapshot for mounting

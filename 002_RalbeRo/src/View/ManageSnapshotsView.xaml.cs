@@ -1,6 +1,6 @@
 /*
- * View with the Available and Mounted snapshot tabs and a help button that opens the
- * ManageSnapshots help topic; the view model comes from XAML.
+ * View with a help button that opens the ManageSnapshots help topic; the view model comes from
+ * XAML.
  */
 using System.Windows;
 using System.Windows.Controls;

@@ -71,8 +71,8 @@ namespace RalbeRo.ViewModel
         }
 
         //
-        // Reloads the policy list. No policy at all is not an error, and on a cluster node the
-        // list is filled although the code says so (the main window already warns about it).
+        // Reloads the policy list. No policy at all is not an error, and a cluster node returns
+        // MsClusterServiceIsRunning with the list filled (the main window already warns about it).
         //
         public void UpdatePolicies()
         {

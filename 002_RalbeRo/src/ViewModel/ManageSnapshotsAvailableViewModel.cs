@@ -916,7 +916,7 @@ namespace RalbeRo.ViewModel
                     pStatusCoordinator.AddStatus(String.Format("{0} {1}:\n{2}", GetResourceString("Snapshot"), info.SnapshotName, result.message));
                     // This code is given the same server-not-defined message as a failed authgroup
                     // lookup, and it also stops the remaining mounts.
-                    if (result.code == FenvoLio.ReturnInfo.Code.FailedToFindAuthGroupsForMG)
+                    if (result.code == FenvoLio.ReturnInfo.Code.NoServer)
                     {
                         // user will need to click on server tab to refresh authgroup cache
                         ShowError(GetResourceString("MsgBoxTitle_MountError"), GetResourceString("ErrorMsg_ServerNotDefinedInMG"));

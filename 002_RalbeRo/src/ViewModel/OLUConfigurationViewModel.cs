@@ -559,7 +559,7 @@ namespace RalbeRo.ViewModel
         {
             m_eUpdateSource = RegistrySettings.GetOLUSource();
             // The stored FTP details are turned by Common.GetFtpDetails into user name, password
-            // and path, which are written straight into the static fields through ref.
+            // and path, which are written straight into the static fields through out.
             Common.GetFtpDetails(RegistrySettings.GetOLUSource_UserFTPSiteDetails(), out m_strFTPUsername, out m_strFTPPassword, out m_strFTPPath);
             //Check for Update Interval
             string strDateAndTimeDetails = RegistrySettings.GetOLU_CheckForUpdateInterval();

@@ -26,9 +26,11 @@ namespace RalbeRo.ViewModel
         private bool m_bAllowRemoteSnapshotMounts;
 
         /// <summary>
-        /// Choices 0 to the registry maximum retention count.
+        /// Choices 0 to the registry maximum retention count, as in the add-policy dialog: a
+        /// maximum outside 1 to 49 keeps 0 to 5.
         /// </summary>
-        private int[] m_RetentionCountList = Enumerable.Range(0, Math.Max(0, RegistrySettings.GetMaxAutoMountRetentionCount()) + 1).ToArray();
+        private static int m_iMaxRetentionCount = RegistrySettings.GetMaxAutoMountRetentionCount();
+        private int[] m_RetentionCountList = Enumerable.Range(0, ((m_iMaxRetentionCount > 0) && (m_iMaxRetentionCount < 50) ? m_iMaxRetentionCount : 5) + 1).ToArray();
 
         //
         // Constructor
