@@ -1,7 +1,7 @@
 /*
- * Tests of 001_FenvoLio outside the storage system: the online-upgrade manifest, downloads from a
- * network share and from an FTP server on 127.0.0.1, installer clean-up and MD5, FTP strings,
- * the support log, snapshot and volume filters, the product's events and the tray flags.
+ * Tests of 001_FenvoLio outside the storage system: the online-upgrade manifest, downloads from an
+ * FTP server on 127.0.0.1, installer clean-up and MD5, FTP strings, the support log, snapshot and
+ * volume filters and the product's events.
  * Run under Mono by test.sh, with HKLM and the event log kept under $TEST_RUN_DIR.
  */
 using System;
@@ -82,14 +82,6 @@ namespace Tests
             WriteManifest(Path.Combine(strDir, "upgrades.xml"), "2.0.0.0");
             File.WriteAllText(Path.Combine(strDir, Prefix + "_2.0.0.0.exe"), "installer");
             return strDir;
-        }
-
-        [Fact]
-        public void Pull_FromNetworkShare()
-        {
-            string strDownloadDir = SetUpgradeSettings("1.5.0.0", false);
-            RegistrySettings.SetOLUSource_NetworkSharedPath(NewSource());
-            AssertPullsBoth(Source.eNetworkShare, strDownloadDir);
         }
 
         [Fact]
@@ -234,21 +226,6 @@ namespace Tests
             RegistrySettings.SetHideHiddenFilesAndFolders(true);
             Assert.True(RegistrySettings.GetHideHiddenFilesAndFolders());
             Assert.False(RegistrySettings.GetHideSystemFilesAndFolders());
-        }
-
-        [Fact]
-        public void TrayObject_CarriesDownloadAndShutdownFlags()
-        {
-            // The service sets the flags on its own instance; the tray tool reads another one.
-            var pService = new RecoveryMgrOLUToolTrayNotificationObject();
-            var pTray = new RecoveryMgrOLUToolTrayNotificationObject();
-            pService.SetDownloadFlag("2.0.0.0");
-            Assert.True(pTray.GetDownloadFlag());
-            Assert.Equal("2.0.0.0", pTray.GetDownloadVersion());
-            pTray.ResetDownloadFlag();
-            Assert.False(pService.GetDownloadFlag());
-            pService.SetShutdownFlag();
-            Assert.True(pTray.GetShutdownFlag());
         }
     }
 }

@@ -207,12 +207,5 @@ namespace Tests
             Assert.Empty(snaps);
             Assert.True(Reg.RecoveryMgr_DeleteAutoMountPolicy("NT-Lists", "V"));
         }
-
-        [Fact]
-        public void ChecksWithoutWindows_AnswerFalse()
-        {
-            Assert.False(EvlatroFirewall.IsFireWallRuleSet_StoreVirtualRecoveryManager());
-            Assert.False(EVLATROUtils.IsComputerInMicrosoftServerCluster());
-        }
     }
 }

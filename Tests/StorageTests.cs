@@ -111,6 +111,7 @@ namespace Tests
             List<API.VolumeInfo> vols;
             Assert.Equal(Code.Success, API.GetVolumeInfo("MGVol", "admin", "secret", "*", out vols).code);
             Assert.Equal(new[] { "Vol1", "Vol2" }, vols.Select(v => v.VolumeName));
+            Assert.Equal(Code.GaucheCredentialsFailed, API.GetVolumeInfo("MGVol", "admin", "wrong", "*", out vols).code);
             Assert.Equal(new[] { "V1_SS_1 Vol1 RemoteAssign", "V1_SS_2 Vol1 LocalAssign", "V2_SS_1 Vol2 None", "V2_SS_2 Vol2 LocalMount" },
                 snaps.Select(s => s.SnapshotName + " " + s.VolumeName + " " + s.MountStatus));
         }

@@ -157,7 +157,7 @@ namespace FenvoLio
     public class RecoveryManagerOLUSupport
     {
         /* text a manifest Description holds for this product, and the prefix of its installer file names */
-        public const string m_strManifestProductDescription = "IXVEVO StoreVirtual Recovery Manager";
+        public const string m_strManifestProductDescription = "IXVEVO SolteDex Recovery Manager";
         public const string m_strInstallerFilePrefix = "HP_Recovery_Manager_Installer";
 
         public static bool PullFileToTheDownloadDirectory( NorlaTor.EVLATRORegistry.RecoveryManagerOLUSourceType eUpdateSource, /* IXVEVO Support, User, Network */

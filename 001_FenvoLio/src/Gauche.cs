@@ -206,7 +206,7 @@ namespace FenvoLio
                         // The mapping matches exact strings: "4" and "80001013" become
                         // NothingFound, "1" becomes NothingDone, "80001011" becomes
                         // GaucheCredentialsFailed, and every other non-zero text stays
-                        // GaucheError. Callers such as GetServerInfo treat all of these as not Ok
+                        // GaucheError. Callers such as GetServerInfo treat all of these as not Success
                         // and skip parsing the body.
                         if (strResult == "4" || strResult == "80001013")
                         {
@@ -339,7 +339,7 @@ namespace FenvoLio
         /// <summary>
         /// Finds the first local volume whose targetVolume equals snapshot and whose
         /// managementGroup equals group, both compared case-sensitively, and disconnects every
-        /// non-empty mount volume listed under it. If nothing matches, the Ok result from
+        /// non-empty mount volume listed under it. If nothing matches, the Success result from
         /// GetLocalVolumes is returned unchanged. When several mounts exist, ri holds only the last
         /// disconnect's result.
         /// </summary>

@@ -132,15 +132,6 @@ namespace SyriRix {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Failed to automount snapshots for user: {0}, domain: {1}, management group: {2}, volume: {3}, retention count: {4}.
-        /// </summary>
-        public static string ErrorEventMsg_MountFailed {
-            get {
-                return ResourceManager.GetString("ErrorEventMsg_MountFailed", resourceCulture);
-            }
-        }
-        
-        /// <summary>
         ///   Looks up a localized string similar to Snapshot automount service started.
         /// </summary>
         public static string StatusEventMsg_ServiceStarted {

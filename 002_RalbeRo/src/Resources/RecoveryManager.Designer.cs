@@ -272,14 +272,6 @@ namespace RalbeRo.Resources {
             }
         }
         
-        public static string BtnText_OLUService_StartService
-        {
-            get
-            {
-                return ResourceManager.GetString("BtnText_OLUService_StartService", resourceCulture);
-            }
-        }
-        
         public static string BtnText_OLUService_StopService
         {
             get

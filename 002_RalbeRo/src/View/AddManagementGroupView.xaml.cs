@@ -295,6 +295,7 @@ namespace RalbeRo.View {
             {
                 xAddManagementGroupViewModel.Credentials = xCachedManagementGroupCombo.SelectedItem as Credentials;
                 xUsernameTextBox.Text = xAddManagementGroupViewModel.Credentials.UserName;
+                xIpAddressTextBox.Text = xAddManagementGroupViewModel.Credentials.IpAddress;
                 xPasswordBox.Password = xAddManagementGroupViewModel.Credentials.Password;
                 xConfirmPasswordBox.Password = xAddManagementGroupViewModel.Credentials.Password;
             }

@@ -388,7 +388,7 @@ namespace RalbeRo.ViewModel
                 // All policies are fetched so that volumes already covered by a policy can be left
                 // out of the results.
                 result = API.GetAllAutoMountPolicies(ref amList);
-                if (result.code == ReturnInfo.Code.EXCEPTION_RAMMANAGER_NOT_INITIALISED)
+                if (result.code == ReturnInfo.Code.EXCEPTION_RAMMANAGER_NOT_INITIALISED || result.NothingFound())
                 {
                     result.Reset();
                 }

@@ -35,6 +35,11 @@ namespace RalbeRo.ViewModel
             {
                 UpdateMountLocation();
             }
+            // Each policy's Status follows the auto-mount service's state.
+            else if (e.PropertyName == m_strAutoMountServiceStatusChanged)
+            {
+                UpdatePolicies();
+            }
         }
 
         //
