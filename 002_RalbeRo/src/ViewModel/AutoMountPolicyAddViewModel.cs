@@ -40,11 +40,7 @@ namespace RalbeRo.ViewModel
         /// when a single policy is edited.
         /// </summary>
         private int m_RetentionCount = RegistrySettings.GetDefaultAutoMountRetentionCount();
-        /// <summary>
-        /// Fallback choices 0 to 5, replaced in the constructor when the registry maximum is
-        /// between 1 and 49.
-        /// </summary>
-        private int[] m_RetentionCountList = { 0, 1, 2, 3, 4, 5 };
+        private int[] m_RetentionCountList = GetRetentionCountList();
 
         private string m_strSelectedManagementGroup = null;
 
@@ -62,18 +58,26 @@ namespace RalbeRo.ViewModel
             // Computing the summary also sets the filter flags; with the initial select-all
             // filter, FilterEnabled is false and FilterDisabled is true.
             FilterSummary = CreateFilterSummary();
+        }
 
+        /// <summary>
+        /// Retention choices 0 to the registry maximum; the preferences dialog offers the same.
+        /// </summary>
+        public static int[] GetRetentionCountList()
+        {
+            int[] retentionCountList = { 0, 1, 2, 3, 4, 5 };
             int maxRetention = EVLATRORegistry.RecoveryMgr_GetAutoMountMaxRetentionCount();
             // A maximum outside 1 to 49 keeps the default 0 to 5 list; for example, a maximum of
             // 10 gives eleven choices, 0 through 10.
             if ((maxRetention > 0) && (maxRetention < 50))
             {
-                m_RetentionCountList = new int[maxRetention + 1];
+                retentionCountList = new int[maxRetention + 1];
                 for (int i = 0; i <= maxRetention; i++)
                 {
-                    m_RetentionCountList[i] = i;
+                    retentionCountList[i] = i;
                 }
             }
+            return retentionCountList;
         }
 
         //

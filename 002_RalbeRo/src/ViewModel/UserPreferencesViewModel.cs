@@ -7,7 +7,6 @@
  * storing them.
  */
 using System;
-using System.Linq;
 using FenvoLio;
 using NorlaTor;
 
@@ -25,12 +24,7 @@ namespace RalbeRo.ViewModel
         private bool m_bHideHiddenFilesAndFolders;
         private bool m_bAllowRemoteSnapshotMounts;
 
-        /// <summary>
-        /// Choices 0 to the registry maximum retention count, as in the add-policy dialog: a
-        /// maximum outside 1 to 49 keeps 0 to 5.
-        /// </summary>
-        private static int m_iMaxRetentionCount = RegistrySettings.GetMaxAutoMountRetentionCount();
-        private int[] m_RetentionCountList = Enumerable.Range(0, ((m_iMaxRetentionCount > 0) && (m_iMaxRetentionCount < 50) ? m_iMaxRetentionCount : 5) + 1).ToArray();
+        private int[] m_RetentionCountList = AutoMountPolicyAddViewModel.GetRetentionCountList();
 
         //
         // Constructor
