@@ -41,9 +41,7 @@ namespace Tests
         // the last check before it, one pass a second.
         string Configure(string strName, State eState, Source eSource)
         {
-            string strDir = Path.Combine(Environment.GetEnvironmentVariable("TEST_RUN_DIR") ?? Path.GetTempPath(), "olu", strName);
-            if (Directory.Exists(strDir)) { Directory.Delete(strDir, true); }
-            Directory.CreateDirectory(strDir);
+            string strDir = NewDir("olu-" + strName);
             Registry.LocalMachine.CreateSubKey(Reg.m_strStoreVirtualBaseKey_RecoveryManager).SetValue(Reg.m_strRegValName_InstalledVersion, "9.0.0.0");
             Reg.RecoveryMgr_SetOLUShowAllVersions(false);
             Reg.RecoveryMgr_SetOLUState(eState);
