@@ -156,7 +156,7 @@ namespace FenvoLio
                     ThreadedFileSearchResults tsr = new ThreadedFileSearchResults();
                     // The coordinator is passed by reference and shared by every worker, which all
                     // post status text and progress into it.
-                    tsr.Init(si, part, recurse, hideSystemFilesAndFolders, hideHiddenFilesAndFolders, ref pCoordinator, listOfSnapshots.Count);
+                    tsr.Init(si, part, recurse, hideSystemFilesAndFolders, hideHiddenFilesAndFolders, ref pCoordinator, listOfSnapshots.Count * parts.Length);
                     // The parameterised thread start lets the entry itself be handed to the worker
                     // as its object argument.
                     tsr.searchThread = new Thread(SearchSnapshotThreadStart);
@@ -227,8 +227,8 @@ namespace FenvoLio
         /// Thread entry point for one snapshot/pattern pair. It unpacks the
         /// ThreadedFileSearchResults entry, searches the snapshot's mount path, stores the result
         /// code and file list back into the entry, and adds its share of the middle 60 progress
-        /// points. The share is 60 divided by the snapshot count with integer division, so three
-        /// snapshots add 20 each and seven add 8 each.
+        /// points. The share is 60 divided by the number of search threads with integer division,
+        /// so three threads add 20 each and seven add 8 each.
         /// </summary>
         public static void SearchSnapshotThreadStart(object o)
         {
@@ -246,8 +246,16 @@ namespace FenvoLio
 
             // Reads the current percentage and adds this worker's share, e.g. 40 plus 60/3 gives
             // 60.
-            tsr.coordinator.SetPercentageComplete(tsr.coordinator.GetPercentageComplete() + 60 / tsr.snapshotCnt);
+            lock (m_SearchProgressLock)
+            {
+                tsr.coordinator.SetPercentageComplete(tsr.coordinator.GetPercentageComplete() + 60 / tsr.snapshotCnt);
+            }
         }
+
+        /// <summary>
+        /// Serialises the progress updates of the search threads.
+        /// </summary>
+        private static readonly Object m_SearchProgressLock = new Object();
 
         /// <summary>
         /// Recursively collects folders and files under pParentDirectory whose names match
@@ -1703,8 +1711,8 @@ namespace FenvoLio
                 pCoordinator.AddStatus(ex.Message);
             }
 
-            // Set to 100 directly, not mapped through the min/max range like the values above.
-            pCoordinator.SetPercentageComplete(100);
+            // Final value: 100 percent of this call's share, mapped into the caller's range.
+            pCoordinator.SetPercentageComplete(ProgressStatusCoordinator.CalculatePercentageComplete(100, pMinPercentage, pMaxPercentage));
 
             Common.LogMessage("API.GetVolumeAndSnapshotInfo - found: " + outputInfo.Count.ToString() + " snapshots");
             if (outputInfo.Count == 0)
@@ -1792,35 +1800,45 @@ namespace FenvoLio
                 // Win32_Volume live.
                 ManagementScope scope = new ManagementScope(@"\\.\ROOT\cimv2");
                 ObjectQuery query = new ObjectQuery("SELECT * FROM Win32_MountPoint");
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query);
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query))
                 // Get runs the query; the collection is enumerated lazily below.
-                ManagementObjectCollection queryCollection = searcher.Get();
-
-                // An empty WMI result returns null at once.
-                if (queryCollection == null || queryCollection.Count == 0)
+                using (ManagementObjectCollection queryCollection = searcher.Get())
                 {
-                    Common.LogMessage("API.GetFirstVolumeMountPoint - failed to get any WMI objects for mount points");
-                    return null;
-                }
-
-                foreach (ManagementObject m in queryCollection)
-                {
-                    // Volume is a WMI object path; wrapping it in ManagementObject binds to that
-                    // Win32_Volume instance.
-                    string strVolume = m.GetPropertyValue("Volume").ToString();
-                    ManagementObject volume = new ManagementObject(strVolume);
-                    string strDeviceId = volume.GetPropertyValue("DeviceID").ToString();
-
-                    Common.LogMessage("API.GetFirstVolumeMountPoint - found vol: " + strVolume + " volId: " + strDeviceId);
-                    // Case-sensitive ordinal comparison against the requested volume id.
-                    if (strDeviceId == strMountVolume)
+                    // An empty WMI result returns null at once.
+                    if (queryCollection == null || queryCollection.Count == 0)
                     {
-                        // Directory is also an object path; its Name property is the mount folder
-                        // path.
-                        ManagementObject ltrName = new ManagementObject(m.GetPropertyValue("Directory").ToString());
-                        string strMountPoint = ltrName.GetPropertyValue("Name").ToString();
-                        Common.LogMessage("API.GetFirstVolumeMountPoint - found the volume mount point: " + strMountPoint);
-                        return strMountPoint;
+                        Common.LogMessage("API.GetFirstVolumeMountPoint - failed to get any WMI objects for mount points");
+                        return null;
+                    }
+
+                    foreach (ManagementObject m in queryCollection)
+                    {
+                        using (m)
+                        {
+                            // Volume is a WMI object path; wrapping it in ManagementObject binds to that
+                            // Win32_Volume instance.
+                            string strVolume = m.GetPropertyValue("Volume").ToString();
+                            string strDeviceId;
+                            using (ManagementObject volume = new ManagementObject(strVolume))
+                            {
+                                strDeviceId = volume.GetPropertyValue("DeviceID").ToString();
+                            }
+
+                            Common.LogMessage("API.GetFirstVolumeMountPoint - found vol: " + strVolume + " volId: " + strDeviceId);
+                            // Case-sensitive ordinal comparison against the requested volume id.
+                            if (strDeviceId == strMountVolume)
+                            {
+                                // Directory is also an object path; its Name property is the mount folder
+                                // path.
+                                string strMountPoint;
+                                using (ManagementObject ltrName = new ManagementObject(m.GetPropertyValue("Directory").ToString()))
+                                {
+                                    strMountPoint = ltrName.GetPropertyValue("Name").ToString();
+                                }
+                                Common.LogMessage("API.GetFirstVolumeMountPoint - found the volume mount point: " + strMountPoint);
+                                return strMountPoint;
+                            }
+                        }
                     }
                 }
             }
@@ -1851,7 +1869,7 @@ namespace FenvoLio
                 Common.LogMessage("API.MountSnapshot - enter\n\tGroup: " + strMGName + "\n\tIP: " + strIPAddrList + "\n\tUser: " + strUserName + "\n\tPswd: ********" +
                 "\n\tmountPoint: " + strMountPoint +
                 "\n\tSnapshotName: " + pSnapInfo.SnapshotName +
-                "\n\tAuthGroup: " + pAG.ToString() +
+                "\n\tAuthGroup: " + (pAG == null ? "" : pAG.ToString()) +
                 " \n\tSelected Transport: " + eTransport.ToString() +
                 " \n\n");
 
@@ -1994,10 +2012,8 @@ namespace FenvoLio
                                 else
                                 {
                                     Common.LogMessage("API.MountSnapshot - error - failed to mount to snapshot");
-                                    // On failure here the same disconnect and unassign are run as
-                                    // after a fresh mount attempt.
-                                    Gauche.DisconnectSnapshot(pSnapInfo.m_strMGName, pSnapInfo.m_strSnapshotName);
-                                    Gauche.UnassignSnapshot(strIPAddrList, strUserName, strPassword, pSnapInfo.m_strSnapshotName);
+                                    // The existing mount was not made by this call, so it is
+                                    // left in place.
                                 }
                             }
                             else
@@ -4882,7 +4898,12 @@ namespace FenvoLio
                             m_pEvent_ThreadSleep.WaitOne(iTimeout);
                         }
                     }
-                }catch (Exception ex)
+                }catch (ThreadAbortException)
+                {
+                    // An abort from KillCache is cancelled here so the cleanup below still runs.
+                    Thread.ResetAbort();
+                }
+                catch (Exception ex)
                 {
                     // An exception ends the loop, and the cleanup below still runs.
                     Common.LogMessage("API.MountedSnapshotCache - cache thread - exception: " + ex.Message);
