@@ -524,38 +524,43 @@ namespace FenvoLio
             StreamReader Reader = new StreamReader(Response.GetResponseStream());
 
             List<FtpFileInfo> list = new List<FtpFileInfo>();
-            string strLine = null;
-            Match match = null;
-            FtpFileInfo FtpObj = null;
-            while ((strLine = Reader.ReadLine()) != null)
+            try
             {
-                match = null;
-                FtpObj = new FtpFileInfo();
-                if ((match = m_UnixListingRegex.Match(strLine)).Success)
+                string strLine = null;
+                Match match = null;
+                FtpFileInfo FtpObj = null;
+                while ((strLine = Reader.ReadLine()) != null)
                 {
-                    FtpObj.Name = match.Groups["name"].Value;                                               // File Name
-                    FtpObj.IsDirectory = match.Groups["dir"].Value.Equals("d", StringComparison.InvariantCultureIgnoreCase);     // IsDirectory
-                }
-                else if ((match = m_DosListingRegex.Match(strLine)).Success)
-                {
-                    FtpObj.Name = match.Groups["name"].Value;                                               // File Name
-                    if (match.Groups["dir"].Value.Equals("<dir>", StringComparison.InvariantCultureIgnoreCase))
-                        FtpObj.IsDirectory = true;
+                    match = null;
+                    FtpObj = new FtpFileInfo();
+                    if ((match = m_UnixListingRegex.Match(strLine)).Success)
+                    {
+                        FtpObj.Name = match.Groups["name"].Value;                                               // File Name
+                        FtpObj.IsDirectory = match.Groups["dir"].Value.Equals("d", StringComparison.InvariantCultureIgnoreCase);     // IsDirectory
+                    }
+                    else if ((match = m_DosListingRegex.Match(strLine)).Success)
+                    {
+                        FtpObj.Name = match.Groups["name"].Value;                                               // File Name
+                        if (match.Groups["dir"].Value.Equals("<dir>", StringComparison.InvariantCultureIgnoreCase))
+                            FtpObj.IsDirectory = true;
+                        else
+                            FtpObj.IsDirectory = false;
+                    }
                     else
-                        FtpObj.IsDirectory = false;
-                }
-                else
-                {
-                    break;
-                }
+                    {
+                        continue;
+                    }
 
-                // Add the directory / file in the list
-                list.Add(FtpObj);
+                    // Add the directory / file in the list
+                    list.Add(FtpObj);
+                }
             }
-
-            // close the connection
-            Reader.Close();
-            Response.Close();
+            finally
+            {
+                // close the connection
+                Reader.Close();
+                Response.Close();
+            }
 
             // returns the entries
             return list;
