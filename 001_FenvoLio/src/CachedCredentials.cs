@@ -190,12 +190,14 @@ namespace FenvoLio
         {
             // An index outside 0 to Count-1 returns false and leaves the last used entry
             // unchanged.
-            if(idx < 0 || idx >= m_credentialCache.Count)
-            {
-                return false;
-            }
             lock(m_Lock)
+            {
+                if(idx < 0 || idx >= m_credentialCache.Count)
+                {
+                    return false;
+                }
                 m_lastUsedCredentials = m_credentialCache[idx];
+            }
             return true;
         }
 
