@@ -477,27 +477,29 @@ namespace FenvoLio
             {
                 try
                 {
-                    System.Diagnostics.Process p = new System.Diagnostics.Process();
-                    p.StartInfo.FileName = "diskpart.exe";
-                    // The path is quoted because temporary paths may contain spaces.
-                    p.StartInfo.Arguments = "/s \"" + tempFile + "\"";
-                    p.StartInfo.UseShellExecute = false;
-                    p.StartInfo.CreateNoWindow = true;
-                    p.StartInfo.RedirectStandardOutput = true;
-                    p.Start();
+                    using (System.Diagnostics.Process p = new System.Diagnostics.Process())
+                    {
+                        p.StartInfo.FileName = "diskpart.exe";
+                        // The path is quoted because temporary paths may contain spaces.
+                        p.StartInfo.Arguments = "/s \"" + tempFile + "\"";
+                        p.StartInfo.UseShellExecute = false;
+                        p.StartInfo.CreateNoWindow = true;
+                        p.StartInfo.RedirectStandardOutput = true;
+                        p.Start();
 
-                    // On timeout the process is left running and only a message is logged; the
-                    // exit code is checked only when the process has ended.
-                    if (p.WaitForExit(5000))  // wait 5 seconds
-                    {
-                        LogMessage("ScrubSnapshotsMountLocation - process finished successfully");
-                        if (p.ExitCode != 0)
-                            LogError("ScrubSnapshotsMountLocation - exit code not zero" + "\r\n" +
-                                p.StandardOutput.ReadToEnd());
-                    }
-                    else
-                    {
-                        LogMessage("ScrubSnapshotsMountLocation - process timed out");
+                        // On timeout the process is left running and only a message is logged; the
+                        // exit code is checked only when the process has ended.
+                        if (p.WaitForExit(5000))  // wait 5 seconds
+                        {
+                            LogMessage("ScrubSnapshotsMountLocation - process finished successfully");
+                            if (p.ExitCode != 0)
+                                LogError("ScrubSnapshotsMountLocation - exit code not zero" + "\r\n" +
+                                    p.StandardOutput.ReadToEnd());
+                        }
+                        else
+                        {
+                            LogMessage("ScrubSnapshotsMountLocation - process timed out");
+                        }
                     }
                 }
                 catch (System.Exception x)
@@ -804,6 +806,8 @@ namespace FenvoLio
             fileop.lpszProgressTitle = null;
 
             int retVal = SHFileOperation(ref fileop);
+            Marshal.FreeHGlobal(fileop.pFrom);
+            Marshal.FreeHGlobal(fileop.pTo);
             return retVal;
         }
 
@@ -949,7 +953,7 @@ namespace FenvoLio
 
                     length = correcturl.Length;
                     correcturl = correcturl.Substring(username.Length + 1, length - (username.Length + 1));
-                    password = correcturl.Substring(0, correcturl.IndexOf("@"));
+                    password = correcturl.Substring(0, correcturl.LastIndexOf("@"));
 
                     correcturl = correcturl.Substring(password.Length + 1);
                     ftp = "ftp://" + correcturl;
