@@ -83,7 +83,7 @@ namespace FenvoLio
 				if (regKey != null)
 				{
 					int iVal = (int)regKey.GetValue(regValueName_NoAutoMount, 0);
-					if (iVal != 0)
+					if (iVal == 0)
 					{
 						bEnabled = true;
 					}
@@ -109,7 +109,7 @@ namespace FenvoLio
                 var regKey = Registry.LocalMachine.OpenSubKey(regKeyWinAutomountService, true);
 				if (regKey != null)
 				{
-                    int iVal = bEnabled ? 1 : 0;
+                    int iVal = bEnabled ? 0 : 1;
 					regKey.SetValue(regValueName_NoAutoMount, iVal);
 					regKey.Close();
 				}
