@@ -110,7 +110,10 @@ namespace FenvoLio
 
 		public List<CStatusUpdate> GetAllStatus()
 		{
-			return(m_listStatusUpdates);
+			lock (m_lock)
+			{
+				return(new List<CStatusUpdate>(m_listStatusUpdates));
+			}
 		}
 
 
