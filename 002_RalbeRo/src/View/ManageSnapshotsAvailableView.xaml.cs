@@ -129,9 +129,9 @@ namespace RalbeRo.View
             }
 
             ManageSnapshotsAvailableViewModel viewModel = this.DataContext as ManageSnapshotsAvailableViewModel;
-            // The || short-circuits, so when RefreshRequired is already true the column check is
-            // skipped on this pass and the table reloads anyway.
-            if ((viewModel != null && viewModel.RefreshRequired) || ChangeGidViewColumnVisibility())
+            // The column check runs first on every pass, and the table reloads if the column
+            // changed or RefreshRequired is already true.
+            if (ChangeGidViewColumnVisibility() || (viewModel != null && viewModel.RefreshRequired))
             {
                 xManageSnapshotsAvailableViewModel.UpdateTable();
             }
