@@ -142,7 +142,7 @@ namespace RalbeRo.View
                 // The path is wrapped in quotes so a mount path that contains spaces reaches
                 // Explorer as one argument.
                 psi.Arguments = "\"" + snapshot.MountPath + "\"";
-                Process proc = Process.Start(psi);
+                using (Process proc = Process.Start(psi)) { }
             }
                         
         }
