@@ -50,7 +50,7 @@ namespace RalbeRo.View
 		public override void StoreWindowLastPos(Int32 iTop, Int32 iLeft, Int32 iWidth, Int32 iHeight)
 		{
 			EVLATRORegistry.RecoveryMgr_SetLastWindowPos_OLU(
-				iTop, iLeft, (Int32)this.Width, (Int32)this.Height);
+				iTop, iLeft, iWidth, iHeight);
 		}
 
 		private void OnBtnClicked_Options(object sender, RoutedEventArgs e)
