@@ -68,6 +68,7 @@ namespace RalbeRo.View
 
             Title = pTitle;
             xCancelButton.IsEnabled = pCanCancel;
+            m_bCanCancel = pCanCancel;
             // Length of each progress bar animation started in OnTimer.
             m_Duration = new Duration(TimeSpan.FromSeconds(.2));
 
@@ -191,7 +192,8 @@ namespace RalbeRo.View
 
         private void OnDelayTimer(Object o, EventArgs sender)
         {
-            // The delay timer keeps running after this; the flag only needs to become true once.
+            // The delay timer is stopped here; the flag only needs to become true once.
+            m_pDelayTimer.Stop();
             m_bDelayTimerDone = true;            
         }
 
