@@ -56,8 +56,7 @@ namespace RalbeRo.View
                 }
 
                 // The select-all filter skips every text check below. The date range is compared
-                // only in the else branch, so a start after the end is rejected only when the
-                // select-all filter is in use.
+                // after them for every filter, so a start after the end is always rejected.
                 if(mViewModel.Filter.File != Model.Global.sSelectAllFilter)//don't do validation if using select all filter
                 {
 
@@ -128,7 +127,7 @@ namespace RalbeRo.View
 
                 }
 
-                else if (mViewModel.Filter.DateStart > mViewModel.Filter.DateEnd)
+                if (mViewModel.Filter.DateStart > mViewModel.Filter.DateEnd)
                 {
                     BaseViewModel.ShowError(BaseViewModel.GetResourceString("MsgBoxTitle_ApplyFilter"),
                                             BaseViewModel.GetResourceString("DateValidation"));
