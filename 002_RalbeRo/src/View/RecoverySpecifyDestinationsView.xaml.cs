@@ -51,11 +51,17 @@ namespace RalbeRo.View
             if (!success)
                 return false;
 
-            // OverrideCursor applies to the whole application, so it is set back to the arrow
+            // OverrideCursor applies to the whole application, so it is cleared
             // straight after the check, before the result is returned.
             System.Windows.Input.Mouse.OverrideCursor = Cursors.Wait;
-            success = mViewModel.ValidateDestinations();
-            System.Windows.Input.Mouse.OverrideCursor = Cursors.Arrow;
+            try
+            {
+                success = mViewModel.ValidateDestinations();
+            }
+            finally
+            {
+                System.Windows.Input.Mouse.OverrideCursor = null;
+            }
 
             return success;
         }
