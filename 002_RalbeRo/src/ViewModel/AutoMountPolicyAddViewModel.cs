@@ -376,11 +376,13 @@ namespace RalbeRo.ViewModel
                 catch (Exception excep)
                 {
                     Common.LogError(excep);
+                    coordinator.SetWorkerThreadFinished();
                     return;
                 }
-                // A failed volume query ends the worker without showing result.message.
+                // A failed volume query shows result.message and ends the worker.
                 if (!result.Success())
                 {
+                    ShowError(GetResourceString("MsgBoxTitle_ErrorUpdateVolume"), result.message);
                     coordinator.SetWorkerThreadFinished();
                     return;
                 }
@@ -399,6 +401,7 @@ namespace RalbeRo.ViewModel
 
                 if (!result.Success())
                 {
+                    ShowError(GetResourceString("MsgBoxTitle_ErrorUpdateVolume"), result.message);
                     coordinator.SetWorkerThreadFinished();
                     return;
                 }
