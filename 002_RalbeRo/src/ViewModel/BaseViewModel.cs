@@ -318,9 +318,9 @@ namespace RalbeRo.ViewModel
             try
             {
                 string sExeFilename = System.Reflection.Assembly.GetExecutingAssembly().Location;
-                // The help path is built from the assembly path by text replacement, e.g.
+                // The help path is built from the assembly path by changing its extension, e.g.
                 // "Tool.exe" becomes "Tool.chm" in the same folder.
-                string sHelpFilename = sExeFilename.Replace("exe", "chm");
+                string sHelpFilename = System.IO.Path.ChangeExtension(sExeFilename, ".chm");
 
                 if (System.IO.File.Exists(sHelpFilename))
                 {
