@@ -778,11 +778,11 @@ namespace RalbeRo.ViewModel
             {
                 if (!String.IsNullOrEmpty(mounted.MountPath))
                 {
-                    // Trailing backslashes are removed before the substring test. For example, an
+                    // Trailing backslashes are removed before the folder prefix test. For example, an
                     // existing mount at "C:\Mnt\Snap1\" becomes "C:\Mnt\Snap1", and a target of
-                    // "C:\Mnt\Snap1\sub" contains it and is rejected.
+                    // "C:\Mnt\Snap1\sub" lies inside it and is rejected.
                     string trimmedMountPath = mounted.MountPath.TrimEnd(new char[] { '\\' });
-                    if (mountLocation.IndexOf(trimmedMountPath) >= 0)
+                    if ((mountLocation.TrimEnd(new char[] { '\\' }) + "\\").StartsWith(trimmedMountPath + "\\", StringComparison.OrdinalIgnoreCase))
                     {
                         // mount path is on an existing mount
                         Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new System.Action(() =>
