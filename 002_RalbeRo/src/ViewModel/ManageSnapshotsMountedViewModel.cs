@@ -511,6 +511,7 @@ namespace RalbeRo.ViewModel
             // do nothing if the list of snapshots to be unmounted is empty.
             if (m_pWorkerThread_SnapshotUnmountList == null || m_pWorkerThread_SnapshotUnmountList.Count == 0) {
                 Common.LogMessage("ManageSnapshotsAvailableViewModel:: UnmountSnapshotsDoWorkThread - the unmount list is null or empty");
+                m_pWorkerThread_SnapshotUnmountList = null;
                 pStatusCoordinator.SetWorkerThreadFinished();
                 return;
             }
@@ -652,7 +653,7 @@ namespace RalbeRo.ViewModel
                         break;
                     }
                     // Create the status message and then send it to the status log window
-                    String sStatusMessage = String.Format(GetResourceString("ProgressDialogStatus_ProgressReport_XofN"), GetResourceString("ProgressDialogStatus_UnassigningSnapshot"), ++iItemNumber, m_pWorkerThread_SnapshotUnmountList.Count, pSI.SnapshotName);
+                    String sStatusMessage = String.Format(GetResourceString("ProgressDialogStatus_ProgressReport_XofN"), GetResourceString("ProgressDialogStatus_UnassigningSnapshot"), ++iItemNumber, successfullyUnmountedList.Count, pSI.SnapshotName);
                     pStatusCoordinator.AddStatus(sStatusMessage);
 
                     // Unassign the unmounted snapshot.
