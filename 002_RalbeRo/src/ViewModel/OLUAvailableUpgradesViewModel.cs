@@ -58,8 +58,11 @@ namespace RalbeRo.ViewModel
                     string strUpgradesFileName = Path.Combine(strDownloadPath, strFileName);
 
                     FileInfo oFileInfo = new FileInfo(strUpgradesFileName);
-                    DateTime dtUpdateDateTime = oFileInfo.LastWriteTime;
-                    strLastUpdate = dtUpdateDateTime.ToShortDateString() + " " + dtUpdateDateTime.ToLongTimeString();
+                    if (oFileInfo.Exists)
+                    {
+                        DateTime dtUpdateDateTime = oFileInfo.LastWriteTime;
+                        strLastUpdate = dtUpdateDateTime.ToShortDateString() + " " + dtUpdateDateTime.ToLongTimeString();
+                    }
 
                 }
                 catch (Exception)
