@@ -65,10 +65,10 @@ namespace RalbeRo.ViewModel
                 foreach (FenvoLio.CStatusUpdate l_StatusUpdate in l_AllStatus)
                 {
                     // Each row is the update time in the current culture's general date/time
-                    // format, a comma, then the status text unchanged.
+                    // format, a comma, then the status text as a quoted field with inner quotes doubled.
                     l_SB.Append(l_StatusUpdate.TimeOfUpdate.ToString("G"));
                     l_SB.Append(",");
-                    l_SB.AppendLine(l_StatusUpdate.StatusText);
+                    l_SB.AppendLine("\"" + (l_StatusUpdate.StatusText ?? "").Replace("\"", "\"\"") + "\"");
                 }
                 FileInfo l_FileInfo = new FileInfo(pFilePath);
                 // CreateText creates the file or overwrites an existing one.
