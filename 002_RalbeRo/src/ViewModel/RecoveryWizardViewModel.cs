@@ -1060,7 +1060,7 @@ namespace RalbeRo.ViewModel
 					                               GetResourceString("ErrorMsg_ChangeDestinationPathDuplicateFiles"),
                                                    errorNames);
 
-                ShowError(GetResourceString("MsgBoxTitle_SpecifyRecoveryDestination"),GetResourceString("ErrorMsg_ChangeDestinationPathDuplicateFiles"));
+                ShowError(GetResourceString("MsgBoxTitle_SpecifyRecoveryDestination"),message);
 				return false;
 			}
 
