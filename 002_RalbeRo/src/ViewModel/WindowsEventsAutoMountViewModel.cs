@@ -545,7 +545,7 @@ namespace RalbeRo.ViewModel
                     stbuild.Append(item.UserName);
                     stbuild.Append(m_strSeperator);
                     // Add Message as last column because it may contain new line
-                    stbuild.Append("\"" + item.Message + "\"");
+                    stbuild.Append("\"" + (item.Message ?? string.Empty).Replace("\"", "\"\"") + "\"");
                     stbuild.Append("\r\n");
                 }
 
