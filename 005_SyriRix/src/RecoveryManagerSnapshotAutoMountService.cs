@@ -307,6 +307,7 @@ namespace SyriRix
                             // Kill this process - it will be restarted automatically
                             pCurrentProcess.Kill();
                         }
+                        pCurrentProcess.Dispose();
                     }
 
                     // Failed?
@@ -381,6 +382,7 @@ namespace SyriRix
                         // Wait until its time to update
                         // Get the auto mount policies
                         ReturnInfo _retGAMP = API.GetAutoMountPolicy(ref sRecoveryManagerMountPoint, ref listNewPolicies);
+                        retWork = _retGAMP;
                         // A failed re-read is ignored and the wait simply continues to the next
                         // slice.
                         if (_retGAMP.code == ReturnInfo.Code.Success)
