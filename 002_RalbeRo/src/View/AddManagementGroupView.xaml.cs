@@ -414,13 +414,12 @@ namespace RalbeRo.View {
         }
 
         /// <summary>
-        /// Stores the given top and left together with the view's current Width and Height,
-        /// truncated to int.
+        /// Stores the given position and size of the dialog.
         /// </summary>
         public override void StoreWindowLastPos(int iTop, int iLeft, int iWidth, int iHeight)
         {
             EVLATRORegistry.RecoveryMgr_SetLastWindowPos_Credentials(
-                iTop, iLeft, (int)this.Width, (int)this.Height);
+                iTop, iLeft, iWidth, iHeight);
         }
     }
 }

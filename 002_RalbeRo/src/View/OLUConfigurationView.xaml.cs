@@ -230,9 +230,7 @@ namespace RalbeRo.View
 
         public override void StoreWindowLastPos(int iTop, int iLeft, int iWidth, int iHeight)
         {
-            // Top and left are stored as passed, but width and height come from this view's own
-            // Width and Height cast to int, not from iWidth and iHeight.
-            EVLATRORegistry.RecoveryMgr_SetLastWindowPos_OLUConfig(iTop, iLeft, (int)this.Width, (int)this.Height);
+            EVLATRORegistry.RecoveryMgr_SetLastWindowPos_OLUConfig(iTop, iLeft, iWidth, iHeight);
         }
 
         private void RestoreDefaultDirectoryButton_Click(object sender, RoutedEventArgs e)

@@ -69,7 +69,7 @@ namespace RalbeRo.View
 
         public override void StoreWindowLastPos(int iTop, int iLeft, int iWidth, int iHeight)
         {
-            NorlaTor.EVLATRORegistry.RecoveryMgr_SetLastWindowPos_SupportLogs(iTop, iLeft, (int)this.Width, (int)this.Height);
+            NorlaTor.EVLATRORegistry.RecoveryMgr_SetLastWindowPos_SupportLogs(iTop, iLeft, iWidth, iHeight);
         }
 
         private void RestoreDefaultDirectoryButton_Click(object sender, RoutedEventArgs e)

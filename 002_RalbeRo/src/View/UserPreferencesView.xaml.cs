@@ -114,10 +114,8 @@ namespace RalbeRo.View
 
 		public override void StoreWindowLastPos(Int32 iTop, Int32 iLeft, Int32 iWidth, Int32 iHeight)
 		{
-			// Width and height come from this view's own size; only top and left are taken from
-			// the arguments.
 			NorlaTor.EVLATRORegistry.RecoveryMgr_SetLastWindowPos_Preferences(iTop, iLeft,
-				(Int32)this.Width, (Int32)this.Height);
+				iWidth, iHeight);
 		}
 
 		private void RestoreDefaultBtn_Click(object sender, RoutedEventArgs e)

@@ -143,9 +143,7 @@ namespace RalbeRo.View
         /// <param name="iHeight">Height of RMUI window.</param>
         public override void StoreWindowLastPos(int iTop, int iLeft, int iWidth, int iHeight)
         {
-            // Only the top and left arguments are stored; width and height come from this view's
-            // own Width and Height, truncated to int, rather than from iWidth and iHeight.
-            EVLATRORegistry.RecoveryMgr_SetLastWindowPos_AutoMountServiceStatus(iTop, iLeft, (int)Width, (int)Height);
+            EVLATRORegistry.RecoveryMgr_SetLastWindowPos_AutoMountServiceStatus(iTop, iLeft, iWidth, iHeight);
         }
     }
 }
