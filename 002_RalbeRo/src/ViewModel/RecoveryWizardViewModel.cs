@@ -1074,10 +1074,10 @@ namespace RalbeRo.ViewModel
 			//make sure the files are not being restored to a mounted dir
 			foreach (FileSearch item in mSelectedCollection)
             {
-                // A destination fails if it contains any mount path, trimmed of its trailing
-                // backslash, as a case-insensitive substring; for example, mount E:\Snap1\ becomes
-                // E:\Snap1, which matches destination E:\Snap1\out.
-                if (aList.FindIndex(s => item.DestinationPath.IndexOf(s.MountPath.TrimEnd("\\".ToCharArray()), StringComparison.InvariantCultureIgnoreCase) > -1) > -1)
+                // A destination fails if it lies inside any mount path, trimmed of its trailing
+                // backslash, compared case-insensitively; for example, mount E:\Snap1\ becomes
+                // E:\Snap1, which holds destination E:\Snap1\out but not E:\Snap10.
+                if (aList.FindIndex(s => (item.DestinationPath.TrimEnd("\\".ToCharArray()) + "\\").StartsWith(s.MountPath.TrimEnd("\\".ToCharArray()) + "\\", StringComparison.InvariantCultureIgnoreCase)) > -1)
 				{
 				    errorStr += item.Name + "\n";
 				}
