@@ -137,6 +137,9 @@ namespace Tests
         {
             Assert.True(Common.GetFtpDetails("ftp://user:pa55@host.example/dir/sub", out string strUser, out string strPassword, out string strUrl));
             Assert.Equal(new[] { "user", "pa55", "ftp://host.example/dir/sub" }, new[] { strUser, strPassword, strUrl });
+            // The host begins after the last at-sign, so a password may hold one.
+            Assert.True(Common.GetFtpDetails("ftp://user:p@ss@host.example/dir", out strUser, out strPassword, out strUrl));
+            Assert.Equal(new[] { "p@ss", "ftp://host.example/dir" }, new[] { strPassword, strUrl });
             Assert.False(Common.GetFtpDetails("ftp://host.example/dir", out strUser, out strPassword, out strUrl));
         }
 

@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using FenvoLio;
+using Microsoft.Win32;
 using Xunit;
 using static Tests.TestSupport;
 using Code = FenvoLio.ReturnInfo.Code;
@@ -141,6 +142,14 @@ namespace Tests
             WriteState("MGMount", "<volume name='Vol1'>" + Snap("M_SS_1", 1, @"<file path='docs\a.txt'>alpha</file>") + "</volume>");
             string strRoot = NewDir("mount");
             RegistrySettings.SetDefaultManualMountDirectory(strRoot);
+            // Windows automount, which a mount switches on, is on while NoAutoMount is 0.
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SYSTEM\CurrentControlSet\Services\MountMgr\"))
+            {
+                key.SetValue("NoAutoMount", 1);
+                Assert.False(RegistrySettings.IsWindowsAutoMountEnabled());
+                RegistrySettings.SetWindowsAutoMountState(true);
+                Assert.True(RegistrySettings.IsWindowsAutoMountEnabled());
+            }
             string strPath = Mount(Snapshots("MGMount").Single(), strRoot);
             Assert.Equal("alpha", File.ReadAllText(Path.Combine(strRoot, "MGMount", "M_SS_1", "docs", "a.txt")));
 
