@@ -1,5 +1,5 @@
 /*
- * Tests of 005_SyriRix, the auto-mount service: passes of MountSnapshot.Run as the worker makes
+ * Tests of SyriRix, the auto-mount service: passes of MountSnapshot.Run as the worker makes
  * them, and the service itself started and stopped in this process through OnStart/OnStop, against
  * the storage system stand-in (HOST_STANDIN_STATE, set by test.sh). Each test uses a group of its
  * own name on node 127.0.0.9 and first clears every auto-mount policy, so the service passes only

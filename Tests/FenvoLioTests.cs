@@ -1,5 +1,5 @@
 /*
- * Tests of 001_FenvoLio outside the storage system: the online-upgrade manifest, downloads from an
+ * Tests of FenvoLio outside the storage system: the online-upgrade manifest, downloads from an
  * FTP server on 127.0.0.1, installer clean-up and MD5, FTP strings, the support log, snapshot and
  * volume filters and the product's events.
  * Run under Mono by test.sh, with HKLM and the event log kept under $TEST_RUN_DIR.

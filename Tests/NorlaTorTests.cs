@@ -1,5 +1,5 @@
 /*
- * Tests of 003_NorlaTor: the support-log writer, the per-app support-log settings, the registry
+ * Tests of NorlaTor: the support-log writer, the per-app support-log settings, the registry
  * preferences, auto-mount and online-upgrade settings, the credential cache and the helper checks.
  * Run under Mono by test.sh, with HKLM kept under $TEST_RUN_DIR/registry.
  */

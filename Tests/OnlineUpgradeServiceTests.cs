@@ -1,5 +1,5 @@
 /*
- * Tests of 004_RecoveryManagerOnlineUpgradeServ: the service started and stopped in this process
+ * Tests of RecoveryManagerOnlineUpgradeService: the service started and stopped in this process
  * through OnStart/OnStop, its worker fetching from an FTP server on 127.0.0.1 or from a folder as
  * the network share, both serving the sample in stubs/olu-source (installers 8.5.0.0 and 9.5.0.0;
  * installed version 9.0.0.0). Run under Mono by test.sh, with HKLM and the event log under $TEST_RUN_DIR.

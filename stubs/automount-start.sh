@@ -9,7 +9,7 @@
 #   stubs/automount-start.sh          stubs/automount-start.sh stop
 set -euo pipefail
 cd "$(dirname "$0")/.."
-run="$PWD/.run/automount" bin="$PWD/005_SyriRix/bin/Debug/net48"
+run="$PWD/.run/automount" bin="$PWD/SyriRix/bin/Debug/net48"
 export MONO_IOMAP=all MONO_REGISTRY_PATH="$run/registry" MONO_EVENTLOG_TYPE="local:$run/eventlog" HOST_STANDIN_STATE="$run/state.xml"
 if [ -f "$run/service.lock" ]; then
     pid=$(cat "$run/service.lock"); kill "$pid" 2>/dev/null || true

@@ -6,7 +6,7 @@
 #   stubs/olu-start.sh [ftp|share] [download|check]      stubs/olu-start.sh stop
 set -euo pipefail
 cd "$(dirname "$0")/.."
-run="$PWD/.run/olu" src="$PWD/stubs/olu-source" bin="$PWD/004_RecoveryManagerOnlineUpgradeServ/bin/Debug/net48"
+run="$PWD/.run/olu" src="$PWD/stubs/olu-source" bin="$PWD/RecoveryManagerOnlineUpgradeService/bin/Debug/net48"
 export MONO_IOMAP=all MONO_REGISTRY_PATH="$run/registry" MONO_EVENTLOG_TYPE="local:$run/eventlog"
 for f in service.lock ftp.pid; do
     if [ -f "$run/$f" ]; then
