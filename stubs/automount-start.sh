@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Starts the auto-mount service (005) under mono-service after the build, with the Mono registry,
+# Starts the auto-mount service (SyriRix) under mono-service after the build, with the Mono registry,
 # event log, storage state and mounts in .run/automount (recreated on each start). Stands in for the
 # service's installation and for what the GUI would have left in the registry, written here through
 # the project's own calls: group MG1's cached credentials and address and one auto-mount policy

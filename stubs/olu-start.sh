@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Starts the online-upgrade service (004) under mono-service after the build, with the Mono
+# Starts the online-upgrade service under mono-service after the build, with the Mono
 # registry, event log and download folder in .run/olu and its upgrade source on this machine:
 # an FTP server on 127.0.0.1 (python3-pyftpdlib) serving stubs/olu-source, or that folder as the
 # network share. Stands in for the service's installation and the settings the GUI would write.
