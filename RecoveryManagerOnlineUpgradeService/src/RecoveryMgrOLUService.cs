@@ -82,7 +82,7 @@ namespace RecoveryManagerOnlineUpgradeService
         private static bool m_bWorkerThreadContinue = true;
         private EVLATRORegistry.RecoveryManagerOLUTypes m_eOnlineUpgradeState;
         private EVLATRORegistry.RecoveryManagerOLUSourceType m_eUpgradeSource;
-        private int m_iLoopWaitTime_ms = 30000; // default to 30 seconds
+        private int m_iLoopWaitTime_ms = (int)EVLATRORegistry.m_uiDefault_RMOLU_ServiceSleep_ms;
         private DateTime m_dtScheduleLastRunTime = DateTime.MinValue;
         private DateTime m_dtSchedulePreviousTime = DateTime.MinValue;
         private DateTime m_dtScheduleNextTime = DateTime.MinValue;
@@ -260,8 +260,6 @@ namespace RecoveryManagerOnlineUpgradeService
                 {
                     if (String.IsNullOrEmpty(m_strRecoveryManagerVersion))
                     {
-                        DateTime dtNow = DateTime.Today;
-
                         EVLATRORegistry.RecoveryManager_GetInstalledVersion(out m_strRecoveryManagerVersion);
                         try
                         {
@@ -378,7 +376,7 @@ namespace RecoveryManagerOnlineUpgradeService
                 m_iLoopWaitTime_ms = (int)EVLATRORegistry.RecoveryMgr_GetOLUServiceSleepInMilliseconds();
                 if (m_iLoopWaitTime_ms < 1000)
                 {
-                    m_iLoopWaitTime_ms = 30000;
+                    m_iLoopWaitTime_ms = (int)EVLATRORegistry.m_uiDefault_RMOLU_ServiceSleep_ms;
                 }
 
                 if (m_eOnlineUpgradeState == EVLATRORegistry.RecoveryManagerOLUTypes.eDoNotAutoCheckForUpdates)
@@ -436,7 +434,7 @@ namespace RecoveryManagerOnlineUpgradeService
                     if (m_strScheduleOccurence.CompareTo(strOccurence) == 0)
                     {
                         bOccurenceExists = true;
-                        m_iScheduleDayOfWeek = (int)i;
+                        m_iScheduleDayOfWeek = i;
                         break;
                     }
                 }
@@ -542,10 +540,10 @@ namespace RecoveryManagerOnlineUpgradeService
         public bool DownloadUpgradeXml()
         {
             Common.LogMessage("DownloadUpgradeXml - enter");
-            bool bSuccess = true;
+            bool bOverWriteIfExists = true;
 
             string strDownloadError = "";
-            bool bResult = RecoveryManagerOLUSupport.PullFileToTheDownloadDirectory(m_eUpgradeSource, m_strDownloadDirectory, m_strFileName_UpgradeXml, bSuccess, out strDownloadError);
+            bool bResult = RecoveryManagerOLUSupport.PullFileToTheDownloadDirectory(m_eUpgradeSource, m_strDownloadDirectory, m_strFileName_UpgradeXml, bOverWriteIfExists, out strDownloadError);
             if (bResult == false)
             {
                 Common.LogMessage("DownloadUpgradeXml - failed to download the upgrade xml file" + Environment.NewLine + "Error: " + strDownloadError);
@@ -600,9 +598,9 @@ namespace RecoveryManagerOnlineUpgradeService
                 string filePath = Path.Combine(m_strDownloadDirectory, pFileDetail.Filename);
                 if (File.Exists(filePath) == false)
                 {
-                    bool bSuccess = false;
+                    bool bOverWriteIfExists = false;
                     string strDownloadError = "";
-                    bool bResult = RecoveryManagerOLUSupport.PullFileToTheDownloadDirectory(m_eUpgradeSource, m_strDownloadDirectory, pFileDetail.Filename, bSuccess, out strDownloadError);                    
+                    bool bResult = RecoveryManagerOLUSupport.PullFileToTheDownloadDirectory(m_eUpgradeSource, m_strDownloadDirectory, pFileDetail.Filename, bOverWriteIfExists, out strDownloadError);                    
                     if (bResult == false)
                     {
                         Common.LogMessage("DoWorkDownloadFile - failed to download the installer file" + Environment.NewLine + "Error: " + strDownloadError);
@@ -630,19 +628,19 @@ namespace RecoveryManagerOnlineUpgradeService
             DateTime dtNow = DateTime.Now;
 
             DateTime dtTodayScheduledLocal = new DateTime(dtNow.Year, dtNow.Month, dtNow.Day, m_iScheduleHourOfDay, m_iScheduleMinuteOfDay, 0);
-            TimeSpan tsThereWellOneDay = new TimeSpan(1, 0, 0, 0);
+            TimeSpan tsOneDay = new TimeSpan(1, 0, 0, 0);
 
             m_dtScheduleNextTime = dtTodayScheduledLocal;
             if (m_dtScheduleNextTime < dtNow)
             {
-                m_dtScheduleNextTime = m_dtScheduleNextTime.Add(tsThereWellOneDay);
+                m_dtScheduleNextTime = m_dtScheduleNextTime.Add(tsOneDay);
             }
             if (m_iScheduleDayOfWeek != 7)
             {
                 DayOfWeek pDayOfWeek = (DayOfWeek)m_iScheduleDayOfWeek;
                 while (m_dtScheduleNextTime.DayOfWeek != pDayOfWeek)
                 {
-                    m_dtScheduleNextTime = m_dtScheduleNextTime.Add(tsThereWellOneDay);
+                    m_dtScheduleNextTime = m_dtScheduleNextTime.Add(tsOneDay);
                 }                
             }
 
@@ -656,9 +654,7 @@ namespace RecoveryManagerOnlineUpgradeService
 
         private string FormatDateTime(DateTime dt)
         {
-            String s;
-            s = dt.Year + "-" + dt.Month + "-" + dt.Day + " " + dt.Hour + ":" + dt.Minute + ":" + dt.Second + "." + dt.Millisecond;
-            return s;
+            return dt.Year + "-" + dt.Month + "-" + dt.Day + " " + dt.Hour + ":" + dt.Minute + ":" + dt.Second + "." + dt.Millisecond;
         }
 
         private string ToOccurrance(int iDayNum)

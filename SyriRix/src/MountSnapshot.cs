@@ -128,13 +128,13 @@ namespace SyriRix
                 // equality, adding at most one entry per name: with A and B recorded but only B
                 // mounted, autoMountSnapList is [B], and A is neither unmounted nor recorded
                 // again.
-                foreach (string sssName in autoMountedSnapNames)
+                foreach (string strRecordedName in autoMountedSnapNames)
                 {
-                    foreach (SnapshotInfo sss in mountedSnapList)
+                    foreach (SnapshotInfo siMounted in mountedSnapList)
                     {
-                        if (sss.SnapshotName.CompareTo(sssName) == 0)
+                        if (siMounted.SnapshotName.CompareTo(strRecordedName) == 0)
                         {
-                            autoMountSnapList.Add(sss);
+                            autoMountSnapList.Add(siMounted);
                             break;
                         }
                     }
@@ -177,7 +177,7 @@ namespace SyriRix
                 }
 
                 /// determine the number of snapshots to be mounted/maintained
-                int targetAutoMountedSnaps = Math.Min((int)pPolicy.RetentionCount, sortedSnapList.Count);
+                int targetAutoMountedSnaps = Math.Min(pPolicy.RetentionCount, sortedSnapList.Count);
 
                 Common.LogMessage("MountSnapshot::Run"
                     + "\n\ttargetautoMountSnap count: " + targetAutoMountedSnaps
@@ -191,9 +191,9 @@ namespace SyriRix
                 // candidates, indices 0 to 2 are taken; with only two candidates, Math.Min caps
                 // the count at 2 so the index stays in range. A RetentionCount of 0 selects
                 // nothing.
-                for ( int ss = 0; ss < targetAutoMountedSnaps; ++ss)
+                for ( int iSnap = 0; iSnap < targetAutoMountedSnaps; ++iSnap)
                 {
-                    SnapshotInfo si = sortedSnapList[ss];
+                    SnapshotInfo si = sortedSnapList[iSnap];
                     finalAssociatedSnapList.Add(si);
                 }
 
@@ -458,12 +458,12 @@ namespace SyriRix
             }
 
             AuthGroup ag = null;
-            Transport trt = Transport.None;
+            Transport eTransport = Transport.None;
 
             // Selection fills both the authgroup and the transport used by the mount. If none is
             // found for this host, the method returns FailedToFindAuthGroupsForMG without
             // attempting a mount.
-            if (!API.SelectAuthGroupForSnapshotMount(pSI, out ag, out trt))
+            if (!API.SelectAuthGroupForSnapshotMount(pSI, out ag, out eTransport))
             {
                 Common.LogMessage("ServiceMount - Failed to mount snapshot: " + pSI.SnapshotName + " because an authgroup for this local host could not be found");
 
@@ -476,7 +476,7 @@ namespace SyriRix
                 return new ReturnInfo(ReturnInfo.Code.FailedToFindAuthGroupsForMG, "Failed to find local authgroup in the management group for mounting snapshot");
             }
 
-            Common.LogMessage("ServiceMount - selected transport: "+trt.ToString()+" selected AuthGroup: "+ag.AuthGroupName);
+            Common.LogMessage("ServiceMount - selected transport: "+eTransport.ToString()+" selected AuthGroup: "+ag.AuthGroupName);
 
 	        String strConvertedPath = "";
 	        // strConvertedPath is passed by ref and filled by the mount call; it is copied to
@@ -488,7 +488,7 @@ namespace SyriRix
 							strMountPoint,
 		                    pSI,
                             ag,
-                            trt,
+                            eTransport,
 							ref strConvertedPath);
 	        if(result.Success())
 	        {

@@ -381,11 +381,10 @@ namespace SyriRix
 
                         // Wait until its time to update
                         // Get the auto mount policies
-                        ReturnInfo _retGAMP = API.GetAutoMountPolicy(ref sRecoveryManagerMountPoint, ref listNewPolicies);
-                        retWork = _retGAMP;
+                        retWork = API.GetAutoMountPolicy(ref sRecoveryManagerMountPoint, ref listNewPolicies);
                         // A failed re-read is ignored and the wait simply continues to the next
                         // slice.
-                        if (_retGAMP.code == ReturnInfo.Code.Success)
+                        if (retWork.code == ReturnInfo.Code.Success)
                         {
                             // Sort the policies
                             listNewPolicies.Sort(CompareAutoMountPolicy);
