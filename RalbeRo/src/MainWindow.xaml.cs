@@ -110,15 +110,15 @@ namespace RalbeRo
             e.Handled = true;
             // Each dialog handler passes a new view to OkCancelDialog, owned by the current parent
             // window; ShowDialog blocks until the dialog closes.
-            OkCancelDialog mgetvolnameDialog = new OkCancelDialog(BaseViewModel.getCurrentParentWindow(), BaseViewModel.GetResourceString("WindowTitle_ManageGroupCredentials"), new AddManagementGroupView());
-            mgetvolnameDialog.ShowDialog();
+            OkCancelDialog dialog = new OkCancelDialog(BaseViewModel.getCurrentParentWindow(), BaseViewModel.GetResourceString("WindowTitle_ManageGroupCredentials"), new AddManagementGroupView());
+            dialog.ShowDialog();
         }
 
         private void OnMenu_File_AutoMountService(object sender, RoutedEventArgs e)
         {
             e.Handled = true;
-            OkCancelDialog mgetvolnameDialog = new OkCancelDialog(BaseViewModel.getCurrentParentWindow(), BaseViewModel.GetResourceString("WindowTitle_WindowsEventsAutoMountService"), new WindowsEventAutoMountService(), false, BaseViewModel.GetResourceString("BtnText_Close"));
-            mgetvolnameDialog.ShowDialog();
+            OkCancelDialog dialog = new OkCancelDialog(BaseViewModel.getCurrentParentWindow(), BaseViewModel.GetResourceString("WindowTitle_WindowsEventsAutoMountService"), new WindowsEventAutoMountService(), false, BaseViewModel.GetResourceString("BtnText_Close"));
+            dialog.ShowDialog();
         }
 
         private void OnMenu_File_Preferences(object sender, RoutedEventArgs e)
@@ -131,8 +131,8 @@ namespace RalbeRo
             // Loads the view model from the stored preferences before the dialog opens.
             l_UserPreferencesViewModel.PullFromModel();
 
-            OkCancelDialog mgetvolnameDialog = new OkCancelDialog(BaseViewModel.getCurrentParentWindow(), BaseViewModel.GetResourceString("WindowTitle_Preferences"), l_UserPreferencesView);
-            mgetvolnameDialog.ShowDialog();
+            OkCancelDialog dialog = new OkCancelDialog(BaseViewModel.getCurrentParentWindow(), BaseViewModel.GetResourceString("WindowTitle_Preferences"), l_UserPreferencesView);
+            dialog.ShowDialog();
 
             // Runs after the dialog closes, whichever button was pressed, so the views refresh
             // against the current preferences.
@@ -151,8 +151,8 @@ namespace RalbeRo
         private void OnMenu_Help_SupportLogs(object sender, RoutedEventArgs e)
         {
             e.Handled = true;
-            OkCancelDialog mgetvolnameDialog = new OkCancelDialog(BaseViewModel.getCurrentParentWindow(), BaseViewModel.GetResourceString("WindowTitle_SupportLogs"), new SupportLogsView(), true);
-            mgetvolnameDialog.ShowDialog();
+            OkCancelDialog dialog = new OkCancelDialog(BaseViewModel.getCurrentParentWindow(), BaseViewModel.GetResourceString("WindowTitle_SupportLogs"), new SupportLogsView(), true);
+            dialog.ShowDialog();
 
         }
 
@@ -160,10 +160,10 @@ namespace RalbeRo
         {
             e.Handled = true;
             OLUAvailableUpgradesView l_Upgrades = new OLUAvailableUpgradesView();
-            OkCancelDialog mgetvolnameDialog = new OkCancelDialog(BaseViewModel.getCurrentParentWindow(), BaseViewModel.GetResourceString("WindowTitle_CheckForUpdates"), l_Upgrades, false);
+            OkCancelDialog dialog = new OkCancelDialog(BaseViewModel.getCurrentParentWindow(), BaseViewModel.GetResourceString("WindowTitle_CheckForUpdates"), l_Upgrades, false);
             // Replaces the OK button text with the localized Close caption.
-            mgetvolnameDialog.xOkButton.Content = BaseViewModel.GetResourceString("BtnText_Close");
-            mgetvolnameDialog.ShowDialog();
+            dialog.xOkButton.Content = BaseViewModel.GetResourceString("BtnText_Close");
+            dialog.ShowDialog();
         }
 
         private void OnMenu_Help_About(object sender, RoutedEventArgs e)
@@ -179,8 +179,8 @@ namespace RalbeRo
             Label l_Label = new Label();
             l_Label.Content = text;
             l_UserControl.Content = l_Label;
-            OkCancelDialog mgetvolnameDialog = new OkCancelDialog(BaseViewModel.getCurrentParentWindow(), caption, l_UserControl, false);
-            mgetvolnameDialog.ShowDialog();
+            OkCancelDialog dialog = new OkCancelDialog(BaseViewModel.getCurrentParentWindow(), caption, l_UserControl, false);
+            dialog.ShowDialog();
         }
 
 

@@ -230,16 +230,16 @@ namespace RalbeRo.View
         private void BrowseButton_Click(object sender, RoutedEventArgs e)
         {
             e.Handled = true;
-            FolderBrowserDialog btnbrowse = new FolderBrowserDialog();
+            FolderBrowserDialog folderDialog = new FolderBrowserDialog();
             // The dialog opens at the default manual mount directory from the registry. Cancelling
             // changes nothing.
-            btnbrowse.SelectedPath = RegistrySettings.GetDefaultManualMountDirectory();
-            btnbrowse.Description = BaseViewModel.GetResourceString("BrowseDialogDescription_SelectDefaultMountDirectory");
-            if (btnbrowse.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            folderDialog.SelectedPath = RegistrySettings.GetDefaultManualMountDirectory();
+            folderDialog.Description = BaseViewModel.GetResourceString("BrowseDialogDescription_SelectDefaultMountDirectory");
+            if (folderDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 // A folder that is not on a local drive is rejected with an error, and
                 // MountLocation keeps its old value.
-                if (!Common.IsDriveTypeLocal(btnbrowse.SelectedPath))
+                if (!Common.IsDriveTypeLocal(folderDialog.SelectedPath))
                 {
                     BaseViewModel.ShowError(BaseViewModel.GetResourceString("MsgBoxTitle_Mount"),
                         BaseViewModel.GetResourceString("ErrorMsg_DriveTypeLocal"));
@@ -248,7 +248,7 @@ namespace RalbeRo.View
                 }
                 // Setting the view-model property updates xMountLocationTextBox through its
                 // binding.
-                xManageSnapshotsAvailableViewModel.MountLocation = btnbrowse.SelectedPath;
+                xManageSnapshotsAvailableViewModel.MountLocation = folderDialog.SelectedPath;
             }
         }
 
@@ -413,14 +413,14 @@ namespace RalbeRo.View
         private void xMountToMenu_Click(object sender, RoutedEventArgs e)
         {
             e.Handled = true;
-            FolderBrowserDialog btnbrowse = new FolderBrowserDialog();
-            btnbrowse.SelectedPath = RegistrySettings.GetDefaultManualMountDirectory();
-            btnbrowse.Description = BaseViewModel.GetResourceString("BrowseDialogDescription_SelectDefaultMountDirectory");
-            if (btnbrowse.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            FolderBrowserDialog folderDialog = new FolderBrowserDialog();
+            folderDialog.SelectedPath = RegistrySettings.GetDefaultManualMountDirectory();
+            folderDialog.Description = BaseViewModel.GetResourceString("BrowseDialogDescription_SelectDefaultMountDirectory");
+            if (folderDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 // The chosen folder must be on a local drive before the selection is even
                 // gathered.
-                if (!Common.IsDriveTypeLocal(btnbrowse.SelectedPath))
+                if (!Common.IsDriveTypeLocal(folderDialog.SelectedPath))
                 {
                     BaseViewModel.ShowError(BaseViewModel.GetResourceString("MsgBoxTitle_Mount"),
                         BaseViewModel.GetResourceString("ErrorMsg_DriveTypeLocal"));
@@ -435,7 +435,7 @@ namespace RalbeRo.View
                 {
                     // The chosen folder is passed only to this mount and is not written to
                     // MountLocation.
-                    xManageSnapshotsAvailableViewModel.MountSnapshots(mountList, btnbrowse.SelectedPath);
+                    xManageSnapshotsAvailableViewModel.MountSnapshots(mountList, folderDialog.SelectedPath);
                 }
             }
         }

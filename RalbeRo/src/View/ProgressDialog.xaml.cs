@@ -121,7 +121,7 @@ namespace RalbeRo.View
         #endregion
 
         #region private methods
-        private void OnTimer(Object o, EventArgs sender)
+        private void OnTimer(Object sender, EventArgs e)
         {
             // If we haven't finished processing the last timer tick, let's
             // just drop this one.  Prevents overlapping events 
@@ -190,7 +190,7 @@ namespace RalbeRo.View
             m_bInTimer = false;
         }
 
-        private void OnDelayTimer(Object o, EventArgs sender)
+        private void OnDelayTimer(Object sender, EventArgs e)
         {
             // The delay timer is stopped here; the flag only needs to become true once.
             m_pDelayTimer.Stop();

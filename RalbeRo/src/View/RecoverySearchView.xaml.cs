@@ -74,9 +74,9 @@ namespace RalbeRo.View
                     if (mViewModel.Filter.File.IndexOf(Path.DirectorySeparatorChar) > -1)
                     {
                         //check file/folder filter before backslash
-                        string desPath = mViewModel.Filter.File.Substring(0
+                        string firstSegment = mViewModel.Filter.File.Substring(0
                             , mViewModel.Filter.File.IndexOf(Path.DirectorySeparatorChar));
-                        if (desPath.EndsWith(".."))
+                        if (firstSegment.EndsWith(".."))
                         {
                             BaseViewModel.ShowError(BaseViewModel.GetResourceString("MsgBoxTitle_ErrorWithFileFilter"),
                                 BaseViewModel.GetResourceString("ErrorMsg_ValidationFileFolderTextDirSeparatorTwoPeriods") + " " + Path.DirectorySeparatorChar);
@@ -92,10 +92,10 @@ namespace RalbeRo.View
                     {
                         //check file/folder filter before forward slash
 
-                        string desPath = mViewModel.Filter.File.Substring(0
+                        string firstSegment = mViewModel.Filter.File.Substring(0
                             , mViewModel.Filter.File.IndexOf(Path.AltDirectorySeparatorChar));
 
-                        if (desPath.EndsWith(".."))
+                        if (firstSegment.EndsWith(".."))
                         {
                             BaseViewModel.ShowError(BaseViewModel.GetResourceString("MsgBoxTitle_ErrorWithFileFilter"),
                                 BaseViewModel.GetResourceString("ErrorMsg_ValidationFileFolderTextDirSeparatorTwoPeriods") + " " + Path.AltDirectorySeparatorChar);

@@ -70,11 +70,11 @@ namespace RalbeRo.View
                 EventLogEntry selItem = xListView.SelectedItem as EventLogEntry;
                 
                 // Open the detail dialog of the selected event.
-                OkCancelDialog login = new OkCancelDialog(BaseViewModel.getCurrentParentWindow(),
+                OkCancelDialog detailDialog = new OkCancelDialog(BaseViewModel.getCurrentParentWindow(),
                     BaseViewModel.GetResourceString("WindowTitle_WindowsEventsAutoMountService"), new EventDetailView(selItem), false);
                 // ShowDialog is modal, so this window cannot be used until the detail dialog
                 // closes.
-                login.ShowDialog();
+                detailDialog.ShowDialog();
             }
         }
 

@@ -439,12 +439,12 @@ namespace RalbeRo.ViewModel
                 coordinator.AddStatus(GetResourceString("ProgressReport_TaskComplete"));
                 coordinator.SetPercentageComplete(100);
             }
-            catch (Exception ggg)
+            catch (Exception ex)
             {
                 // Unexpected exceptions become a status line and a log entry, and the worker is
                 // still marked finished below.
-                coordinator.AddStatus(ggg.Message);
-                Common.LogError(ggg);
+                coordinator.AddStatus(ex.Message);
+                Common.LogError(ex);
             }
             coordinator.SetWorkerThreadFinished();
         }

@@ -47,7 +47,7 @@ namespace RalbeRo.ViewModel
 
         /// <summary>
         /// Holds the volume, snapshot name and date bounds that LoadItemsDoWorkThread passes to the
-        /// server query. Changes to it rebuild the summary through PropertyChangedChangedHandler.
+        /// server query. Changes to it rebuild the summary through FilterPropertyChangedHandler.
         /// </summary>
         private SnapshotFilter m_Filter = new SnapshotFilter(true);
 
@@ -91,7 +91,7 @@ namespace RalbeRo.ViewModel
             // watch if viewmodel has changed
             BaseViewModel.StateChanged += new System.ComponentModel.PropertyChangedEventHandler(this.BaseViewModelStateChangedHandler);
             // watch if the filter has changed
-            m_Filter.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(this.PropertyChangedChangedHandler);
+            m_Filter.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(this.FilterPropertyChangedHandler);
 
             // Builds the first summary. This also gives FilterEnabled and FilterDisabled their
             // first values, since CreateFilterSummary sets them as a side effect.
@@ -134,7 +134,7 @@ namespace RalbeRo.ViewModel
         /// Rebuilds the summary only for the four filter properties the summary reads. Other
         /// property changes on the filter are ignored.
         /// </summary>
-        private void PropertyChangedChangedHandler(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        private void FilterPropertyChangedHandler(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "VolumeName" || e.PropertyName == "SnapshotName" ||
                 e.PropertyName == "DateStartFilter" || e.PropertyName == "DateEndFilter")
@@ -160,7 +160,7 @@ namespace RalbeRo.ViewModel
             // perform this work in a separate thread so that our user interface remains responsive, and display a progress dialog
             string windowTitle = GetResourceString("WindowTitle_UpdateAvailableSnapshots");
 							// The worker gets the progress coordinator as its argument. The true
-							// flag asks for the detailed form of the dialog.
+							// flag lets the user cancel.
 							BaseViewModel.ShowProgressDialog(windowTitle, true, this.LoadItemsDoWorkThread, "AvailableSnapshotsView-LoadItems");
              // Cleared only after the dialog call returns without throwing. An exception is logged
              // and leaves the flag as it was.
@@ -612,8 +612,8 @@ namespace RalbeRo.ViewModel
                 // but only if the grid shows it as not mounted. For example, if A is selected with
                 // set {A, B, C}, B is listed unmounted and C is already mounted, the list becomes
                 // A, B.
-                var mountingTheSameSnapshots = m_pWorkerThread_SnapshotMountList.FindAll(ss => ss.SnapshotSet.Count > 0);
-                foreach (var setOwner in mountingTheSameSnapshots)
+                var snapshotsInSet = m_pWorkerThread_SnapshotMountList.FindAll(ss => ss.SnapshotSet.Count > 0);
+                foreach (var setOwner in snapshotsInSet)
                 {
                     foreach (string snapshot in setOwner.SnapshotSet)
                     {
@@ -629,11 +629,11 @@ namespace RalbeRo.ViewModel
 
                 FenvoLio.Common.LogMessage("ManageSnapshotsAvailableViewModel:: MountSnapshots - calling BackgroundWorkerRun");
                 {
-                    // A single snapshot gets the simpler progress dialog. Two or more, counted
-                    // after the set members are added, get the detailed one.
-                    bool bDetailedProgress = (m_pWorkerThread_SnapshotMountList.Count == 1 ? false : true);
+                    // A single snapshot's mount cannot be cancelled. Two or more, counted after
+                    // the set members are added, can be.
+                    bool bCanCancel = (m_pWorkerThread_SnapshotMountList.Count == 1 ? false : true);
                     string windowTitle = GetResourceString("WindowTitle_MountSnapshots");
-                    BaseViewModel.ShowProgressDialog(windowTitle, bDetailedProgress, this.MountSnapshotsDoWorkThread, "AvailSnapsView-MountEm");
+                    BaseViewModel.ShowProgressDialog(windowTitle, bCanCancel, this.MountSnapshotsDoWorkThread, "AvailSnapsView-MountEm");
                     FenvoLio.Common.LogMessage("ManageSnapshotsAvailableViewModel:: MountSnapshots - returned from calling BackgroundWorkerRun");
                 }
             }

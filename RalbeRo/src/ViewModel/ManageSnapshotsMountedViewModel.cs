@@ -490,9 +490,9 @@ namespace RalbeRo.ViewModel
                 }
                 // False only when exactly one snapshot will be unmounted; the load always passes
                 // true.
-                bool bDetermine = (m_pWorkerThread_SnapshotUnmountList.Count == 1) ? false : true;
+                bool bCanCancel = (m_pWorkerThread_SnapshotUnmountList.Count == 1) ? false : true;
                 String sWindowTitle = GetResourceString("WindowTitle_UnmountSnapshots");
-                ShowProgressDialog(sWindowTitle, bDetermine, new ParameterizedThreadStart(this.UnmountSnapshotsDoWorkThread), "MountedSnapsView-Unmount");
+                ShowProgressDialog(sWindowTitle, bCanCancel, new ParameterizedThreadStart(this.UnmountSnapshotsDoWorkThread), "MountedSnapsView-Unmount");
             } catch(Exception ee) {
                 Common.LogError(ee);
                 m_pWorkerThread_SnapshotUnmountList = null;

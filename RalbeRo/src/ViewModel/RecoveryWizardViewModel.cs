@@ -91,7 +91,7 @@ namespace RalbeRo.ViewModel
     	private string mDefaultDestinationPath = RegistrySettings.GetDefaultRecoveryDirectory();
 
 		// Screen related vars
-		private WizardScreens mCurrentScreen = 0;
+		private WizardScreens mCurrentScreen = mFirstScreen;
 		private RelayCommand mBackCommand = null;
 		private RelayCommand mNextCommand = null;
 		private RelayCommand mCancelCommand = null;
@@ -767,9 +767,9 @@ namespace RalbeRo.ViewModel
             // The paths must be captured before the clears below, because the selected list is
             // emptied before the search.
             m_listMountMore_PreserveSelectionList.Clear();
-            foreach (var searchResultFileSearch in SelectedItems)
+            foreach (var selectedItem in SelectedItems)
             {
-                m_listMountMore_PreserveSelectionList.Add(searchResultFileSearch.FullPath);
+                m_listMountMore_PreserveSelectionList.Add(selectedItem.FullPath);
             }
 
 			m_listSearchResultCollection.Clear();
@@ -898,10 +898,10 @@ namespace RalbeRo.ViewModel
 				m_listSearchResultCollection.Notify = false;
 				mSelectedCollection.Notify = false;
 
-				foreach (var ckresFileSearch in restoreList)
+				foreach (var restoredItem in restoreList)
 				{
-					m_listSearchResultCollection.Remove(ckresFileSearch);
-					mSelectedCollection.Add(ckresFileSearch);
+					m_listSearchResultCollection.Remove(restoredItem);
+					mSelectedCollection.Add(restoredItem);
 				}
 
 				m_listSearchResultCollection.NotifyReset();
@@ -1036,13 +1036,13 @@ namespace RalbeRo.ViewModel
            
 			// KeyValuePair equality compares both strings with case; for example, two items named
 			// a.txt going to C:\R give 2 pairs but 1 distinct pair, which fails the check.
-			var uniquePathsToCheck = from item in mSelectedCollection
+			var nameDestinationPairs = from item in mSelectedCollection
 													select new KeyValuePair<string, string>(item.Name, item.DestinationPath);
-			var distinctPaths = uniquePathsToCheck.Distinct();
+			var distinctPaths = nameDestinationPairs.Distinct();
 			Mouse.OverrideCursor = null;
 
 			// Make sure each destination path coresponds to a unique file
-			if (uniquePathsToCheck.Count() != distinctPaths.Count())
+			if (nameDestinationPairs.Count() != distinctPaths.Count())
 			{
                 // Groups by name alone, so the list covers every name shared by more than one
                 // item, whatever its destination.
@@ -1065,10 +1065,10 @@ namespace RalbeRo.ViewModel
 			}
 
 			// Preload the Mounted snapshots (Write)
-            List<SnapshotInfo> aList = new List<SnapshotInfo>();
+            List<SnapshotInfo> mountedSnapshots = new List<SnapshotInfo>();
             // The snapshot list is read into its own local copy here, so the wizard's shared
             // mSnapshotCollection is left as it is.
-            API.GetMountedSnapshotInfoFromCache(AppManagedType.All,Global.sSelectAllFilterDateStart,Global.sSelectAllFilterDateEnd,out aList);
+            API.GetMountedSnapshotInfoFromCache(AppManagedType.All,Global.sSelectAllFilterDateStart,Global.sSelectAllFilterDateEnd,out mountedSnapshots);
 
 		    string errorStr = "";
 			//make sure the files are not being restored to a mounted dir
@@ -1077,7 +1077,7 @@ namespace RalbeRo.ViewModel
                 // A destination fails if it lies inside any mount path, trimmed of its trailing
                 // backslash, compared case-insensitively; for example, mount E:\Snap1\ becomes
                 // E:\Snap1, which holds destination E:\Snap1\out but not E:\Snap10.
-                if (aList.FindIndex(s => (item.DestinationPath.TrimEnd("\\".ToCharArray()) + "\\").StartsWith(s.MountPath.TrimEnd("\\".ToCharArray()) + "\\", StringComparison.InvariantCultureIgnoreCase)) > -1)
+                if (mountedSnapshots.FindIndex(s => (item.DestinationPath.TrimEnd("\\".ToCharArray()) + "\\").StartsWith(s.MountPath.TrimEnd("\\".ToCharArray()) + "\\", StringComparison.InvariantCultureIgnoreCase)) > -1)
 				{
 				    errorStr += item.Name + "\n";
 				}
@@ -1209,12 +1209,12 @@ namespace RalbeRo.ViewModel
 
             // Names are lowercased so that names differing only in case, which the file system
             // treats as one, still collide.
-            var uniquePathsToCheck = from item in mSelectedCollection
+            var nameDestinationPairs = from item in mSelectedCollection
                                      select new KeyValuePair<string, string>(item.Name.ToLower(), item.DestinationPath);
-			var distinctPaths = uniquePathsToCheck.Distinct();
+			var distinctPaths = nameDestinationPairs.Distinct();
 
 			// Make sure each destination path coresponds to a unique file
-			if (uniquePathsToCheck.Count() != distinctPaths.Count())
+			if (nameDestinationPairs.Count() != distinctPaths.Count())
 			{
                 var matchingFiles = from item in mSelectedCollection
                                     group item.FullPath by item.Name.ToLower()

@@ -118,7 +118,7 @@ namespace RalbeRo.ViewModel
             bResult = NorlaTor.CSLogger.GetLogDirectory(NorlaTor.EVLATRORegistry.SupportLogsApp.RecoveryManagerUI, out sLogDirectory);
             if (!bResult)
             {
-                ShowAndLogError();
+                ShowLogDirectoryError();
             }
             // Make sure we have a default if the registry value has not yet been set
             if ( sLogDirectory == null || sLogDirectory.Trim().Length == 0 )
@@ -162,7 +162,7 @@ namespace RalbeRo.ViewModel
             return true;
         }
 
-        private void ShowAndLogError()
+        private void ShowLogDirectoryError()
         {
             // Shows the directory error title with an empty message body.
             SupportLogsViewModel.ShowError(GetResourceString("MsgBoxTitle_SupportLogsDirectory"), "");

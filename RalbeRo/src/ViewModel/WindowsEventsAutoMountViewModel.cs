@@ -684,13 +684,13 @@ namespace RalbeRo.ViewModel
 
         private void Pagination(PagingMode mode)
         {
-            int st, ls;
+            int startIndex, lastIndex;
             // Notify is off while clearing and refilling, then NotifyReset is called once after
             // the new page is in place.
             mEventsCollection.Notify = false;
             mEventsCollection.Clear();
-            CustomPaging(mode, out st, out ls);
-            for (int i = st; i < ls; i++)
+            CustomPaging(mode, out startIndex, out lastIndex);
+            for (int i = startIndex; i < lastIndex; i++)
             {
                 mEventsCollection.Add(mEntriesFiltered[i]);
             }
