@@ -620,7 +620,7 @@ namespace FenvoLio
                     // ordinal string equality.
                     if (ag.ManagementGroupName == strMGName && ag.AuthGroupName == strAuthGroupName)
                     {
-                        pFoundAG = (AuthGroup)ag;
+                        pFoundAG = ag;
                         // Reset turns the preset failure back into success.
                         ri.Reset();
                         break;
@@ -864,7 +864,7 @@ namespace FenvoLio
                 // Any code other than 0 means the local query failed; its result is returned with
                 // the empty list.
                 ri = Gauche.GetLocalVolumes(ref pGaucheDoc);
-                if (ri.code != 0)
+                if (ri.code != ReturnInfo.Code.Success)
                 {
                     Common.LogMessage("API.GetLocalVolumeInfo - failed to get local volume info: " + ri.ToString());
                     return ri;
@@ -1177,8 +1177,8 @@ namespace FenvoLio
                     string password = "";
                     // Groups without cached credentials are skipped, and their snapshots are left
                     // out of the result.
-                    ReturnInfo knockoutTest = FetchCredentialsReg(currGroup, ref userName, ref password);
-                    if (knockoutTest.Failure())
+                    ReturnInfo riCredentials = FetchCredentialsReg(currGroup, ref userName, ref password);
+                    if (riCredentials.Failure())
                     {
                         Common.LogMessage("API.GetMountedSnapshotInfo ----Failed to get credentials for group: " + currGroup);
                         continue;
@@ -1209,13 +1209,13 @@ namespace FenvoLio
                     {
                         // Fallback order for the IP: the local session target, then the registry,
                         // then network discovery.
-                        ReturnInfo doubleKO = RegistrySettings.FetchGroupIPReg(currGroup, out strTargetIP);
-                        if (doubleKO.Failure())
+                        ReturnInfo riGroupIP = RegistrySettings.FetchGroupIPReg(currGroup, out strTargetIP);
+                        if (riGroupIP.Failure())
                         {
                             // Discovery may scan every network adapter and gateway, so this path
                             // can be slow.
-                            doubleKO = DiscoverGroupIP(currGroup, ref strTargetIP);
-                            if (doubleKO.Failure())
+                            riGroupIP = DiscoverGroupIP(currGroup, ref strTargetIP);
+                            if (riGroupIP.Failure())
                             {
                                 Common.LogMessage("API.GetMountedSnapshotInfo ---- Failed to get IP address for group: " + currGroup);
                                 continue;
@@ -1226,11 +1226,11 @@ namespace FenvoLio
                     XmlDocument doc = new XmlDocument();
 
                     Common.LogMessage("API.GetMountedSnapshotInfo ----Getting snapshot info for: " + volumeNames);
-                    Int32 iStartDepth = 1;
-                    Int32 iMaxDepth = 1;
+                    Int32 iSearchDepth = 1;
+                    Int32 iVerbosity = 1;
                     // The depth values are passed to Gauche unchanged; a failed query skips only
                     // this group.
-                    ReturnInfo riSnapInfo = Gauche.GetSnapshotInfo(ref doc, strTargetIP, userName, password, volumeNames, iStartDepth, iMaxDepth);
+                    ReturnInfo riSnapInfo = Gauche.GetSnapshotInfo(ref doc, strTargetIP, userName, password, volumeNames, iSearchDepth, iVerbosity);
                     if (riSnapInfo.Failure())
                     {
                         Common.LogMessage("API.GetMountedSnapshotInfo ----Failed to retrieved snapshot info: " + riSnapInfo.ToString());
@@ -1354,17 +1354,17 @@ namespace FenvoLio
 
                 // The depth is lowered to 1 when the show-mount-status setting is on; both values
                 // are passed to Gauche unchanged.
-                Int32 iMaxDepth = 10;
+                Int32 iVerbosity = 10;
                 if (RegistrySettings.GetShowSSMountStatus())
                 {
-                    iMaxDepth = 1;
+                    iVerbosity = 1;
                 }
-                Int32 iStartDepth = 1;
+                Int32 iSearchDepth = 1;
 
-                ri = Gauche.GetVolumeInfo(ref pGaucheDoc, ip, userName, password, strTempFilter, iStartDepth, iMaxDepth);
+                ri = Gauche.GetVolumeInfo(ref pGaucheDoc, ip, userName, password, strTempFilter, iSearchDepth, iVerbosity);
 
                 // Any non-zero code returns immediately with the empty list.
-                if (ri.code != 0)
+                if (ri.code != ReturnInfo.Code.Success)
                 {
                     return ri;
                 }
@@ -1561,26 +1561,26 @@ namespace FenvoLio
 
                 // 0 - full volume and snapshot
                 // 1 - show only if locally mounted - by volume name
-                Int32 iMaxDepthSearch = 2;
+                Int32 iVerbosity = 2;
                 // Depths passed to Gauche: start 2 or 3 depending on remotes, maximum 2 or 1
                 // depending on the mount-status setting.
                 if (RegistrySettings.GetShowSSMountStatus())
                 {
-                    iMaxDepthSearch = 1;
+                    iVerbosity = 1;
                 }
 
                 bool includeRemoteSnapshots = RegistrySettings.GetAllowRemoteSnapshotMounts();
-                Int32 iStartDepth = 2;
+                Int32 iSearchDepth = 2;
                 // Allowing remote snapshots also changes the start depth sent to Gauche.
                 if (includeRemoteSnapshots)
                 {
-                    iStartDepth = 3;
+                    iSearchDepth = 3;
                 }
 
                 XmlDocument pGaucheDoc = null;
                 // Failure returns before any snapshot is added; outputInfo stays empty and
                 // NothingFound is not applied on this path.
-                ri = Gauche.GetVolumeInfo(ref pGaucheDoc, strIPAddrList, strUserName, strPassword, strVolumeName, iStartDepth, iMaxDepthSearch);
+                ri = Gauche.GetVolumeInfo(ref pGaucheDoc, strIPAddrList, strUserName, strPassword, strVolumeName, iSearchDepth, iVerbosity);
                 if (ri.Failure())
                 {
                     Common.LogError("API.GetVolumeAndSnapshotInfo - failed Gauche.GetVolumeInfo" + ri.ToString());
@@ -2063,7 +2063,7 @@ namespace FenvoLio
                             // The existing assignment is reused; only connect and mount run.
                             ri = Gauche.ConnectSnapshot(strIPAddrList, strUserName, strPassword, pSnapInfo.m_strSnapshotName, bPersistSnapshot);
                             // Any code other than 0 is a failed connect.
-                            if (ri.code == 0)
+                            if (ri.code == ReturnInfo.Code.Success)
                             {
                                 Common.LogMessage("API.MountSnapshot - connect snapshot succeeded");
 
@@ -2484,20 +2484,20 @@ namespace FenvoLio
                 {
                     // The credential write; any non-zero result is logged in hex and the call
                     // reports Failed.
-                    Int32 m_Result = CC_Cache(strGroupName, userName, password);
-                    if (m_Result != 0)
+                    Int32 iResult = CC_Cache(strGroupName, userName, password);
+                    if (iResult != 0)
                     {
-                        Common.LogError("Failed to cache group credentials into credential cache for group: " + strGroupName + " - result: " + m_Result.ToString("X"));
+                        Common.LogError("Failed to cache group credentials into credential cache for group: " + strGroupName + " - result: " + iResult.ToString("X"));
                         ri.code = ReturnInfo.Code.Failed;
                     }
                     else
                     {
                         // The resolved IP string, which may be a semicolon list, is cached for
                         // later GetGroupIP calls.
-                        m_Result = CC_CacheGroupIPList(strGroupName, ip);
-                        if (m_Result != 0)
+                        iResult = CC_CacheGroupIPList(strGroupName, ip);
+                        if (iResult != 0)
                         {
-                            Common.LogError("Failed to cache IP list into credential cache for group: " + strGroupName + " - result: " + m_Result.ToString("X"));
+                            Common.LogError("Failed to cache IP list into credential cache for group: " + strGroupName + " - result: " + iResult.ToString("X"));
                         }
                     }
                 }
@@ -2528,19 +2528,19 @@ namespace FenvoLio
 
             try
             {
-                Int32 m_Result = CC_Cache(group, userName, password);
-                if (m_Result != 0)
+                Int32 iResult = CC_Cache(group, userName, password);
+                if (iResult != 0)
                 {
-                    Common.LogError("Failed to cache group credentials into credential cache for group: " + group + " - result: " + m_Result.ToString("X"));
+                    Common.LogError("Failed to cache group credentials into credential cache for group: " + group + " - result: " + iResult.ToString("X"));
                     ri.code = ReturnInfo.Code.Failed;
                 }
                 else
                 {
                     // Runs only after the credentials were cached successfully.
-                    m_Result = CC_CacheGroupIPList(group, ip);
-                    if (m_Result != 0)
+                    iResult = CC_CacheGroupIPList(group, ip);
+                    if (iResult != 0)
                     {
-                        Common.LogError("Failed to cache IP list into credential cache for group: " + group + " - result: " + m_Result.ToString("X"));
+                        Common.LogError("Failed to cache IP list into credential cache for group: " + group + " - result: " + iResult.ToString("X"));
                         ri.code = ReturnInfo.Code.Failed;
                     }
                 }
@@ -2605,8 +2605,8 @@ namespace FenvoLio
             try
             {
                 // Any non-zero native result is reported as Failed.
-                Int32 m_Result = CC_Clear(group);
-                if (m_Result != 0)
+                Int32 iResult = CC_Clear(group);
+                if (iResult != 0)
                 {
                     ri.code = ReturnInfo.Code.Failed;
                 }
@@ -2726,7 +2726,7 @@ namespace FenvoLio
         // (WORKING FOR CLOUD AS WELL - default cloud port)
         // this method is used to assist in actually discovering any SAN's (n1's) on the subnet(s).
         // however, it only works if the passed in params are in the form of a key pair (user,pass) that is in the form of
-        // "admin/admin", "jive/jive", "none/none".  refer to bug 32137
+        // "admin/admin", "jive/jive", "none/none".
         public static ReturnInfo DiscoverGroupIP(string group, ref string ip)
         {
             // Finds the IP addresses answering for a group name by probing from every usable
@@ -2864,32 +2864,32 @@ namespace FenvoLio
                                             XmlNodeList nsmList = pConfigDoc.DocumentElement.GetElementsByTagName("nsm");
                                             foreach (XmlNode nsmNode in nsmList)
                                             {
-                                                string groupIdNode = nsmNode.Attributes.GetNamedItem("systemId").Value;
+                                                string strGroupId = nsmNode.Attributes.GetNamedItem("systemId").Value;
                                                 // Managers reporting the placeholder id
                                                 // "NO_SYSTEM_ID" are not grouped.
-                                                if (groupIdNode.CompareTo("NO_SYSTEM_ID") == 0)
+                                                if (strGroupId.CompareTo("NO_SYSTEM_ID") == 0)
                                                 {
                                                     continue;
                                                 }
                                                 // get the ip - ignore the systenName - we are actually going
                                                 // to use the returned group id of each discovered manager.
-                                                string ipNode = nsmNode.Attributes.GetNamedItem("ipAddress").Value;
+                                                string strIP = nsmNode.Attributes.GetNamedItem("ipAddress").Value;
                                                 string ipList;
 
                                                 // don't know how to check if its duplicated
                                                 // bug in gauche - since gw's return incorrect
                                                 // info, doesn't return subnetmask or gateway info
                                                 // can't do compare...
-                                                if (groups.TryGetValue(groupIdNode, out ipList))
+                                                if (groups.TryGetValue(strGroupId, out ipList))
                                                 {
-                                                    ipList = ipList + ";" + ipNode;
-                                                    groups.Remove(groupIdNode);
+                                                    ipList = ipList + ";" + strIP;
+                                                    groups.Remove(strGroupId);
                                                 }
                                                 else
                                                 {
-                                                    ipList = ipNode;
+                                                    ipList = strIP;
                                                 }
-                                                groups.Add(groupIdNode, ipList);
+                                                groups.Add(strGroupId, ipList);
                                             }
                                         }
                                     }
@@ -3240,7 +3240,7 @@ namespace FenvoLio
         /// </summary>
         public static bool SetAutoMountPolicy(string strMGName, string strVolName, Int16 iRetentionCount, bool bPause, string strPauseMessage, bool bIsRemoteVolume)
         {
-            Common.LogMessage("API::SetAutoMountPolicy - enter\r\n\tGroup: " + strMGName + "\r\n\tVolume: " + strVolName + "\r\n\tRetention: " + iRetentionCount.ToString() + "\r\n\tPause: " + bPause.ToString() + "\r\n\tMessage: " + (string)strPauseMessage + "\r\n\tRemote Volume: " + bIsRemoteVolume.ToString());
+            Common.LogMessage("API::SetAutoMountPolicy - enter\r\n\tGroup: " + strMGName + "\r\n\tVolume: " + strVolName + "\r\n\tRetention: " + iRetentionCount.ToString() + "\r\n\tPause: " + bPause.ToString() + "\r\n\tMessage: " + strPauseMessage + "\r\n\tRemote Volume: " + bIsRemoteVolume.ToString());
 
             // The remote flag is stored with the policy.
             bool bRet = EVLATRORegistry.RecoveryMgr_SetAutoMountPolicy(strMGName, strVolName, iRetentionCount, bPause, bIsRemoteVolume);
@@ -3264,7 +3264,7 @@ namespace FenvoLio
         /// </summary>
         public static bool PauseAutoMountPolicy(string strMGName, string strVolName, bool bPause, string strPauseMessage)
         {
-            Common.LogMessage("API::PauseAutoMountPolicy - enter\r\n\tGroup: " + strMGName + "\r\n\tVolume: " + strVolName + "\r\n\tPause: " + bPause.ToString() + "\r\n\tMessage: " + (string)strPauseMessage);
+            Common.LogMessage("API::PauseAutoMountPolicy - enter\r\n\tGroup: " + strMGName + "\r\n\tVolume: " + strVolName + "\r\n\tPause: " + bPause.ToString() + "\r\n\tMessage: " + strPauseMessage);
             bool bRet = EVLATRORegistry.RecoveryMgr_SetAutoMountPolicyPauseState(strMGName, strVolName, bPause);
             EVLATRORegistry.RecoveryMgr_SetAutoMountPolicyStatusMessage(strMGName, strVolName, strPauseMessage);
             return bRet;
@@ -3309,11 +3309,11 @@ namespace FenvoLio
                 pGaucheDocIn.LoadXml(strCmdIn);
                 // A transport-level failure returns here with an empty list.
                 ri = Gauche.InvokeCommand(pGaucheDocIn, out pGaucheDocOut);
-                if (ri.code == 0)
+                if (ri.code == ReturnInfo.Code.Success)
                 {
                     // The reply's own result block must also report 0.
                     ri = Gauche.ParseResponseBlockForResultCode(pGaucheDocOut);
-                    if (ri.code == 0)
+                    if (ri.code == ReturnInfo.Code.Success)
                     {
                         XmlNodeList mount = pGaucheDocOut.DocumentElement.GetElementsByTagName("mountpoint");
                         // path changes only when exactly one mountpoint element exists.
@@ -3905,13 +3905,13 @@ namespace FenvoLio
                                 if (path.Name == "initiator")
                                 {
                                     XmlNode pidNode = path.Attributes.GetNamedItem("PID");
-                                    XmlNode poolNode = path.Attributes.GetNamedItem("WWNN");
+                                    XmlNode wwnnNode = path.Attributes.GetNamedItem("WWNN");
                                     XmlNode portNode = path.Attributes.GetNamedItem("WWPN");
                                     // All three identifiers must be present for an FC initiator to
                                     // be recorded.
-                                    if (pidNode != null && poolNode != null && portNode != null)
+                                    if (pidNode != null && wwnnNode != null && portNode != null)
                                     {
-                                        m_listInitiators.Add(new Initiator(poolNode.Value, portNode.Value, pidNode.Value, "operational", true));
+                                        m_listInitiators.Add(new Initiator(wwnnNode.Value, portNode.Value, pidNode.Value, "operational", true));
                                     }
                                 }
                             }
@@ -4397,14 +4397,14 @@ namespace FenvoLio
 
             public static List<SnapshotInfo> GetLocalVolumesFromCache()
             {
-                List<SnapshotInfo> pReturnInfo = new List<SnapshotInfo>();
+                List<SnapshotInfo> pVolumeList = new List<SnapshotInfo>();
                 lock (m_pLock_Cache)
                 {
                     // A shallow copy: the list is new but its SnapshotInfo objects are shared with
                     // the cache.
-                    pReturnInfo = new System.Collections.Generic.List<SnapshotInfo>(m_pLocalVolumeInfoCache);
+                    pVolumeList = new System.Collections.Generic.List<SnapshotInfo>(m_pLocalVolumeInfoCache);
                 }
-                return pReturnInfo;
+                return pVolumeList;
             }
 
         }

@@ -278,7 +278,7 @@ namespace FenvoLio
             {
                 if (init.Transport == Transport.iSCSI)
                 {
-                    // CR #428 - iSCSI transport disabled, so Add Server dialog shows FC enabled
+                    // iSCSI transport disabled, so Add Server dialog shows FC enabled
                     if (init.TransportEnabled)
                     {
                         return true;

@@ -313,7 +313,7 @@ namespace FenvoLio
         /// so a failure leaves the cache as it was and returns the failure. A group not in the
         /// cache returns a new ReturnInfo without any call.
         /// </summary>
-        public static ReturnInfo DeleteCredentials(Credentials pNewCreds)
+        public static ReturnInfo DeleteCredentials(Credentials pCreds)
         {
             ReturnInfo pRet = new ReturnInfo();
             lock (m_Lock)
@@ -322,7 +322,7 @@ namespace FenvoLio
                 {
                     Credentials cred = m_credentialCache[i];
                     string mgmtGrp = cred.ManagementGroup;
-                    if (mgmtGrp.CompareTo(pNewCreds.ManagementGroup) == 0)
+                    if (mgmtGrp.CompareTo(pCreds.ManagementGroup) == 0)
                     {
                         pRet = API.ClearCredentialsReg(mgmtGrp);
                         if (!pRet.Success())

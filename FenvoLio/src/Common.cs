@@ -303,8 +303,8 @@ namespace FenvoLio
             {
                 // Only the characters invalid anywhere in a path are tested; characters invalid
                 // just in file names, such as '*' or '?', pass this check.
-                char[] invalidFileNameChars = Path.GetInvalidPathChars();
-                foreach (char c in invalidFileNameChars)
+                char[] invalidPathChars = Path.GetInvalidPathChars();
+                foreach (char c in invalidPathChars)
                 {
                     if (path.Contains(c))
                         return false;
@@ -673,7 +673,7 @@ namespace FenvoLio
         /// activity text. An empty configured folder turns this off. The file is named after the
         /// executable, for example "&lt;folder&gt;\App_memorylog.txt".
         /// </summary>
-        public static void LogMemoryStats(string getActivity)
+        public static void LogMemoryStats(string strActivity)
         {
             lock (m_lockMemTrack)
             {
@@ -734,7 +734,7 @@ namespace FenvoLio
                         sb.Append(",");
                         sb.Append(p.VirtualMemorySize64);
                         sb.Append(",");
-                        sb.Append(getActivity);
+                        sb.Append(strActivity);
 
                         file.WriteLine(sb);
                     }

@@ -565,16 +565,16 @@ namespace FenvoLio
             try
             {
                 XmlDocument doc = new XmlDocument();
-                string strcommand = "";
+                string strNameAttribute = "";
                 // Without a name, the snapshotname attribute is left out altogether instead of
                 // being sent empty.
                 if (strSnapshotName != null && strSnapshotName.Length > 0)
                 {
-                    strcommand = "snapshotname=" + "\'" + SecurityElement.Escape(strSnapshotName) + "\'";
+                    strNameAttribute = "snapshotname=" + "\'" + SecurityElement.Escape(strSnapshotName) + "\'";
                 }
-                // strcommand is either empty or a complete attribute with its quotes, so the
+                // strNameAttribute is either empty or a complete attribute with its quotes, so the
                 // template is well-formed in both cases.
-                string strCommand = "<gauche version='1.0'><command method='getsnapshotinfo' searchdepth='1' " + strcommand + "></command></gauche>";
+                string strCommand = "<gauche version='1.0'><command method='getsnapshotinfo' searchdepth='1' " + strNameAttribute + "></command></gauche>";
                 doc.LoadXml(strCommand);
                 XmlNode command = doc.DocumentElement.FirstChild;
 
@@ -625,21 +625,21 @@ namespace FenvoLio
             try
             {
                 XmlDocument doc = new XmlDocument();
-                string strcommand;
+                string strNameAttribute;
                 if (strSnapshotName != null && strSnapshotName.Length > 0)
                 {
-                    strcommand = "snapshotname=" + "\'" + SecurityElement.Escape(strSnapshotName) + "\'";
+                    strNameAttribute = "snapshotname=" + "\'" + SecurityElement.Escape(strSnapshotName) + "\'";
                 }
                 else
                 {
-                    strcommand = "";
+                    strNameAttribute = "";
                 }
                 // Example: depth 2, verbosity 1 and name s1 produce method='getsnapshotinfo'
                 // searchdepth='2' verbose='1' snapshotname='s1'.
                 string strCommand = "<gauche version='1.0'><command method='getsnapshotinfo'" 
                     + " searchdepth='" + iSearchDepth.ToString()
                     + "' verbose='" + iVerbosity.ToString() + "' "
-                    + strcommand + "></command></gauche>";
+                    + strNameAttribute + "></command></gauche>";
                 doc.LoadXml(strCommand);
                 XmlNode command = doc.DocumentElement.FirstChild;
 
@@ -689,9 +689,9 @@ namespace FenvoLio
             XmlNodeList list = pDoc.DocumentElement.GetElementsByTagName("snapshot");
             // GetElementsByTagName searches all depths, so snapshot elements anywhere in the
             // document are considered.
-            foreach (XmlNode server in list)
+            foreach (XmlNode snapshotNode in list)
             {
-                XmlNode nameNode = server.Attributes.GetNamedItem("name");
+                XmlNode nameNode = snapshotNode.Attributes.GetNamedItem("name");
 
                 if (nameNode == null)
                 {
@@ -705,7 +705,7 @@ namespace FenvoLio
                     continue;
                 }
 
-                XmlNodeList childNodeList = server.ChildNodes;
+                XmlNodeList childNodeList = snapshotNode.ChildNodes;
 
                 // Only direct children named permission count; deeper descendants are not
                 // searched.
@@ -749,19 +749,19 @@ namespace FenvoLio
             try
             {
                 XmlDocument doc = new XmlDocument();
-                string strcommand;
+                string strNameAttribute;
                 if (strVolumeName != null && strVolumeName.Length > 0)
                 {
-                    strcommand = "volumename=" + "\'" + SecurityElement.Escape(strVolumeName) + "\'";
+                    strNameAttribute = "volumename=" + "\'" + SecurityElement.Escape(strVolumeName) + "\'";
                 }
                 else
                 {
-                    strcommand = "";
+                    strNameAttribute = "";
                 }
                 string strCommand = "<gauche version='1.0'><command method='getvolumeinfo'"
                     + " searchdepth='" + iSearchdepth.ToString()
                     + "' verbose='" + iVerbosity.ToString() + "' "
-                    + strcommand + "></command></gauche>";
+                    + strNameAttribute + "></command></gauche>";
                 doc.LoadXml(strCommand);
                 XmlNode command = doc.DocumentElement.FirstChild;
 

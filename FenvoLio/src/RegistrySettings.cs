@@ -304,9 +304,9 @@ namespace FenvoLio
 			return (NorlaTor.EVLATRORegistry.RecoveryMgr_SetShowSSMountStatus(bshow));
 		}
 
-		public static bool SetHideSystemFilesAndFolders(bool bshow)
+		public static bool SetHideSystemFilesAndFolders(bool bHide)
 		{
-			return (NorlaTor.EVLATRORegistry.RecoveryMgr_SetHideSystemFilesAndFolders(bshow));
+			return (NorlaTor.EVLATRORegistry.RecoveryMgr_SetHideSystemFilesAndFolders(bHide));
 		}
 
 		public static bool GetHideSystemFilesAndFolders()
@@ -314,9 +314,9 @@ namespace FenvoLio
 			return (NorlaTor.EVLATRORegistry.RecoveryMgr_GetHideSystemFilesAndFolders());
 		}
 
-		public static bool SetHideHiddenFilesAndFolders(bool bshow)
+		public static bool SetHideHiddenFilesAndFolders(bool bHide)
 		{
-			return (NorlaTor.EVLATRORegistry.RecoveryMgr_SetHideHiddenFilesAndFolders(bshow));
+			return (NorlaTor.EVLATRORegistry.RecoveryMgr_SetHideHiddenFilesAndFolders(bHide));
 		}
 
 		public static bool GetHideHiddenFilesAndFolders()
@@ -324,9 +324,9 @@ namespace FenvoLio
 			return (NorlaTor.EVLATRORegistry.RecoveryMgr_GetHideHiddenFilesAndFolders());
 		}
 
-		public static bool SetAllowRemoteSnapshotMounts(bool bshow)
+		public static bool SetAllowRemoteSnapshotMounts(bool bAllow)
 		{
-			return (NorlaTor.EVLATRORegistry.RecoveryMgr_SetAllowRemoteSnapshotMounts(bshow));
+			return (NorlaTor.EVLATRORegistry.RecoveryMgr_SetAllowRemoteSnapshotMounts(bAllow));
 		}
 
 		public static bool GetAllowRemoteSnapshotMounts()
