@@ -440,7 +440,7 @@ namespace NorlaTor
         /// <summary>
         /// 60,000 / 1,000 = 60 seconds, the upper bound in SetDiscoveryTimeoutInSeconds.
         /// </summary>
-        public const uint m_uiMaxAllowedDiscoverWaitTime_secs = m_uiOneMinute_ms/1000; // 60 seconds - one minute
+        public const uint m_uiMaxAllowedDiscoverWaitTime_secs = m_uiOneMinute_ms/m_uiOneSecond_ms; // 60 seconds - one minute
         /// <summary>
         /// Used by GetDiscoveryTimeoutInSeconds when neither the legacy key nor
         /// m_strStoreVirtualBaseKey holds MaxDiscoverWaitTimeInSeconds.
@@ -506,12 +506,12 @@ namespace NorlaTor
         /// Bounds for the CLIQ volume mount wait: 1 second up to 3,600,000 / 1,000 = 3,600 seconds.
         /// </summary>
         public const uint m_uiMinVolumeMountWaitTimeoutInSecs = 1;
-        public const uint m_uiMaxVolumeMountWaitTimeoutInSecs = m_uiOneHour_ms / 1000; // 1 hour - 3600 sec
+        public const uint m_uiMaxVolumeMountWaitTimeoutInSecs = m_uiOneHour_ms / m_uiOneSecond_ms; // 1 hour - 3600 sec
         /// <summary>
         /// 60,000 / 1,000 = 60 seconds, used when neither the legacy nor the CLIQ key holds a
         /// value.
         /// </summary>
-        public const uint m_uiDefaultVolumeMountWaitTimeoutInSecs = m_uiOneMinute_ms / 1000; // 60 sec
+        public const uint m_uiDefaultVolumeMountWaitTimeoutInSecs = m_uiOneMinute_ms / m_uiOneSecond_ms; // 60 sec
 
         /// <summary>
         /// Defaults passed to GetRegistryBoolFromInt by the matching RecoveryMgr_Get* methods; each
@@ -2015,20 +2015,20 @@ namespace NorlaTor
         /// Get the installed location
         /// </summary>
         /// <returns>The location on success empty on error</returns>
-        public static bool RecoveryManager_GetInstalledLocation(out string rstrVer)
+        public static bool RecoveryManager_GetInstalledLocation(out string rstrDir)
         {
-            rstrVer = "";
+            rstrDir = "";
             // try the new generalized IXVEVO Store Virtual location first
-            rstrVer = GetRegistryString(m_strStoreVirtualBaseKey_RecoveryManager, m_strRegValName_InstalledLocation, "");
+            rstrDir = GetRegistryString(m_strStoreVirtualBaseKey_RecoveryManager, m_strRegValName_InstalledLocation, "");
             // InstalledLocation under the product key wins when it is non-empty.
-            if (rstrVer.Length > 0)
+            if (rstrDir.Length > 0)
             {
                 return true;
             }
             // Try the specific package uninstall path
-            rstrVer = GetRegistryString((@"SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall\" + m_strStoreVirtualInstallKey_RecoveryManager), @"InstallLocation", "");
+            rstrDir = GetRegistryString((@"SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall\" + m_strStoreVirtualInstallKey_RecoveryManager), @"InstallLocation", "");
             // The uninstall fallback reads "InstallLocation", the standard uninstall value name.
-            if (rstrVer.Length > 0)
+            if (rstrDir.Length > 0)
             {
                 return true;
             }
@@ -3357,11 +3357,11 @@ namespace NorlaTor
         {
             // DateTime.MinValue is the "never checked" result for a missing, malformed or
             // unparsable value.
-            DateTime dtLastShotOLU = DateTime.MinValue;
+            DateTime dtLastCheckTime = DateTime.MinValue;
             string strTemp = GetRegistryString(m_strStoreVirtualBaseKey_RecoveryManager, m_valName_RMOnlineUpgradeLastCheckTime, "");
             if (string.IsNullOrEmpty(strTemp))
             {
-                return dtLastShotOLU;
+                return dtLastCheckTime;
             }
 
             // Split on ':' into year, month, day, hour, minute and second.
@@ -3370,7 +3370,7 @@ namespace NorlaTor
             // parsing.
             if (listString.Length != 6)
             {
-                return dtLastShotOLU;
+                return dtLastCheckTime;
             }
 
             try
@@ -3387,13 +3387,13 @@ namespace NorlaTor
                 // Unspecified.
                 DateTime dtResult = new DateTime(iYear, iMonth, iDay, iHour, iMinute, iSecond);
 
-                dtLastShotOLU = dtResult;
+                dtLastCheckTime = dtResult;
             }
             catch (Exception)
             {
                 // Ignore - we want the value to remain whatever it was before this point
             }
-            return dtLastShotOLU;
+            return dtLastCheckTime;
         }
 
         /// <summary>
@@ -3873,21 +3873,21 @@ namespace NorlaTor
         /// Get the installed location
         /// </summary>
         /// <returns>The location on success empty on error</returns>
-        public static bool CLIQ_GetInstalledLocation(out string rstrVer)
+        public static bool CLIQ_GetInstalledLocation(out string rstrDir)
         {
-            rstrVer = "";
+            rstrDir = "";
             // try the new generalized IXVEVO Store Virtual location first
-            rstrVer = GetRegistryString(m_strStoreVirtualBaseKey_CLIQ, m_strRegValName_InstalledLocation, "");
+            rstrDir = GetRegistryString(m_strStoreVirtualBaseKey_CLIQ, m_strRegValName_InstalledLocation, "");
             // InstalledLocation under the CLIQ key wins when it is non-empty.
-            if (rstrVer.Length > 0)
+            if (rstrDir.Length > 0)
             {
                 return true;
             }
             // Try the specific x64 uninstall path
-            rstrVer = GetRegistryString((@"SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall\" + m_strStoreVirtualInstallKey_CLIQ), @"InstallLocation", "");
+            rstrDir = GetRegistryString((@"SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall\" + m_strStoreVirtualInstallKey_CLIQ), @"InstallLocation", "");
 
             // This result comes from the standard "InstallLocation" uninstall value.
-            if (rstrVer.Length > 0)
+            if (rstrDir.Length > 0)
             {
                 return true;
             }
