@@ -5009,8 +5009,7 @@ namespace FenvoLio
             /// </summary>
             public override string ToString()
             {
-                string strOut = "MG: " + m_strMGName + " Vol: " + m_strVolumeName + " RetentionCnt: " + m_sRetentionCount.ToString() + " Paused: " + m_bPaused.ToString();
-                return strOut;
+                return "MG: " + m_strMGName + " Vol: " + m_strVolumeName + " RetentionCnt: " + m_sRetentionCount.ToString() + " Paused: " + m_bPaused.ToString();
             }
         }
         #endregion

@@ -99,14 +99,12 @@ namespace NorlaTor
         {
             // Returns whatever EVLATRORegistry reports for storing the flag; Log never reads this
             // setting, so writing depends only on whether the log is open.
-            bool Status = EVLATRORegistry.SetSupportLogsEnabled(eApplication, true);
-            return Status;
+            return EVLATRORegistry.SetSupportLogsEnabled(eApplication, true);
         }
 
         public static bool IsLoggingEnabled(EVLATRORegistry.SupportLogsApp eApplication)
         {
-            bool Status = EVLATRORegistry.IsSupportLogsEnabled(eApplication);
-            return Status;
+            return EVLATRORegistry.IsSupportLogsEnabled(eApplication);
         }
 
         /// <summary>
@@ -115,9 +113,7 @@ namespace NorlaTor
         /// <returns></returns>
         public static bool DisableLogging(EVLATRORegistry.SupportLogsApp eApplication)
         {
-            bool Status = EVLATRORegistry.SetSupportLogsEnabled(eApplication, false);
-
-            return Status;
+            return EVLATRORegistry.SetSupportLogsEnabled(eApplication, false);
         }
 
         /// <summary>
@@ -130,9 +126,7 @@ namespace NorlaTor
         {
             // Only the stored setting changes; an open log keeps writing to its cached path until
             // it is closed and opened again.
-            bool bOK = EVLATRORegistry.SetSupportLogDirectory(eApplication, strDir);
-
-            return bOK;
+            return EVLATRORegistry.SetSupportLogDirectory(eApplication, strDir);
         }
 
         /// <summary>
@@ -144,14 +138,12 @@ namespace NorlaTor
         {
             // Builds the path without opening anything; OpenLog(eApplication) uses the same call
             // to find its file.
-            bool bOK = EVLATRORegistry.CreateLogFilePath(eApplication, out strFilePath);
-            return bOK;
+            return EVLATRORegistry.CreateLogFilePath(eApplication, out strFilePath);
         }
 
         public static bool GetLogDirectory(EVLATRORegistry.SupportLogsApp eApplication, out string strDirectory)
         {
-            bool bOK = EVLATRORegistry.GetSupportLogDirectory(eApplication, out strDirectory);
-            return bOK;
+            return EVLATRORegistry.GetSupportLogDirectory(eApplication, out strDirectory);
         }
 
         public void SetMaxLogSize_MB(int iVal)
@@ -310,8 +302,7 @@ namespace NorlaTor
                 // exception.
                 if (m_SW == null)
                 {
-                    LoggerResult loggerResult = new LoggerResult(false, GetResourceString("ErrMsg_LogFileNotOpen"));
-                    return loggerResult;
+                    return new LoggerResult(false, GetResourceString("ErrMsg_LogFileNotOpen"));
                 }
 
                 try
@@ -388,8 +379,7 @@ namespace NorlaTor
                 {
                     // Any failure during the write or the size check comes back in the result with
                     // the exception's stack trace and message instead of being thrown.
-                    LoggerResult loggerResult = new LoggerResult(false, GetResourceString("ErrMsg_CouldNotWriteToLogFile"), x);
-                    return loggerResult;
+                    return new LoggerResult(false, GetResourceString("ErrMsg_CouldNotWriteToLogFile"), x);
                 }
 
                 return new LoggerResult();
@@ -404,8 +394,7 @@ namespace NorlaTor
         /// <returns></returns>
         public LoggerResult LogInfoMsg(string pMessage)
         {
-            LoggerResult loggerResult = Log(pMessage, Severity.INFORMATION);
-            return loggerResult;
+            return Log(pMessage, Severity.INFORMATION);
         }
 
 
@@ -416,8 +405,7 @@ namespace NorlaTor
         /// <returns></returns>
         public LoggerResult LogErrorMsg(string pMessage)
         {
-            LoggerResult loggerResult = Log(pMessage, Severity.ERROR);
-            return loggerResult;
+            return Log(pMessage, Severity.ERROR);
         }
 
         /// <summary>
@@ -435,8 +423,7 @@ namespace NorlaTor
 
             // The embedded line breaks stay inside a single entry, so one exception spans several
             // lines of the file under one timestamp.
-            LoggerResult loggerResult = Log(strBuf, Severity.EXCEPTION);
-            return loggerResult;
+            return Log(strBuf, Severity.EXCEPTION);
         }
 
         /// <summary>
@@ -452,8 +439,7 @@ namespace NorlaTor
             // Print a header for the exception, to begin with.
             string strBuf = "Exception Type: " + strExceptionType + "\r\nMessage: " + pException.Message + "Stack:...\r\n" + pException.StackTrace;
 
-            LoggerResult loggerResult = Log(strBuf, Severity.EXCEPTION);
-            return loggerResult;
+            return Log(strBuf, Severity.EXCEPTION);
         }
 
         /// <summary>
@@ -468,8 +454,7 @@ namespace NorlaTor
             // line after msg.
             string strBuf = msg + "\r\n" + pLoggerResult.ToString();
 
-            LoggerResult loggerResult = Log(strBuf, pSeverity);
-            return loggerResult;
+            return Log(strBuf, pSeverity);
         }
 
         /// <summary>
@@ -499,8 +484,7 @@ namespace NorlaTor
 
             // Despite the method name, the entry carries whatever severity the caller passes, not
             // always ERROR.
-            LoggerResult loggerResult = Log(strBuf, pSeverity);
-            return loggerResult;
+            return Log(strBuf, pSeverity);
         }
 
 

@@ -1021,8 +1021,7 @@ namespace NorlaTor
         {
             // Default 0 sets no mask bit, so when this legacy value is absent IsSupportLogsEnabled
             // falls back to disabled for every application.
-            int iRetVal = GetRegistryInt(m_strLegacyBaseKey, m_strRegValName_LoggingEnableVal, 0);
-            return iRetVal;
+            return GetRegistryInt(m_strLegacyBaseKey, m_strRegValName_LoggingEnableVal, 0);
         }
 
         /// <summary>
@@ -1223,10 +1222,9 @@ namespace NorlaTor
             // The custom formats "##00" and "###000" pad to at least two and three digits. Hour 9,
             // minute 5, second 3 and millisecond 7 give "090503-007" after the date part. Hours
             // run 0 to 23, and the year is appended without padding.
-            string strCurrTime = rightNow.Year.ToString() + rightNow.Month.ToString("##00") + rightNow.Day.ToString("##00")+ "-" + 
+            return rightNow.Year.ToString() + rightNow.Month.ToString("##00") + rightNow.Day.ToString("##00")+ "-" + 
                 rightNow.Hour.ToString("##00") + rightNow.Minute.ToString("##00") + rightNow.Second.ToString("##00") + "-" +
                 rightNow.Millisecond.ToString("###000");
-            return strCurrTime;
         }
 
         /// <summary>
@@ -1300,8 +1298,7 @@ namespace NorlaTor
             // the application's key overrides it. With legacy flag 1, 63 & 1 = 1 turns the AASM
             // default on, while 64 & 1 = 0 leaves Recovery Manager off. Legacy 64 reverses that,
             // and 127 turns both on.
-            bool bRetVal = GetRegistryBoolFromInt(strKey, m_strRegValName_SupportLogEnabled, bLegacyDefaultStateEnabled);
-            return bRetVal;
+            return GetRegistryBoolFromInt(strKey, m_strRegValName_SupportLogEnabled, bLegacyDefaultStateEnabled);
         }
 
         /// <summary>
@@ -1740,10 +1737,9 @@ namespace NorlaTor
         public static bool AASM_IsSupportLogsEnabled()
         {
             // See if support logs are enabled or disabled for the IXVEVO Store Virtual AASM VSS Service
-            bool bRetVal = IsSupportLogsEnabled(SupportLogsApp.AASM_VSS);
             // Reads through AASM_VSS. All five AASM members share one key and one default mask, so
             // the answer is the same for any AASM member.
-            return bRetVal;
+            return IsSupportLogsEnabled(SupportLogsApp.AASM_VSS);
         }
 
         /// <summary>
@@ -1874,8 +1870,7 @@ namespace NorlaTor
         {
             // 3,600,000 ms, one hour.
             uint uiDefaultVal = m_uiDefaultAuthConsoleDiscoverDelay_ms;
-            uint uiRetVal = EVLATRORegistry.GetRegistryUInt(m_strStoreVirtualBaseKey_AASM, m_strValName_AASMAuthConsoleDiscoverDelay_ms, uiDefaultVal);
-            return uiRetVal;
+            return EVLATRORegistry.GetRegistryUInt(m_strStoreVirtualBaseKey_AASM, m_strValName_AASMAuthConsoleDiscoverDelay_ms, uiDefaultVal);
         }
 
         /// <summary>
@@ -2046,8 +2041,7 @@ namespace NorlaTor
             RecoveryManager_GetInstalledLocation(out strAppDir);
             // Path.Combine with an empty first part returns just the file name, so without a known
             // install location the result is the bare executable name.
-            string strPath = Path.Combine(strAppDir, m_str_RMNotificationExeFileName);
-            return strPath;
+            return Path.Combine(strAppDir, m_str_RMNotificationExeFileName);
         }
 
 
@@ -2154,12 +2148,10 @@ namespace NorlaTor
             string strDefaultVal = EVLATRORegistry.PrepDirectory(@"C:\Temp\");
 
             // Get memory tracking directory - which is a '\' terminated path string
-            string strRetVal = EVLATRORegistry.GetRegistryString(EVLATRORegistry.m_strStoreVirtualBaseKey_RecoveryManager,
-                EVLATRORegistry.m_valName_RMMemoryTrackingLogDirectory, strDefaultVal);
-
             // The stored value is returned as read, without PrepDirectory, so whether it ends in a
             // backslash depends on how it was written.
-            return strRetVal;
+            return EVLATRORegistry.GetRegistryString(EVLATRORegistry.m_strStoreVirtualBaseKey_RecoveryManager,
+                EVLATRORegistry.m_valName_RMMemoryTrackingLogDirectory, strDefaultVal);
         }
 
         /// <summary>
@@ -2935,9 +2927,8 @@ namespace NorlaTor
         public static int RecoveryMgr_GetAutoMountMaxRetentionCount()
         {
             // Returned unclamped; callers apply it after their lower bound of 0.
-            int iRetVal = EVLATRORegistry.GetRegistryInt(EVLATRORegistry.m_strStoreVirtualBaseKey_RecoveryManager,
+            return EVLATRORegistry.GetRegistryInt(EVLATRORegistry.m_strStoreVirtualBaseKey_RecoveryManager,
                 EVLATRORegistry.m_valName_RMMaxRetentionCnt, EVLATRORegistry.m_iDefault_RMMaxAutoMountRetentionCount);
-            return iRetVal;
         }
 
         /// <summary>
@@ -2948,8 +2939,7 @@ namespace NorlaTor
         {
             // An empty string means no group has been stored.
             string strDefault = "";
-            string strMGName = EVLATRORegistry.GetRegistryString(EVLATRORegistry.m_strStoreVirtualBaseKey_RecoveryManager, EVLATRORegistry.m_valName_RMLastSelectedGroup, strDefault);
-            return strMGName;
+            return EVLATRORegistry.GetRegistryString(EVLATRORegistry.m_strStoreVirtualBaseKey_RecoveryManager, EVLATRORegistry.m_valName_RMLastSelectedGroup, strDefault);
         }
 
         /// <summary>
@@ -2972,8 +2962,7 @@ namespace NorlaTor
         {
             bool bDefaultVal = m_bDefaultRecoveryMgr_ShowAutoMountServiceWarning;
             // 0/1 integer; a missing value gives true.
-            bool bRetVal = EVLATRORegistry.GetRegistryBoolFromInt(EVLATRORegistry.m_strStoreVirtualBaseKey_RecoveryManager, EVLATRORegistry.m_valName_RMAutoMountServiceWarning, bDefaultVal);
-            return bRetVal;
+            return EVLATRORegistry.GetRegistryBoolFromInt(EVLATRORegistry.m_strStoreVirtualBaseKey_RecoveryManager, EVLATRORegistry.m_valName_RMAutoMountServiceWarning, bDefaultVal);
         }
 
         /// <summary>
@@ -2994,9 +2983,8 @@ namespace NorlaTor
         public static bool RecoveryMgr_GetShowSSMountStatus()
         {
             // A missing value gives true.
-            bool bRetVal = EVLATRORegistry.GetRegistryBoolFromInt(EVLATRORegistry.m_strStoreVirtualBaseKey_RecoveryManager,
+            return EVLATRORegistry.GetRegistryBoolFromInt(EVLATRORegistry.m_strStoreVirtualBaseKey_RecoveryManager,
                 EVLATRORegistry.m_valName_RMShowSSMountStatus, EVLATRORegistry.m_bDefaultRecoveryMgr_ShowSSMountStatus);
-            return bRetVal;
         }
 
         /// <summary>
@@ -3016,9 +3004,8 @@ namespace NorlaTor
         public static bool RecoveryMgr_GetHideSystemFilesAndFolders()
         {
             // A missing value gives true.
-            bool bRetVal = EVLATRORegistry.GetRegistryBoolFromInt(EVLATRORegistry.m_strStoreVirtualBaseKey_RecoveryManager,
+            return EVLATRORegistry.GetRegistryBoolFromInt(EVLATRORegistry.m_strStoreVirtualBaseKey_RecoveryManager,
                 EVLATRORegistry.m_valName_RMHideSystemFilesAndFolders, EVLATRORegistry.m_bDefaultRecoveryMgr_HideSystemFilesAndFolders);
-            return bRetVal;
         }
 
         /// <summary>
@@ -3038,9 +3025,8 @@ namespace NorlaTor
         public static bool RecoveryMgr_GetHideHiddenFilesAndFolders()
         {
             // A missing value gives true.
-            bool bRetVal = EVLATRORegistry.GetRegistryBoolFromInt(EVLATRORegistry.m_strStoreVirtualBaseKey_RecoveryManager,
+            return EVLATRORegistry.GetRegistryBoolFromInt(EVLATRORegistry.m_strStoreVirtualBaseKey_RecoveryManager,
                 EVLATRORegistry.m_valName_RMHideHiddenFilesAndFolders, EVLATRORegistry.m_bDefaultRecoveryMgr_HideHiddenFilesAndFolders);
-            return bRetVal;
         }
 
         /// <summary>
@@ -3060,9 +3046,8 @@ namespace NorlaTor
         public static bool RecoveryMgr_GetAllowRemoteSnapshotMounts()
         {
             // A missing value gives false.
-            bool bRetVal = EVLATRORegistry.GetRegistryBoolFromInt(EVLATRORegistry.m_strStoreVirtualBaseKey_RecoveryManager,
+            return EVLATRORegistry.GetRegistryBoolFromInt(EVLATRORegistry.m_strStoreVirtualBaseKey_RecoveryManager,
                 EVLATRORegistry.m_valName_RMAllowRemoteSnapshotMounts, EVLATRORegistry.m_bDefaultRecoveryMgr_AllowRemoteSnapshotMounts);
-            return bRetVal;
         }
 
         /// <summary>
@@ -3083,9 +3068,8 @@ namespace NorlaTor
         {
             bool bDefaultVal = m_bDefaultRecoveryMgr_EliminateFolderDuplicates;
             // A missing value gives false; this class has no setter for this flag.
-            bool bRetVal = EVLATRORegistry.GetRegistryBoolFromInt(EVLATRORegistry.m_strStoreVirtualBaseKey_RecoveryManager,
+            return EVLATRORegistry.GetRegistryBoolFromInt(EVLATRORegistry.m_strStoreVirtualBaseKey_RecoveryManager,
                 EVLATRORegistry.m_valName_RMEliminateFolderDuplicates, bDefaultVal);
-            return bRetVal;
         }
 
         /// <summary>
@@ -3149,9 +3133,8 @@ namespace NorlaTor
         {
             uint uiDefaultVal = m_uiDefault_RMAutoMountServiceSuicideTimeout_mins;
             // No bounds apply; a stored 0 is returned as 0.
-            uint uiRetVal = EVLATRORegistry.GetRegistryUInt(EVLATRORegistry.m_strStoreVirtualBaseKey_RecoveryManager,
+            return EVLATRORegistry.GetRegistryUInt(EVLATRORegistry.m_strStoreVirtualBaseKey_RecoveryManager,
                 EVLATRORegistry.m_valName_RMServiceSuicideIntervalMinutes, uiDefaultVal);
-            return uiRetVal;
         }
 
         /// <summary>
@@ -3162,9 +3145,8 @@ namespace NorlaTor
         {
             uint uiDefaultVal = m_uiDefault_RMMountedSnapshotCacheSleepTimeout_ms;
             // 30,000 ms by default, with no bounds.
-            uint uiRetVal = EVLATRORegistry.GetRegistryUInt(EVLATRORegistry.m_strStoreVirtualBaseKey_RecoveryManager,
+            return EVLATRORegistry.GetRegistryUInt(EVLATRORegistry.m_strStoreVirtualBaseKey_RecoveryManager,
                 EVLATRORegistry.m_valName_RMMountedSnapshotCacheSleepTimeout_ms, uiDefaultVal);
-            return uiRetVal;
         }
 
         /// <summary>
@@ -3208,8 +3190,7 @@ namespace NorlaTor
             if (iRetVal > (int)EVLATRORegistry.RecoveryManagerOLUTypes.eAutoCheckWithAutoDownload) { iRetVal = (int)EVLATRORegistry.RecoveryManagerOLUTypes.eAutoCheckWithAutoDownload; }
 
             // After the clamp, the cast always lands on a declared member.
-            EVLATRORegistry.RecoveryManagerOLUTypes eRetVal = (EVLATRORegistry.RecoveryManagerOLUTypes)iRetVal;
-            return eRetVal;
+            return (EVLATRORegistry.RecoveryManagerOLUTypes)iRetVal;
         }
 
         /// <summary>
@@ -3246,8 +3227,7 @@ namespace NorlaTor
             if (iRetVal > EVLATRORegistry.m_iRMMaxOLUSourceVal) { iRetVal = EVLATRORegistry.m_iRMMaxOLUSourceVal; }
 
             // After the clamp, the cast always lands on a declared member.
-            EVLATRORegistry.RecoveryManagerOLUSourceType eRetVal = (EVLATRORegistry.RecoveryManagerOLUSourceType)iRetVal;
-            return eRetVal;
+            return (EVLATRORegistry.RecoveryManagerOLUSourceType)iRetVal;
         }
 
         /// <summary>
@@ -3340,9 +3320,8 @@ namespace NorlaTor
         {
             // Returned when no schedule is stored.
             string strVal = EVLATRORegistry.m_strDefault_RMOLUCheckForUpdateSchedule;
-            string strRetVal = EVLATRORegistry.GetRegistryString(EVLATRORegistry.m_strStoreVirtualBaseKey_RecoveryManager,
+            return EVLATRORegistry.GetRegistryString(EVLATRORegistry.m_strStoreVirtualBaseKey_RecoveryManager,
                 EVLATRORegistry.m_valName_RMOnlineUpgradeCheckSchedule, strVal);
-            return strRetVal;
         }
 
         /// <summary>
@@ -3428,9 +3407,8 @@ namespace NorlaTor
         public static bool RecoveryMgr_GetOLUShowAllVersions()
         {
             // 0/1 integer; a missing value gives false.
-            bool bRetVal = EVLATRORegistry.GetRegistryBoolFromInt(EVLATRORegistry.m_strStoreVirtualBaseKey_RecoveryManager,
+            return EVLATRORegistry.GetRegistryBoolFromInt(EVLATRORegistry.m_strStoreVirtualBaseKey_RecoveryManager,
                 EVLATRORegistry.m_valName_RMOnlineUpgradeShowAllVersions, EVLATRORegistry.m_bDefault_RMOLU_ShowAllVersions);
-            return bRetVal;
         }
 
         /// <summary>
