@@ -1343,7 +1343,7 @@ namespace FenvoLio
                 string strTempFilter;
                 // The "all" filter becomes null so Gauche returns every volume instead of matching
                 // the literal filter text.
-                if (Common.IsFilterSetToAll(volumeFilter))
+                if (Common.IsFilterPattern(volumeFilter))
                 {
                     strTempFilter = null;
                 }
@@ -1543,7 +1543,7 @@ namespace FenvoLio
                 }
 
                 // "All" becomes null so the query is not restricted to a volume.
-                if (Common.IsFilterSetToAll(strVolumeName))
+                if (Common.IsFilterPattern(strVolumeName))
                 {
                     strVolumeName = null;
                 }
@@ -4350,7 +4350,7 @@ namespace FenvoLio
             private static List<SnapshotInfo> m_pLocalVolumeInfoCache = new List<SnapshotInfo>();
             private static Object m_pLock_Cache = new Object();
             private static bool m_bIsCacheLoaded = false;
-            private static DateTime m_dtTLU = DateTime.MinValue;
+            private static DateTime m_dtLastUpdate = DateTime.MinValue;
 
             // cache control
             //
@@ -4364,7 +4364,7 @@ namespace FenvoLio
                     // The out argument replaces the cached list directly, with an empty or partial
                     // list after a failure.
                     ri = API.GetLocalVolumeInfo(out m_pLocalVolumeInfoCache);
-                    m_dtTLU = System.DateTime.Now;
+                    m_dtLastUpdate = System.DateTime.Now;
                     // Loaded means a load ran, not that it succeeded.
                     m_bIsCacheLoaded = true;
                 }
@@ -4378,7 +4378,7 @@ namespace FenvoLio
                 {
                     // A new empty list, so callers holding the old one keep their data.
                     m_pLocalVolumeInfoCache = new List<SnapshotInfo>();
-                    m_dtTLU = DateTime.MinValue;
+                    m_dtLastUpdate = DateTime.MinValue;
                     m_bIsCacheLoaded = false;
                 }
             }
@@ -4687,7 +4687,7 @@ namespace FenvoLio
             /// <summary>
             /// Time of the last successful refresh; MinValue until one completes.
             /// </summary>
-            private static DateTime m_dtTLU = DateTime.MinValue; // time last updated
+            private static DateTime m_dtLastUpdate = DateTime.MinValue; // time last updated
 
             //simple cache get data
             public static List<SnapshotInfo> getCacheInfo()
@@ -4738,7 +4738,7 @@ namespace FenvoLio
 
                 lock (m_pLock_WaitOnCacheUpdate)
                 {
-                    if (GetTLU() < dtNOW)
+                    if (GetLastUpdate() < dtNOW)
                     {
                         // cache data is stale... wait for an update...
                         m_pEvent_WaitForUpdate.Reset();
@@ -4768,23 +4768,23 @@ namespace FenvoLio
             /// <summary>
             /// Stores the last-update time under the cache lock.
             /// </summary>
-            private static void SetTLU(DateTime dt)
+            private static void SetLastUpdate(DateTime dt)
             {
                 lock (m_pLock_Cache)
                 {
-                    m_dtTLU = dt;
+                    m_dtLastUpdate = dt;
                 }
             }
 
             /// <summary>
             /// Reads the last-update time under the cache lock.
             /// </summary>
-            private static DateTime GetTLU()
+            private static DateTime GetLastUpdate()
             {
                 DateTime dtRet = DateTime.MinValue;
                 lock (m_pLock_Cache)
                 {
-                    dtRet = m_dtTLU;
+                    dtRet = m_dtLastUpdate;
                 }
 
                 return dtRet;
@@ -4854,8 +4854,8 @@ namespace FenvoLio
                                         }
                                     }
 
-                                    // updated TLU
-                                    SetTLU(DateTime.Now);
+                                    // updated last-update time
+                                    SetLastUpdate(DateTime.Now);
                                 }
                                 // Set on the first successful pass;
                                 // GetMountedSnapshotInfoFromCache waits until then.

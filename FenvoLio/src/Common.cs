@@ -157,7 +157,7 @@ namespace FenvoLio
         /// returns whether text substring contains wild card characters, so that
         /// text need to be evaluated as a regex pattern.
         /// </summary>
-        internal static bool IsFilterSetToAll(string text)
+        internal static bool IsFilterPattern(string text)
         {
             // An empty filter or any wildcard means the text must be treated as a pattern rather
             // than an exact name.
@@ -978,19 +978,19 @@ namespace FenvoLio
         {
             try
             {
-                string scriptMD5 = string.Empty;
+                string fileMD5 = string.Empty;
                 using (MD5 md5 = MD5.Create())
                 {
                     using (var stream = File.OpenRead(filename))
                     {
-                        scriptMD5 = BitConverter.ToString(md5.ComputeHash(stream))
+                        fileMD5 = BitConverter.ToString(md5.ComputeHash(stream))
                                                 .Replace("-", string.Empty)
                                                 .ToLower();
                     }
 
                 }
 
-                if (scriptMD5.Equals(targetMD5, StringComparison.InvariantCultureIgnoreCase))
+                if (fileMD5.Equals(targetMD5, StringComparison.InvariantCultureIgnoreCase))
                 {
                     return true;
                 }

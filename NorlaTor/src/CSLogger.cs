@@ -466,14 +466,14 @@ namespace NorlaTor
         /// <param name="pStackFrameIndex"></param>
         /// <param name="pSeverity"></param>
         /// <returns></returns>
-        public LoggerResult LogErrorWithStackFrameInfo(string pMessage, int pStackFrameIndex, Severity pSeverity)
+        public LoggerResult LogWithStackFrameInfo(string pMessage, int pStackFrameIndex, Severity pSeverity)
         {
             // Create a StackFrame object with the STackFrameIndex passed in 1, the immediate caller of this function.
             StackFrame stackFrame = new StackFrame(pStackFrameIndex);
 
             // The index counts frames to skip from this method: called with 1 from method Foo in
             // class Bar, the entry reads Bar::Foo followed by the message, while 0 would name
-            // CSLogger::LogErrorWithStackFrameInfo.
+            // CSLogger::LogWithStackFrameInfo.
             string strMethodName = stackFrame.GetMethod().Name;
 
             MethodBase methodBase = stackFrame.GetMethod();
@@ -482,8 +482,7 @@ namespace NorlaTor
             // Pad the supplied message
             string strBuf = String.Format("{0}::{1} {2}", strClassName, strMethodName, pMessage);
 
-            // Despite the method name, the entry carries whatever severity the caller passes, not
-            // always ERROR.
+            // The entry carries whatever severity the caller passes.
             return Log(strBuf, pSeverity);
         }
 

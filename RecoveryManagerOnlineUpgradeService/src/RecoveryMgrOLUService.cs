@@ -17,7 +17,7 @@ using NorlaTor;
 
 namespace RecoveryManagerOnlineUpgradeService
 {
-    #region Class Declarations (X)
+    #region Class Declarations
 
     [RunInstaller(true)]
     public class ProjectInstaller : System.Configuration.Install.Installer
@@ -664,7 +664,7 @@ namespace RecoveryManagerOnlineUpgradeService
         }
 
 
-        #region previously ghosted code
+        #region Dispose and InitializeComponent
 
         protected override void Dispose(bool disposing)
         {
