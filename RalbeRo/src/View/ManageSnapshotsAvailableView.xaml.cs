@@ -69,7 +69,7 @@ namespace RalbeRo.View
         /// </summary>
         private void ShowHideMountStatusColumn(object sender, EventArgs e)
         {
-            if (xListView.IsLoaded && ChangeGidViewColumnVisibility())
+            if (xListView.IsLoaded && ChangeGridViewColumnVisibility())
             {
                 xManageSnapshotsAvailableViewModel.UpdateTable();
             }
@@ -81,17 +81,17 @@ namespace RalbeRo.View
         /// removed; if it is absent and the setting is on, it is reinserted. In the other two cases
         /// nothing changes and the result is false.
         /// </summary>
-        private bool ChangeGidViewColumnVisibility()
+        private bool ChangeGridViewColumnVisibility()
         {
             // The column is looked up by comparing its header text with the localized resource
             // string, because after a removal it is no longer in Columns.
             GridViewColumn column = xGridView.Columns.Where(x => x.Header.ToString() == BaseViewModel.GetResourceString("MountStatus")).FirstOrDefault();
-            bool MountStatusSenario = false;
+            bool bColumnChanged = false;
             bool ShowMountStatus = RegistrySettings.GetShowSSMountStatus();
             if (column != null && !ShowMountStatus)
             {
                 xGridView.Columns.Remove(column);
-                MountStatusSenario = true;
+                bColumnChanged = true;
             }
             else if (column == null)
             {
@@ -103,11 +103,11 @@ namespace RalbeRo.View
                     // already NaN.
                     MountStatusColumn.Width = 0;
                     MountStatusColumn.Width = double.NaN;
-                    MountStatusSenario = true;
+                    bColumnChanged = true;
                 }
             }
 
-            return MountStatusSenario;
+            return bColumnChanged;
         }
 
         private void xListView_Loaded(object sender, RoutedEventArgs e)
@@ -131,7 +131,7 @@ namespace RalbeRo.View
             ManageSnapshotsAvailableViewModel viewModel = this.DataContext as ManageSnapshotsAvailableViewModel;
             // The column check runs first on every pass, and the table reloads if the column
             // changed or RefreshRequired is already true.
-            if (ChangeGidViewColumnVisibility() || (viewModel != null && viewModel.RefreshRequired))
+            if (ChangeGridViewColumnVisibility() || (viewModel != null && viewModel.RefreshRequired))
             {
                 xManageSnapshotsAvailableViewModel.UpdateTable();
             }
