@@ -248,7 +248,7 @@ namespace FenvoLio
             // 60.
             lock (m_SearchProgressLock)
             {
-                tsr.coordinator.SetPercentageComplete(tsr.coordinator.GetPercentageComplete() + 60 / tsr.snapshotCnt);
+                tsr.coordinator.SetPercentageComplete(tsr.coordinator.GetPercentageComplete() + 60 / tsr.threadCnt);
             }
         }
 
@@ -4314,13 +4314,13 @@ namespace FenvoLio
             public ReturnInfo ri;
             public Thread searchThread;
             public ProgressStatusCoordinator coordinator;
-            public int snapshotCnt;
+            public int threadCnt;
 
             /// <summary>
             /// Called before the thread starts; gives the entry a fresh list and result so a reused
             /// entry carries nothing over.
             /// </summary>
-            public void Init(SnapshotInfo pSnapshotInfo, string pFileFilter, bool pRecurse, bool pHideSystemFilesAndFolders, bool pHideHiddenFilesAndFolders, ref ProgressStatusCoordinator pCoordinator, int pSnapshotCnt)
+            public void Init(SnapshotInfo pSnapshotInfo, string pFileFilter, bool pRecurse, bool pHideSystemFilesAndFolders, bool pHideHiddenFilesAndFolders, ref ProgressStatusCoordinator pCoordinator, int pThreadCnt)
             {
                 si = pSnapshotInfo;
                 fileFilter = pFileFilter;
@@ -4331,7 +4331,7 @@ namespace FenvoLio
                 hideSystemFilesAndFolders = pHideSystemFilesAndFolders;
                 hideHiddenFilesAndFolders = pHideHiddenFilesAndFolders;
                 coordinator = pCoordinator;
-                snapshotCnt = pSnapshotCnt;
+                threadCnt = pThreadCnt;
             }
 
             public bool recurse = true;
