@@ -294,6 +294,15 @@ namespace FenvoLio
             return pathName;
         }
 
+        /// <summary>
+        /// True when pPath is pFolder or lies inside it, ignoring case and trailing backslashes;
+        /// for example C:\Mnt\Snap1\sub lies inside C:\Mnt\Snap1\, while C:\Mnt\Snap10 does not.
+        /// </summary>
+        public static bool IsPathInFolder(string pPath, string pFolder)
+        {
+            return (pPath.TrimEnd('\\') + "\\").StartsWith(pFolder.TrimEnd('\\') + "\\", StringComparison.OrdinalIgnoreCase);
+        }
+
         internal static bool IsPathValid(string path)
         {
             if (String.IsNullOrEmpty(path))

@@ -778,11 +778,9 @@ namespace RalbeRo.ViewModel
             {
                 if (!String.IsNullOrEmpty(mounted.MountPath))
                 {
-                    // Trailing backslashes are removed before the folder prefix test. For example, an
-                    // existing mount at "C:\Mnt\Snap1\" becomes "C:\Mnt\Snap1", and a target of
-                    // "C:\Mnt\Snap1\sub" lies inside it and is rejected.
-                    string trimmedMountPath = mounted.MountPath.TrimEnd(new char[] { '\\' });
-                    if ((mountLocation.TrimEnd(new char[] { '\\' }) + "\\").StartsWith(trimmedMountPath + "\\", StringComparison.OrdinalIgnoreCase))
+                    // A target inside an existing mount, such as "C:\Mnt\Snap1\sub" for a mount at
+                    // "C:\Mnt\Snap1\", is rejected.
+                    if (FenvoLio.Common.IsPathInFolder(mountLocation, mounted.MountPath))
                     {
                         // mount path is on an existing mount
                         Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new System.Action(() =>

@@ -1074,10 +1074,9 @@ namespace RalbeRo.ViewModel
 			//make sure the files are not being restored to a mounted dir
 			foreach (FileSearch item in mSelectedCollection)
             {
-                // A destination fails if it lies inside any mount path, trimmed of its trailing
-                // backslash, compared case-insensitively; for example, mount E:\Snap1\ becomes
-                // E:\Snap1, which holds destination E:\Snap1\out but not E:\Snap10.
-                if (mountedSnapshots.FindIndex(s => (item.DestinationPath.TrimEnd("\\".ToCharArray()) + "\\").StartsWith(s.MountPath.TrimEnd("\\".ToCharArray()) + "\\", StringComparison.InvariantCultureIgnoreCase)) > -1)
+                // A destination fails if it lies inside any mount path; for example, mount
+                // E:\Snap1\ holds destination E:\Snap1\out but not E:\Snap10.
+                if (mountedSnapshots.FindIndex(s => Common.IsPathInFolder(item.DestinationPath, s.MountPath)) > -1)
 				{
 				    errorStr += item.Name + "\n";
 				}
