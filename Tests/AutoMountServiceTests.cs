@@ -96,7 +96,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Pass_MountsTwoNewestSnapshots_RecordsThemAndWritesSuccessEvents()
+        public void Pass_MountsTwoNewestSnapshots_RecordsThemAndWritesSuccessEvents_AndKeepsThemWhenTheQueryFails()
         {
             string strRoot = Setup("AMKeep", "<volume name='Vol1'>" + Snap("AMKeep", 1) + Snap("AMKeep", 3) + Snap("AMKeep", 2) + "</volume>");
             int iEvents = Events().Count;
@@ -107,6 +107,11 @@ namespace Tests
             Assert.Equal(new[] { "AMKeep_3", "AMKeep_2" }, Recorded("AMKeep", out paths));
             Assert.Equal(new[] { "AMKeep_3", "AMKeep_2" }, paths.Select(p => File.ReadAllText(p + "docs\\readme.txt")));
             Assert.Equal(new[] { "1 Successfully mounted snapshot: AMKeep_3", "1 Successfully mounted snapshot: AMKeep_2" }, Events(iEvents));
+
+            // A failed snapshot query ends the pass and keeps the record.
+            File.WriteAllText(m_strState, File.ReadAllText(m_strState).Replace("secret", "changed"));
+            Assert.False(Pass("AMKeep"));
+            Assert.Equal(new[] { "AMKeep_3", "AMKeep_2" }, Recorded("AMKeep"));
         }
 
         [Fact]

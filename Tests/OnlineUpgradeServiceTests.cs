@@ -106,6 +106,17 @@ namespace Tests
             Assert.Equal("9.5.0.0", pTray.GetDownloadVersion());
             Assert.Equal(new[] { "olu-installer_9.5.0.0.exe", "upgrades.xml" }, Files(strDir));
             Assert.Equal(iEvents + 1, CountEvents((int)Program.EventID.ServiceProgressNotification, "9.5.0.0"));
+
+            // Details without a host are reported, and the support log holds no password.
+            string strLogDir = NewDir("olu-log");
+            Reg.SetSupportLogDirectory(Reg.SupportLogsApp.RecoveryManagerOLU, strLogDir);
+            Reg.SetSupportLogsEnabled(Reg.SupportLogsApp.RecoveryManagerOLU, true);
+            Reg.RecoveryMgr_SetOLUSource_UserFTPSiteDetails("ftp://olu:pa55word");
+            string strText = Program.GetResourceString("ErrorMsg_FtpDetailNotProperlyConfigured");
+            iEvents = CountEvents((int)Program.EventID.FtpDetailNotConfigured, strText);
+            try { Run(() => CountEvents((int)Program.EventID.FtpDetailNotConfigured, strText) > iEvents); }
+            finally { Reg.SetSupportLogsEnabled(Reg.SupportLogsApp.RecoveryManagerOLU, false); Common.CloseDebugLogFile(); }
+            Assert.DoesNotContain("pa55word", File.ReadAllText(Directory.GetFiles(strLogDir).Single()));
         }
 
         [Fact]

@@ -222,7 +222,7 @@ namespace FenvoLio
                     }
                     else
                     {
-                        Common.LogMessage("RecoveryManagerOLUSupport::PullFileToTheDownloadDirectory - failed to find the IXVEVO Update FTP site configuration information: " + strHPUpgradeFTPSite);
+                        Common.LogMessage("RecoveryManagerOLUSupport::PullFileToTheDownloadDirectory - failed to find the IXVEVO Update FTP site configuration information");
                         strError = string.Format(Common.GetResourceString("ErrorMsg_HPSolteDexFTPDetailsNotConfigured"), strHPUpgradeFTPSite);
                     }
                 }
@@ -245,7 +245,7 @@ namespace FenvoLio
                     }
                     else
                     {
-                        Common.LogMessage("RecoveryManagerOLUSupport::PullFileToTheDownloadDirectory - failed to find the Internal Update FTP site configuration information: " + strUserFTPSite);
+                        Common.LogMessage("RecoveryManagerOLUSupport::PullFileToTheDownloadDirectory - failed to find the Internal Update FTP site configuration information");
                         strError = string.Format(Common.GetResourceString("ErrorMsg_UnableFetchFtpDetails"), strUserFTPSite);
                     }
                 }

@@ -478,7 +478,7 @@ namespace RecoveryManagerOnlineUpgradeService
 
                     if (Common.GetFtpDetails(strFTPString, out m_strFTPUserName, out m_strFTPPassword, out m_strFTPUrl) == false)
                     {
-                        Common.LogError("ReadValuesFromRegistry - invalid FTP info Site: " + strFTPString + " UserName: " + m_strFTPUserName + " Password: " + (String.IsNullOrEmpty(m_strFTPPassword) ? "" : "********") + " Site: " + m_strFTPUrl);
+                        Common.LogError("ReadValuesFromRegistry - invalid FTP info UserName: " + m_strFTPUserName + " Password: " + (String.IsNullOrEmpty(m_strFTPPassword) ? "" : "********") + " Site: " + m_strFTPUrl);
                         System.Diagnostics.EventLog.WriteEntry(Program.m_strEventSource, 
                             Program.GetResourceString("ErrorMsg_FtpDetailNotProperlyConfigured"), 
                             System.Diagnostics.EventLogEntryType.Error, (int)Program.EventID.FtpDetailNotConfigured);
@@ -489,7 +489,7 @@ namespace RecoveryManagerOnlineUpgradeService
                         String.IsNullOrEmpty(m_strFTPUserName) ||
                         String.IsNullOrEmpty(m_strFTPPassword))
                     {
-                        Common.LogError("ReadValuesFromRegistry - invalid FTP info Site: " + strFTPString + " UserName: " + m_strFTPUserName + " Password: " + (String.IsNullOrEmpty(m_strFTPPassword) ? "" : "********") + " Site: " + m_strFTPUrl);
+                        Common.LogError("ReadValuesFromRegistry - invalid FTP info UserName: " + m_strFTPUserName + " Password: " + (String.IsNullOrEmpty(m_strFTPPassword) ? "" : "********") + " Site: " + m_strFTPUrl);
                         System.Diagnostics.EventLog.WriteEntry(Program.m_strEventSource, 
                             Program.GetResourceString("ErrorMsg_FtpDetailNotProperlyConfigured"), 
                             System.Diagnostics.EventLogEntryType.Error, (int)Program.EventID.FtpDetailNotConfigured);

@@ -30,9 +30,9 @@ namespace SyriRix
         /// <returns></returns>
         public static bool Run(AutoMountPolicy pPolicy, String strMountPoint)
         {
-            // Returns false only when credentials or the address list cannot be obtained or an
-            // exception is thrown; individual mount or unmount failures are logged and the run
-            // still returns true.
+            // Returns false only when credentials, the address list or the snapshot list cannot
+            // be obtained or an exception is thrown; individual mount or unmount failures are
+            // logged and the run still returns true.
             Common.LogMessage("ServiceMountSnapshot::Run - Enter, Policy volume: " + pPolicy.VolumeName + " Mount point: " + strMountPoint);
 
             try
@@ -85,6 +85,13 @@ namespace SyriRix
                                                             ref allSnapList,
                                                             null,
                                                             0, 100);
+                // A failed query ends the run, so the recorded list is not replaced by an empty one.
+                if (result.Failure() && !result.NothingFound())
+                {
+                    Common.LogMessage("ServiceMountSnapshot::Run - failed to get snapshots for management group: " + pPolicy.ManagementGroupName);
+                    EventLog.WriteEntry(Program.m_strEventSource, String.Format(Program.GetResourceString("ErrorEventMsg_FailedToGetVolumeSnapshots"), pPolicy.VolumeName, (result.ToString()+" "+result.message)), EventLogEntryType.Error, (int)Program.EventID.FailedToGetVolumeSnapshots);
+                    return false;
+                }
                 Common.LogMessage("ServiceMountSnapshot::Run - MG: " + pPolicy.ManagementGroupName + " Number of snapshots found: " + allSnapList.Count);
 
                 /// filter out snapshots that are mounted
